@@ -1,0 +1,1 @@
+namespace TordeBex.OakAsm.BinaryPrimitives;

@@ -1,0 +1,9 @@
+namespace TordeBex.OakAsm.Disassembly.OpcodeReader;
+
+public ref struct SpanMemoryReader(ReadOnlySpan<byte> memory, ushort startIndex = 0) : IMemoryReader
+{
+    private readonly ReadOnlySpan<byte> memory = memory;
+    private ushort currentIndex = startIndex;
+        
+    public byte ReadNext() => memory[currentIndex++];
+}
