@@ -1,0 +1,6 @@
+using VYaml.Annotations;
+
+namespace TordeBex.OakAsm.Formatting.Configuration;
+
+[YamlObject]
+public sealed partial record DirectiveConfiguration : MnemonicConfiguration;
