@@ -6,6 +6,7 @@ namespace TordeBex.OakEmu.Serialization
     internal ref partial struct SpanBinaryReader : IBinaryReader
     {
         private ref byte source;
+        private int remaining;
 
         static SpanBinaryReader()
         {

@@ -6,6 +6,7 @@ namespace TordeBex.OakEmu.Serialization
     internal ref partial struct SpanBinaryWriter : IBinaryWriter
     {
         private ref byte target;
+        private int remaining;
 
         static SpanBinaryWriter()
         {
