@@ -9,7 +9,7 @@ internal sealed class PortReplacer : ArgumentReplacer<ValueAt>
     {
         // Only port slots turn a bracketed operand into a port; any other bracketed operand is
         // left as it is.
-        if (!TryGetParameter(valueAt, out var parameter) || parameter.Type is not (ParameterType.Port or ParameterType.PortC))
+        if (!TryGetParameter(valueAt, out var parameter) || parameter.Type is not (ParameterType.Port or ParameterType.PortInRegister))
         {
             return null;
         }
