@@ -18,7 +18,7 @@ namespace TordeBex.OakEmu.Machines.ZXSpectrum;
 /// Base for the emulator variants; subclasses supply the frame loop and any extra state, while this
 /// class owns the options, CPU, memory, screen, beeper and tape player and their serialized layout.
 /// </summary>
-public abstract class ZXSpectrum : IBinaryDeserializable<ZXSpectrum>
+public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSpectrum>
 {
     public const uint TStatesPerFrame = 69_888;
 

@@ -11,6 +11,12 @@ internal sealed class BasicZ80 : Z80
 {
     private readonly Z80Emulator z80;
 
+    public BasicZ80(Z80Emulator z80)
+        : base(new BasicZ80Registers(z80), new BasicZ80Interrupts(z80), z80.Breakpoints)
+    {
+        this.z80 = z80;
+    }
+
     public override EmulatorType Type => EmulatorType.Basic;
 
     public override ulong TStates

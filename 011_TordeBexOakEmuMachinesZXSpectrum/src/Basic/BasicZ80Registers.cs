@@ -10,6 +10,12 @@ internal sealed class BasicZ80Registers : Z80Registers
 {
     private readonly Z80Emulator z80;
 
+    public BasicZ80Registers(Z80Emulator z80)
+        : base(new BasicZ80ShadowRegisters(z80))
+    {
+        this.z80 = z80;
+    }
+
     public override ushort AF { get => z80.Registers.AF; set => z80.Registers.AF = value; }
 
     public override ushort BC { get => z80.Registers.BC; set => z80.Registers.BC = value; }

@@ -1,6 +1,5 @@
 using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Cpus.Z80;
-using TordeBex.OakEmu.Machines.ZXSpectrum.ULA;
 
 namespace TordeBex.OakEmu.Machines.ZXSpectrum.Basic;
 
@@ -10,6 +9,11 @@ namespace TordeBex.OakEmu.Machines.ZXSpectrum.Basic;
 internal sealed class BasicZXSpectrum : ZXSpectrum
 {
     private readonly Z80Emulator z80;
+
+    internal BasicZXSpectrum(ZXSpectrumOptions options)
+        : this(options, new Z80Emulator(), true)
+    {
+    }
 
     private BasicZXSpectrum(ZXSpectrumOptions options, Z80Emulator z80, bool loadRom)
         : base(options, new BasicZ80(z80), z80.Memory, loadRom)

@@ -11,6 +11,12 @@ internal sealed class OakCpuZ80Registers : Z80Registers
 {
     private readonly TordeBex.OakCpu.Z80.Z80Registers registers;
 
+    public OakCpuZ80Registers(TordeBex.OakCpu.Z80.Z80Registers registers)
+        : base(new OakCpuZ80ShadowRegisters(registers.Shadow))
+    {
+        this.registers = registers;
+    }
+
     public override ushort AF
     {
         get => registers.AF;

@@ -145,11 +145,11 @@ internal sealed class FastZ80 : Cpu.Z80
             {
                 // Opcode and data reads are the same memory read; this core makes no timing
                 // difference between them.
-                case ActionRequired.ReadOpcode:
-                case ActionRequired.ReadMemory:
+                case ActionRequired.OpcodeRead:
+                case ActionRequired.MemoryRead:
                     z80.Data = memory.ReadByte(address);
                     break;
-                case ActionRequired.WriteMemory:
+                case ActionRequired.MemoryWrite:
                     memory.WriteByte(address, data);
                     break;
                 default:
@@ -166,10 +166,10 @@ internal sealed class FastZ80 : Cpu.Z80
             {
                 case ActionRequired.None:
                     break;
-                case ActionRequired.ReadIOPort:
+                case ActionRequired.IORead:
                     z80.Data = inputOutput.Read(address);
                     break;
-                case ActionRequired.WriteIOPort:
+                case ActionRequired.IOWrite:
                     inputOutput.Write(address, data);
                     break;
                 default:

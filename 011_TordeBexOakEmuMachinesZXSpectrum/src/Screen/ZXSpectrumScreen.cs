@@ -1,4 +1,3 @@
-using TordeBex.OakEmu.Machines.ZXSpectrum.Screen.Recordings;
 using TordeBex.OakEmu.Serialization;
 
 namespace TordeBex.OakEmu.Machines.ZXSpectrum.Screen;

@@ -57,7 +57,7 @@ public sealed class WavRecorder : ISoundRecorder, IDisposable
         // 32767 and 0.5 becomes 16383.
         var clamped = Math.Clamp(sample, -1.0, 1.0);
         var value = (short)(clamped * short.MaxValue);
-        BinaryPrimitives.WriteInt16LittleEndian(buffer.AsSpan(bufferPosition), value);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt16LittleEndian(buffer.AsSpan(bufferPosition), value);
         bufferPosition += 2;
 
         // The buffer length is even, so a sample never crosses the end of the buffer.
@@ -111,19 +111,19 @@ public sealed class WavRecorder : ISoundRecorder, IDisposable
         Span<byte> header = stackalloc byte[HeaderSize];
         "RIFF"u8.CopyTo(header);
         // The RIFF size is the data bytes plus the 36 header bytes that follow this field.
-        BinaryPrimitives.WriteInt32LittleEndian(header[4..], (int)(36 + dataByteCount));
+        System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(header[4..], (int)(36 + dataByteCount));
         "WAVE"u8.CopyTo(header[8..]);
         "fmt "u8.CopyTo(header[12..]);
-        BinaryPrimitives.WriteInt32LittleEndian(header[16..], 16);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(header[16..], 16);
         // Format code 1 means uncompressed PCM.
-        BinaryPrimitives.WriteInt16LittleEndian(header[20..], 1);
-        BinaryPrimitives.WriteInt16LittleEndian(header[22..], Channels);
-        BinaryPrimitives.WriteInt32LittleEndian(header[24..], sampleRate);
-        BinaryPrimitives.WriteInt32LittleEndian(header[28..], byteRate);
-        BinaryPrimitives.WriteInt16LittleEndian(header[32..], (short)blockAlign);
-        BinaryPrimitives.WriteInt16LittleEndian(header[34..], BitsPerSample);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt16LittleEndian(header[20..], 1);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt16LittleEndian(header[22..], Channels);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(header[24..], sampleRate);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(header[28..], byteRate);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt16LittleEndian(header[32..], (short)blockAlign);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt16LittleEndian(header[34..], BitsPerSample);
         "data"u8.CopyTo(header[36..]);
-        BinaryPrimitives.WriteInt32LittleEndian(header[40..], (int)dataByteCount);
+        System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(header[40..], (int)dataByteCount);
 
         // Seeks back to the end afterwards so that the stream position is left at the end of the
         // data.
