@@ -180,7 +180,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
                     if (ignoreStop)
                     {
                         ignoreStop = false;
-                        return AfterBreakpoint.Ignore;
+                        return AfterBreakpoint.Execute;
                     }
 
                     return AfterBreakpoint.Stop;
@@ -190,7 +190,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
             // ROM throws instead of looping forever.
             for (var attempt = 0; attempt < 200; attempt++)
             {
-                if (ExecuteFrame() == ExecutionResult.Stopped)
+                if (ExecuteFrame() == ExecutionResult.BreakpointStop)
                 {
                     return;
                 }
@@ -231,7 +231,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
     public void RunUntilAddressReached(ushort address)
     {
         // As in tape loading, a start already at the address is ignored once; unlike it, this has
-        // no frame limit and also returns on any result other than Running.
+        // no frame limit and also returns on any result other than Completed.
         var ignoreStop = Cpu.Registers.PC == address;
         using var _ = Cpu.Breakpoints.Register(
             address,
@@ -240,12 +240,12 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
                 if (ignoreStop)
                 {
                     ignoreStop = false;
-                    return AfterBreakpoint.Ignore;
+                    return AfterBreakpoint.Execute;
                 }
 
                 return AfterBreakpoint.Stop;
             });
-        do { } while (ExecuteFrame() == ExecutionResult.Running);
+        do { } while (ExecuteFrame() == ExecutionResult.Completed);
     }
 
     public byte[] CopyScreenMemory() => ScreenMemory.ToArray();
@@ -269,13 +269,13 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
         for (var frame = 0; frame < frames; frame++)
         {
             var result = ExecuteFrame();
-            if (result != ExecutionResult.Running)
+            if (result != ExecutionResult.Completed)
             {
                 return result;
             }
         }
 
-        return ExecutionResult.Running;
+        return ExecutionResult.Completed;
     }
 
     private void LoadRom()

@@ -80,13 +80,13 @@ internal sealed class BasicZXSpectrum : ZXSpectrum
             Beeper.Update(tStates);
 
             // Returns after the devices have caught up with that instruction.
-            if (result == ExecutionResult.Breakpoint)
+            if (!result)
             {
-                return ExecutionResult.Breakpoint;
+                return ExecutionResult.BreakpointStop;
             }
         }
 
-        return ExecutionResult.Normal;
+        return ExecutionResult.Completed;
     }
 
     /// <summary>
@@ -100,12 +100,12 @@ internal sealed class BasicZXSpectrum : ZXSpectrum
         {
             var result = z80.Step(out _);
 
-            if (result == ExecutionResult.Breakpoint)
+            if (!result)
             {
-                return ExecutionResult.Breakpoint;
+                return ExecutionResult.BreakpointStop;
             }
         }
 
-        return ExecutionResult.Normal;
+        return ExecutionResult.Completed;
     }
 }

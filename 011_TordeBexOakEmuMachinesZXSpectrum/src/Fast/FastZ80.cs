@@ -104,10 +104,10 @@ internal sealed class FastZ80 : Cpu.Z80
         {
             case AfterBreakpoint.Execute:
                 break;
-            case AfterBreakpoint.Pause:
+            case AfterBreakpoint.Stop:
                 // A pause executes nothing, so no T-states are added.
                 tStatesElapsed = 0;
-                return ExecutionResult.PausedAtBreakpoint;
+                return ExecutionResult.BreakpointStop;
             default:
                 throw new NotSupportedException($"The {nameof(AfterBreakpoint)} value {afterBreakpoint} is not supported.");
         }
@@ -122,7 +122,7 @@ internal sealed class FastZ80 : Cpu.Z80
         tStatesElapsed = z80.ExecuteInstruction(ref busHandler);
         TStates += (ulong)tStatesElapsed;
 
-        return ExecutionResult.Continue;
+        return ExecutionResult.Completed;
     }
 
     private readonly struct BusHandler : IZ80BusHandler

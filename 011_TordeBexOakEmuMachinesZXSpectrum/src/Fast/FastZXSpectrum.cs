@@ -68,13 +68,13 @@ internal sealed class FastZXSpectrum : ZXSpectrum
             TapePlayer.Update(tStates);
             Beeper.Update(tStates);
             // Devices are updated before returning, since a pause step has zero T-states.
-            if (result == ExecutionResult.PausedAtBreakpoint)
+            if (result == ExecutionResult.BreakpointStop)
             {
-                return ExecutionResult.PausedAtBreakpoint;
+                return ExecutionResult.BreakpointStop;
             }
         }
 
-        return ExecutionResult.Continue;
+        return ExecutionResult.Completed;
     }
 
     private ExecutionResult RunWithoutOutput(ulong minimumTStates)
@@ -82,12 +82,12 @@ internal sealed class FastZXSpectrum : ZXSpectrum
         var target = z80.TStates + minimumTStates;
         while (z80.TStates < target)
         {
-            if (z80.Step(out _) == ExecutionResult.PausedAtBreakpoint)
+            if (z80.Step(out _) == ExecutionResult.BreakpointStop)
             {
-                return ExecutionResult.PausedAtBreakpoint;
+                return ExecutionResult.BreakpointStop;
             }
         }
 
-        return ExecutionResult.Continue;
+        return ExecutionResult.Completed;
     }
 }
