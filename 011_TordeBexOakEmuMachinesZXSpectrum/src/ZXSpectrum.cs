@@ -5,7 +5,6 @@ using TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Storage;
 using TordeBex.OakEmu.Serialization;
 using TordeBex.OakIO;
-using TordeBex.OakIO.Tape;
 using TordeBex.OakIO.ZXSpectrum;
 using TordeBex.OakIO.ZXSpectrum.Snapshot;
 using TordeBex.OakIO.ZXSpectrum.Snapshot.Z80;
@@ -446,7 +445,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
     {
         // Both snapshot versions store only the 48k memory image, whatever the machine type.
         var snapshot = Z80V1File.Create48k(Memory.AsSpan(), compress: true);
-        snapshot.Header.BorderColour = Screen.Border;
+        snapshot.Header.BorderColour = (byte)Screen.Border;
         SetRegisterSnapshot(snapshot.Header.Registers);
         return snapshot;
     }
@@ -454,7 +453,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
     public Z80V2File GetZ80SnapshotV2()
     {
         var snapshot = Z80V2File.Create48k(Memory.AsSpan(), compress: true);
-        snapshot.Header.BorderColour = Screen.Border;
+        snapshot.Header.BorderColour = (byte)Screen.Border;
         SetRegisterSnapshot(snapshot.Header.Registers);
         return snapshot;
     }
