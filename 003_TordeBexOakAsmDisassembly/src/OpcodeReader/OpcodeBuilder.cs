@@ -31,14 +31,14 @@ internal static class OpcodeBuilder
             ParameterType.Bit => new BitLiteral(parameter.Constant!.Value),
             ParameterType.Byte => new ByteLiteral(memory[position!.Value]),
             ParameterType.Condition => new Condition(parameter.Name),
-            ParameterType.Constant => new ByteLiteral(parameter.Constant!.Value),
+            ParameterType.ConstantByte => new ByteLiteral(parameter.Constant!.Value),
             ParameterType.Offset => new OffsetLiteral((sbyte) memory[position!.Value]),
-            ParameterType.PortByte => new Port(new ByteLiteral(memory[position!.Value])),
-            ParameterType.PortC => new Port(new Register(parameter.Name)), // Could be constant here instead of 'C', but odd to encode C like this.
+            ParameterType.Port => new Port(new ByteLiteral(memory[position!.Value])),
+            ParameterType.PortInRegister => new Port(new Register(parameter.Name)), // Could be constant here instead of 'C', but odd to encode C like this.
             ParameterType.Register => new Register(parameter.Name),
-            ParameterType.ValueAtAddress => new ValueAt(new WordLiteral(parameter.Endian!.Value.ToUInt16(memory[position!.Value], memory[position!.Value + 1]))),
+            ParameterType.ValueAt => new ValueAt(new WordLiteral(parameter.Endian!.Value.ToUInt16(memory[position!.Value], memory[position!.Value + 1]))),
             ParameterType.ValueAtRegister => new ValueAt(new Register(parameter.Name)),
-            ParameterType.ValueAtRegisterOffset => new ValueAt(new Register(parameter.Name), new OffsetLiteral((sbyte) memory[position!.Value])),
+            ParameterType.ValueAtRegisterWithOffset => new ValueAt(new Register(parameter.Name), new OffsetLiteral((sbyte) memory[position!.Value])),
             ParameterType.Word => new WordLiteral(parameter.Endian!.Value.ToUInt16(memory[position!.Value], memory[position!.Value + 1])),
             _ => throw new NotSupportedException($"The {nameof(ParameterType)} {parameter.Type} is not supported.")
         };

@@ -37,4 +37,15 @@ public static class OpcodeReaderExtensions
     /// byte was required.
     /// </returns>
     public static bool TryRead(this IOpcodeReader reader, byte[] bytes, [MaybeNullWhen(false)] out Opcode opcode) => reader.TryRead(new ReadOnlySequence<byte>(bytes), out opcode);
+
+    /// <summary>
+    /// Reads an opcode from a sequence of bytes.
+    /// </summary>
+    /// <exception cref="InvalidOperationException">If not enough data is available in the sequence to read an opcode.</exception>
+    public static Opcode Read(this IOpcodeReader reader, ReadOnlySequence<byte> bytes) => reader.Read(new SequenceMemoryReader(bytes));
+
+    /// <summary>
+    /// Attempts to read an opcode from a sequence of bytes.
+    /// </summary>
+    public static bool TryRead(this IOpcodeReader reader, ReadOnlySequence<byte> bytes, [MaybeNullWhen(false)] out Opcode opcode) => reader.TryRead(new SequenceMemoryReader(bytes), out opcode);
 }

@@ -8,7 +8,7 @@ internal sealed class EquListener : LayoutListener<Equ>
     {
         // Reuses the previous line when it is an assembly line with no text yet, such as a label
         // line, so the name follows the label. The name is written without case conversion.
-        if (context.PreviousLine is not AssemblyLine assemblyLine || assemblyLine.Assembly.Length == 0)
+        if (context.PreviousLine is not AssemblyLine assemblyLine || assemblyLine.Assembly.Length != 0)
         {
             assemblyLine = context.Layout.AddAssemblyLine();
         }

@@ -42,8 +42,8 @@ internal class NumericLiteralListener<T> : ArgumentListener<NumericLiteral<T>>
     private static NumberFormat? GetNumberType(FormattingConfiguration configuration, OakAsmNode node) => GetMnemonicConfiguration(configuration, node).Numbers;
 
     /// <summary>
-    /// A number sitting in an opcode's IndirectC parameter is wrapped in brackets. This relies on
+    /// A number sitting in an opcode's Port parameter is wrapped in brackets. This relies on
     /// the child index matching the definition's parameter index.
     /// </summary>
-    private static bool IsPort(NumericLiteral<T> numeric) => numeric.Parent is Opcode opcode && opcode.Definition.Parameters[opcode.Children.IndexOf(numeric)].Type == ParameterType.IndirectC;
+    private static bool IsPort(NumericLiteral<T> numeric) => numeric.Parent is Opcode opcode && opcode.Definition.Parameters[opcode.Children.IndexOf(numeric)].Type == ParameterType.Port;
 }

@@ -1,0 +1,5 @@
+using TordeBex.OakAsm.Ast;
+
+namespace TordeBex.OakAsm.Formatting.Layout.Listeners;
+
+internal sealed class PortListener : ParenthesesListener<Port>;
