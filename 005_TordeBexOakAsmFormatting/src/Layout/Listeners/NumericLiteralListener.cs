@@ -45,5 +45,5 @@ internal class NumericLiteralListener<T> : ArgumentListener<NumericLiteral<T>>
     /// A number sitting in an opcode's Port parameter is wrapped in brackets. This relies on
     /// the child index matching the definition's parameter index.
     /// </summary>
-    private static bool IsPort(NumericLiteral<T> numeric) => numeric.Parent is Opcode opcode && opcode.Definition.Parameters[opcode.Children.IndexOf(numeric)].Type == ParameterType.Port;
+    private static bool IsPort(NumericLiteral<T> numeric) => numeric.Parent is Opcode { IsResolved: true } opcode && opcode.Definition.Parameters[opcode.Children.IndexOf(numeric)].Type == ParameterType.Port;
 }

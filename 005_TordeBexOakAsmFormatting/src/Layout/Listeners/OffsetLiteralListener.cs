@@ -41,9 +41,10 @@ internal sealed class OffsetLiteralListener : NumericLiteralListener<sbyte>
             assembly.Append(spacing);
             assembly.Append(magnitude, format);
         }
-        else if (configuration.Opcodes.RelativeJumpOffsetOffset == RelativeJumpOffsetFormat.Absolute && offset.Parent is Opcode opcode)
+        else if (configuration.Opcodes.RelativeJumpOffsetOffset == RelativeJumpOffsetFormat.Absolute && offset.Parent is Opcode { IsResolved: true, Location.IsResolved: true } opcode)
         {
-            // The target counts from the address after the instruction, as the processor does.
+            // The target counts from the address after the instruction, as the processor does. An opcode not yet
+            // given its place keeps the relative form.
             assembly.Append((ushort)(opcode.Location + offset.Value + opcode.Definition.Length), format);
         }
         else

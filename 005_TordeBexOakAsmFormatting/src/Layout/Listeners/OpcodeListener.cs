@@ -12,8 +12,8 @@ internal sealed class OpcodeListener : LayoutListener<Opcode>
             assemblyLine = context.Layout.AddAssemblyLine();
         }
 
-        // The location shows only when the configuration includes it.
-        assemblyLine.Location = opcode.Location;
+        // The location shows only when the configuration includes it, and only once the opcode has one.
+        assemblyLine.Location = opcode.Location.IsResolved ? opcode.Location : null;
         assemblyLine.Assembly.Append(opcode, context.Configuration.Opcodes.Case ?? context.Configuration.Defaults.Case);
     }
 }
