@@ -113,6 +113,17 @@ namespace TordeBex.OakEmu
         public ushort ReadWord(int address) => ReadWord((ushort)address);
 
         /// <summary>
+        /// Reads with ReadByte and writes with SetByte, so a write through the indexer ignores RomArea as SetWord does.
+        /// </summary>
+        public byte this[int address]
+        {
+            get => ReadByte(address);
+            set => SetByte(address, value);
+        }
+
+        public ushort GetWord(int address) => ReadWord(address);
+
+        /// <summary>
         /// Raw write that ignores RomArea; use it for loading and WriteByte for emulated writes.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

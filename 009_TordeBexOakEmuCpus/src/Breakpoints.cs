@@ -26,6 +26,12 @@ namespace TordeBex.OakEmu.Cpus
         internal AfterBreakpoint Evaluate(ushort programCounter, Opcode opcode) =>
             breakpointCount == 0 ? AfterBreakpoint.Execute : (breakpoints[programCounter]?.Invoke(opcode) ?? AfterBreakpoint.Execute);
 
+        /// <summary>
+        /// For cores that decode no OakAsm opcode: handlers that take one get null.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal AfterBreakpoint Evaluate(ushort programCounter) => Evaluate(programCounter, null!);
+
         public IDisposable Register(ushort address, Action handler) => Register(address, _ =>
         {
             handler();

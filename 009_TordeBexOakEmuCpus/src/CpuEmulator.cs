@@ -14,11 +14,10 @@ using System.Runtime.CompilerServices;
 namespace TordeBex.OakEmu.Cpus
 {
     [PublicAPI]
-    public abstract class CpuEmulator<TSelf> : IHasSerializableState where TSelf : CpuEmulator<TSelf>
+    public abstract class CpuEmulator<TSelf> where TSelf : CpuEmulator<TSelf>
     {
         private readonly InstructionFactory<TSelf> instructionFactory;
         private readonly TSelf emulator;
-        private readonly ReadOnlySequence<byte> memorySequence;
         private ulong h;
 
         protected CpuEmulator(IReadOnlyList<OpcodeDefinition> opcodeDefinitions, params Assembly[] instructionAssemblies)
@@ -26,9 +25,6 @@ namespace TordeBex.OakEmu.Cpus
             this.emulator = (TSelf)this;
             this.instructionFactory = new InstructionFactory<TSelf>(opcodeDefinitions, instructionAssemblies);
             this.OpcodeReader = new TrieCachedOpcodeReader(new OpcodeInstructionLookup(opcodeDefinitions));
-#pragma warning disable CA2214 // Executed during construction, there's nothing the inheritor could have done yet!
-            this.memorySequence = this.Memory.CreateWrappedSequence();
-#pragma warning restore CA2214
             Reset();
         }
 
@@ -94,9 +90,9 @@ namespace TordeBex.OakEmu.Cpus
         public bool Step()
         {
             var pcBefore = ProgramCounter;
-            // The opcode is decoded from the wrapped sequence, so an instruction near the top of
-            // memory can read bytes that continue from address zero.
-            var opcode = OpcodeReader.Read(memorySequence.Slice(pcBefore));
+            // The memory reader's address wraps, so an instruction near the top of memory can read
+            // bytes that continue from address zero.
+            var opcode = OpcodeReader.Read(Memory.CreateMemoryReader(pcBefore));
 
             // Tracing happens before breakpoints run, so a skipped or stopped instruction still
             // appears in the output.
@@ -186,32 +182,6 @@ namespace TordeBex.OakEmu.Cpus
         {
             this.Memory.Clear();
             TStates = 0;
-        }
-
-        /// <summary>
-        /// Order is memory, TStates, then derived state; LoadState must read in exactly the same
-        /// order.
-        /// </summary>
-        void IHasSerializableState.SaveState(BinaryWriter writer)
-        {
-            StateSerializer.Save(Memory, writer);
-            writer.Write(TStates);
-            SaveState(writer);
-        }
-
-        protected virtual void SaveState(BinaryWriter writer)
-        {
-        }
-
-        void IHasSerializableState.LoadState(BinaryReader reader)
-        {
-            StateSerializer.Restore(Memory, reader);
-            TStates = reader.ReadUInt64();
-            LoadState(reader);
-        }
-
-        protected virtual void LoadState(BinaryReader reader)
-        {
         }
     }
 }

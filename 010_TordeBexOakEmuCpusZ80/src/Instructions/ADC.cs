@@ -4,7 +4,7 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class ADC() : Z80Instruction(needsAnOperand: true)
+public sealed class ADC() : Z80Instruction(shouldAdvance: true)
 {
     /// <summary>
     /// Operand 1 is the source; operand 0 is A or HL, and a register pair there means the 16-bit
@@ -12,7 +12,7 @@ public sealed class ADC() : Z80Instruction(needsAnOperand: true)
     /// </summary>
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {
-        if (opcode.Children.UnsafeGet(1).Is(Register.Type, out Register? rightRegister))
+        if (opcode.Children.UnsafeGet(1).Is(NodeType.Register, out Register? rightRegister))
         {
             if (rightRegister.IsPair)
             {

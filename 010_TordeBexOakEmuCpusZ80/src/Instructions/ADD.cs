@@ -3,13 +3,13 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class ADD() : Z80Instruction(needsAnOperand: true)
+public sealed class ADD() : Z80Instruction(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {
         // Operand 1 is the source; a pair there means the 16-bit form, whose destination pair is
         // read from operand 0.
-        if (opcode.Children.UnsafeGet(1).Is(Register.Type, out Register? rightRegister))
+        if (opcode.Children.UnsafeGet(1).Is(NodeType.Register, out Register? rightRegister))
         {
             if (rightRegister.IsPair)
             {

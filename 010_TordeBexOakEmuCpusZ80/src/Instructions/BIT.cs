@@ -6,7 +6,7 @@ using TordeBex.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class BIT() : Z80Instruction(needsAnOperand: true)
+public sealed class BIT() : Z80Instruction(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {

@@ -3,7 +3,7 @@ using TordeBex.OakAsm.Ast.Resolution.Opcodes;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class CALL() : Z80Instruction(needsAnOperand: false)
+public sealed class CALL() : Z80Instruction(shouldAdvance: false)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {
@@ -11,7 +11,7 @@ public sealed class CALL() : Z80Instruction(needsAnOperand: false)
         
         OpcodeDefinition definition = opcode.UnsafeGetDefinition();
         OakAsmNode firstOperand = opcode.Children.UnsafeFirst;
-        bool hasCondition = firstOperand.Is(Condition.Type, out Condition? condition);
+        bool hasCondition = firstOperand.Is(NodeType.Condition, out Condition? condition);
         // With a condition the target address is operand 1; without one it is operand 0.
         ushort address = LoadWord(emulator, hasCondition ? opcode.Children.UnsafeGet(1) : firstOperand);
         

@@ -4,13 +4,13 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class CP() : Z80Instruction(needsAnOperand: true)
+public sealed class CP() : Z80Instruction(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {
         // CP takes its single operand as operand 0; A is implied.
         OakAsmNode right = opcode.Children.UnsafeFirst;
-        if (right.Is(Register.Type, out Register? rightRegister))
+        if (right.Is(NodeType.Register, out Register? rightRegister))
         {
             Execute(emulator, emulator.Registers.GetRegister(rightRegister));
         }

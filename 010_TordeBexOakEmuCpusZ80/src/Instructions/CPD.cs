@@ -4,7 +4,7 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class CPD() : Search(needsAnOperand: true)
+public sealed class CPD() : Search(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {

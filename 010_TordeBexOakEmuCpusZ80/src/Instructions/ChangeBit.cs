@@ -4,7 +4,7 @@ using TordeBex.OakAsm.Ast.Literals;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public abstract class ChangeBit() : Z80Instruction(needsAnOperand: true)
+public abstract class ChangeBit() : Z80Instruction(shouldAdvance: true)
 {
     /// <summary>
     /// Returns the byte with the given bit changed; callers cast the int back to a byte.
@@ -44,7 +44,7 @@ public abstract class ChangeBit() : Z80Instruction(needsAnOperand: true)
         emulator.Memory.WriteByte(address, result);
         Registers registers = emulator.Registers;
         // A third register operand receives a copy of the byte written to memory.
-        if (opcode.Children.Count > 2 && opcode.Children.UnsafeGet(2).Is(Register.Type, out Register? copy))
+        if (opcode.Children.Count > 2 && opcode.Children.UnsafeGet(2).Is(NodeType.Register, out Register? copy))
         {
             registers.SetRegister(copy, result);
         }

@@ -3,7 +3,7 @@ using TordeBex.BinaryPrimitives;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public abstract class Copy() : Z80Instruction(needsAnOperand: true)
+public abstract class Copy() : Z80Instruction(shouldAdvance: true)
 {
     /// <summary>
     /// Sets the flags shared by the single-step block copies: H and N clear, and P/V set while BC

@@ -9,7 +9,7 @@ namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 /// Repeating block copy: one byte per execution, leaving PC on the instruction until BC reaches
 /// zero.
 /// </summary>
-public abstract class CopyRepeat() : Z80Instruction(needsAnOperand: false)
+public abstract class CopyRepeat() : Z80Instruction(shouldAdvance: false)
 {
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     protected abstract void UpdateDEAndHL(Registers registers);

@@ -1,12 +1,11 @@
 using System.Diagnostics.Contracts;
 using TordeBex.OakAsm.Ast;
 using TordeBex.OakAsm.Ast.Resolution.Opcodes;
-using TordeBex.OakAsm.Ast.Types;
 using System.Runtime.CompilerServices;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public abstract class Crement() : Z80Instruction(needsAnOperand: true)
+public abstract class Crement() : Z80Instruction(shouldAdvance: true)
 {
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     protected abstract int Perform(byte value);
@@ -20,7 +19,7 @@ public abstract class Crement() : Z80Instruction(needsAnOperand: true)
     public sealed override void Execute(Z80Emulator emulator, Opcode opcode)
     {
         OakAsmNode firstOperand = opcode.Children.UnsafeFirst;
-        if (firstOperand.Is(Register.Type, out Register? register))
+        if (firstOperand.Is(NodeType.Register, out Register? register))
         {
             if (register.IsPair)
             {

@@ -5,7 +5,7 @@ using TordeBex.OakAsm.Ast.Resolution.Opcodes;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class DJNZ() : Z80Instruction(needsAnOperand: false)
+public sealed class DJNZ() : Z80Instruction(shouldAdvance: false)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {

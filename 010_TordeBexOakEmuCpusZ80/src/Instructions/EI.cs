@@ -2,7 +2,7 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class EI() : Z80Instruction(needsAnOperand: true)
+public sealed class EI() : Z80Instruction(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {

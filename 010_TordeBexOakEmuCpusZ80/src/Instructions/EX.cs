@@ -2,14 +2,14 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class EX() : Z80Instruction(needsAnOperand: true)
+public sealed class EX() : Z80Instruction(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {
         var register = opcode.Children.UnsafeGet(1).UnsafeAs<Register>();
         // A memory first operand means exchange with the word at SP; otherwise operand 1 selects
         // AF' or DE/HL.
-        if (opcode.Children.UnsafeFirst.Type == NodeType.MemoryAddress)
+        if (opcode.Children.UnsafeFirst.Type == NodeType.ValueAt)
         {
             ExchangeAddressInSPWithRegisterPair(emulator, register);
         }
@@ -46,7 +46,7 @@ public sealed class EX() : Z80Instruction(needsAnOperand: true)
         // The stack word is read before it is overwritten; SP itself does not change.
         ushort value = emulator.Memory.ReadWord(emulator.Registers.SP);
         ushort pair = registers.GetRegisterPair(registerPair);
-        emulator.Memory.SetWord(registers.SP, pair);
+        emulator.Memory.WriteWord(registers.SP, pair);
         registers.SetRegisterPair(registerPair, value);
         // The hidden memory pointer takes the value loaded from the stack.
         registers.WZ = value;

@@ -2,7 +2,7 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class HALT() : Z80Instruction(needsAnOperand: true)
+public sealed class HALT() : Z80Instruction(shouldAdvance: true)
 {
     /// <summary>
     /// Only sets the halted state; the caller decides how halting is handled.

@@ -3,7 +3,7 @@ using TordeBex.OakAsm.Ast.Literals;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed class IM() : Z80Instruction(needsAnOperand: true)
+public sealed class IM() : Z80Instruction(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {

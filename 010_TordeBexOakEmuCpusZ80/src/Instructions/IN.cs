@@ -5,13 +5,13 @@ using TordeBex.OakAsm.Ast.Literals;
 
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
-public sealed partial class IN() : Z80Instruction(needsAnOperand: true)
+public sealed partial class IN() : Z80Instruction(shouldAdvance: true)
 {
     public override void Execute(Z80Emulator emulator, Opcode opcode)
     {
         // A register first operand reads into that register; otherwise the byte is read only to
         // set the flags.
-        if (opcode.Children.UnsafeFirst.Is(Register.Type, out Register? register))
+        if (opcode.Children.UnsafeFirst.Is(NodeType.Register, out Register? register))
         {
             Execute_Register(emulator, opcode, register);
         }

@@ -23,5 +23,5 @@ public sealed class INC : Crement
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     protected override int GetHNPV(byte newValue)
-        => Flags.Set.PV((newValue & 0x0f) == 0 ? Flags.H : 0, newValue == 0x80);
+        => Flags.Set.PV((newValue & 0x0f) == 0 ? Flags.Masks.H : 0, newValue == 0x80);
 }

@@ -80,7 +80,7 @@ public sealed class LD : Z80Instruction
             var sourceIndex = source.Index;
             if (IsIOrR(sourceIndex))
             {
-                var flags = registers.F;
+                int flags = registers.F;
                 // On NMOS this isn't consistent, see Undocumented for details.
                 flags = Flags.Set.PV(flags, emulator.Interrupts.IFF2);
                 flags = Flags.Set.Z(flags, value == 0x00);
@@ -164,7 +164,7 @@ public sealed class LD : Z80Instruction
                 var value = emulator.Registers.GetRegisterPair(register);
                 // A 16-bit store to a literal address sets WZ to that address plus one, for
                 // example 0x4000 gives 0x4001.
-                emulator.Memory.SetWord(address, value);
+                emulator.Memory.WriteWord(address, value);
                 emulator.Registers.WZ = (ushort) (address + 1);
             }
             else

@@ -20,7 +20,7 @@ public sealed class NEG : Z80Instruction
 
         registers.A = result;
 
-        var flags = Flags.N;
+        int flags = Flags.Masks.N;
         // Carry is set for every A except zero, and P/V only for 0x80, which negates to itself.
         flags = Flags.Set.C(flags, value != 0);
         // H is the borrow out of bit 3, taken from bit 4 of value XOR result.

@@ -24,7 +24,7 @@ public sealed class RLA : Z80Instruction
         emulator.Registers.A = result;
 
         // S, Z and P/V are kept from the old F; only C, H, N, X and Y change.
-        var flags = emulator.Registers.F;
+        int flags = emulator.Registers.F;
         flags = Flags.Set.C(flags, a.GetBit(7));
         flags = Flags.Reset.HN(flags);
         flags = Flags.Copy.XY(flags, result);

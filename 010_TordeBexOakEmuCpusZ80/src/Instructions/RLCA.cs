@@ -14,7 +14,7 @@ public sealed class RLCA : Z80Instruction
         var rotated = (byte)((originalA << 1) | (originalA >> 7));
         registers.A = rotated;
 
-        var f = registers.F;
+        int f = registers.F;
         // Only C, H, N, X and Y change here; S, Z and PV keep their values from the old F.
         f = Flags.Set.C(f, originalA.GetBit(7));
         f = Flags.Reset.HN(f);

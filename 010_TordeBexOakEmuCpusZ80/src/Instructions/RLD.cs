@@ -28,7 +28,7 @@ public sealed class RLD : Z80Instruction
 
         memory.WriteByte(registers.HL, value);
 
-        var f = registers.F;
+        int f = registers.F;
         // Parity, zero and sign are all taken from the new A; the rotated memory byte plays no
         // part in the flags.
         f = Flags.Set.PV(f, a.Parity());

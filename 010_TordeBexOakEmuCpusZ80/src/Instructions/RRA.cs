@@ -16,7 +16,7 @@ public sealed class RRA : Z80Instruction
         var rotated = (byte)((originalA >> 1) | carryInBits);
         registers.A = rotated;
 
-        var f = registers.F;
+        int f = registers.F;
         // S, Z and PV are carried over from the old F, unlike RR, which rebuilds the whole F.
         f = Flags.Set.C(f, originalA.GetBit(0));
         f = Flags.Reset.HN(f);

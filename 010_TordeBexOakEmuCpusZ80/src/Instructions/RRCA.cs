@@ -13,7 +13,7 @@ public sealed class RRCA : Z80Instruction
         var rotated = (byte)((originalA >> 1) | (originalA << 7));
         registers.A = rotated;
 
-        var f = registers.F;
+        int f = registers.F;
         // Takes the carry from the original A; the new bit 7 holds the same value as the old bit
         // 0.
         f = Flags.Copy.C(f, originalA);

@@ -25,7 +25,7 @@ public sealed class RRD : Z80Instruction
 
         memory.WriteByte(registers.HL, value);
 
-        var f = registers.F;
+        int f = registers.F;
         f = Flags.Set.PV(f, a.Parity());
         f = Flags.Set.Z(f, a == 0);
         f = Flags.Reset.HN(f);

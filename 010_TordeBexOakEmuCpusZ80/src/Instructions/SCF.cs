@@ -11,7 +11,7 @@ public sealed class SCF : Z80Instruction
     {
         var registers = emulator.Registers;
 
-        var f = registers.F;
+        int f = registers.F;
         f = Flags.Set.C(f);
         f = Flags.Reset.HN(f);
         // Because ^ binds tighter than |, this computes (Q ^ F) | A. F is the register value from

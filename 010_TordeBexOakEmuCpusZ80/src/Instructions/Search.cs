@@ -10,7 +10,7 @@ public abstract class Search(bool shouldAdvance = true) : Z80Instruction(shouldA
     protected static void SetFlags(Z80Emulator emulator, byte left, byte right, byte result, bool willAdvance = true)
     {
         var registers = emulator.Registers;
-        var flags = registers.F;
+        int flags = registers.F;
         var halfBorrow = result.DidSubtractionHalfBorrow(left, right);
         flags = Flags.Set.H(flags, halfBorrow);
         flags = Flags.Set.N(flags);

@@ -5,9 +5,9 @@ namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 public sealed class XOR : Logical
 {
     /// <summary>
-    /// Passes H, X and Y defaults of 0x00, unlike logical operations that set H.
+    /// Passes C, H and N defaults of 0x00, unlike AND, which sets H.
     /// </summary>
-    public XOR() : base(defaultHXY: 0x00)
+    public XOR() : base(chn: 0x00)
     {
         // OK
     }
