@@ -83,13 +83,14 @@ public sealed class Interrupts : IBinaryRestorable, IBinarySerializable, IBinary
             // The vector table entry is read from I*256 + 0xFF; for example I=0x3B gives 0x3BFF.
             ushort interruptAddress = (ushort)((cpu.Registers.I << 8) | 0xff);
             cpu.Registers.PC = cpu.Memory.ReadWord(interruptAddress);
-            cpu.TStates += 17;
+            cpu.TStates += 19;
         }
         else
         {
             // Every mode other than IM2 jumps to 0x0038 here, including IM0.
+            // The restart takes 11 T-states plus 2 wait states of the acknowledge cycle.
             cpu.Registers.PC = 0x0038;
-            cpu.TStates += 19;
+            cpu.TStates += 13;
         }
 
         return true;
