@@ -31,13 +31,18 @@ public sealed class Label : NamedNode, IHasLocation
     }
 
     /// <summary>
-    /// The EQU word value when the next sibling is an EQU, else the label's own address.
+    /// The EQU value (byte or word) when the next sibling is an EQU, else the label's own address.
     /// </summary>
     public ushort EquOrLocation
     {
         get
         {
             var equ = GetEquOrNull();
+            if (equ?.Children.FirstIfTypeOrDefault<ByteLiteral>() is { } byteLiteral)
+            {
+                return byteLiteral.Value;
+            }
+
             return equ?.Children.SingleOfType<WordLiteral>().Value ?? (ushort)Location;
         }
     }

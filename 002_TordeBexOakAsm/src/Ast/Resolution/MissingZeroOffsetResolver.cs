@@ -12,7 +12,7 @@ internal sealed class MissingZeroOffsetResolver : NodeProcessor<AssembleContext,
 {
     protected override OakAsmNode Process(AssembleContext context, Register node)
     {
-        if (node.Parent is not ValueAt valueAt || valueAt.Parent is not Opcode opcode)
+        if (node.Parent is not ValueAt valueAt || valueAt.Parent is not Opcode { IsResolved: true } opcode)
         {
             return node;
         }

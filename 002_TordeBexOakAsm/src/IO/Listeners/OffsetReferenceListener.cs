@@ -13,9 +13,9 @@ internal sealed class OffsetReferenceListener : IOListener<OffsetReference>
         // Offsets count from the next instruction: for a 2-byte instruction at 100 jumping to 90,
         // delta is 90 - 100 - 2 = -12.
         var delta = offsetReference.Label.EquOrLocation - (ushort)increasesLocation.Location - increasesLocation.Length;
-        if (delta > 128 || delta < -127)
+        if (delta > 127 || delta < -128)
         {
-            throw new InvalidOperationException($"Offset {delta} is out of the allowed range of -127 -> +128.");
+            throw new InvalidOperationException($"Offset {delta} is out of the allowed range of -128 -> +127.");
         }
 
         context.CurrentRegion.Write((byte)delta);
