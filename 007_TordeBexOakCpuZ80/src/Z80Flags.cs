@@ -4,7 +4,7 @@ namespace TordeBex.OakCpu.Z80
     /// Flag storage is left to subclasses; properties are declared in bit order from bit 0 (C) to
     /// bit 7 (S).
     /// </summary>
-    public abstract class Z80Flags
+    public abstract partial class Z80Flags
     {
         public abstract bool C { get; set; }
         public abstract bool N { get; set; }

@@ -1,7 +1,6 @@
 using System.Buffers;
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using TordeBex.OakCpu.Z80.Exceptions;
 
 namespace TordeBex.OakCpu.Z80;
 
@@ -16,7 +15,7 @@ public sealed partial class Z80InstructionEmulator
         // not taken, the instruction costs 1 extra cycle against 7 when it pops.
         if ((emulator.F & 0x04) == 0)
         {
-            return emulator.CompleteInstruction(incrementR: false, instructionCycles: 1);
+            return emulator.CompleteInstruction(false, 1);
         }
 
         // The pop is little-endian: the low byte comes from SP and the high byte from SP+1. SP
@@ -36,7 +35,7 @@ public sealed partial class Z80InstructionEmulator
         // WZ.
         emulator.W = dd;
         emulator.Z = pe;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 7);
+        return emulator.CompleteInstruction(false, 7);
     }
 
     private static int JP_IX<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -44,7 +43,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.opcodeStepTable = OpcodeStepTableNoPrefix;
         // Only PC is loaded from IX. There is no memory read, and WZ is left unchanged.
         unchecked { emulator.PC = emulator.IX; }
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 0);
+        return emulator.CompleteInstruction(false, 0);
     }
 
     private static int JP_PE_DD_EA<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -68,7 +67,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.PC = pc;
         emulator.W = nn1;
         emulator.Z = nn;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+        return emulator.CompleteInstruction(false, 6);
     }
 
     private static int EX_DE_HL_DD_EB<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -77,7 +76,7 @@ public sealed partial class Z80InstructionEmulator
         var t = emulator.DE;
         emulator.DE = emulator.HL;
         emulator.HL = t;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 0);
+        return emulator.CompleteInstruction(false, 0);
     }
 
     private static int CALL_PE_nn_DD_EC<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -98,7 +97,7 @@ public sealed partial class Z80InstructionEmulator
             emulator.PC = pc;
             emulator.W = nn1;
             emulator.Z = nn;
-            return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+            return emulator.CompleteInstruction(false, 6);
         }
 
         // The push writes the high byte at SP-1 first, then the low byte at SP-2. This leaves the
@@ -121,7 +120,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.W = nn1;
         emulator.Z = nn;
         emulator.SP = sp;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 13);
+        return emulator.CompleteInstruction(false, 13);
     }
 
     private static int DDED_Redirect<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -129,7 +128,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.opcodeStepTable = OpcodeStepTableNoPrefix;
         // Switches the decoder so the next opcode is looked up in the ED table.
         emulator.opcodeStepTable = OpcodeStepTablePrefixED;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 0);
+        return emulator.CompleteInstruction(false, 0);
     }
 
     private static int XOR_n_DD_EE<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -150,7 +149,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.F = unchecked((byte)f);
         // incrementR is true here, unlike the jumps and calls, because CompleteInstruction is left
         // to advance R for this instruction.
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 3);
+        return emulator.CompleteInstruction(true, 3);
     }
 
     private static int RST_0x28_DD_EF<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -170,7 +169,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.WZ = 0x0028;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         emulator.SP = sp;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 7);
+        return emulator.CompleteInstruction(false, 7);
     }
 
     private static int RET_P_DD_F0<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -179,7 +178,7 @@ public sealed partial class Z80InstructionEmulator
         // Bit 7 of F is S, so RET P returns only when the sign is clear.
         if ((emulator.F & 0x80) == 0x80)
         {
-            return emulator.CompleteInstruction(incrementR: false, instructionCycles: 1);
+            return emulator.CompleteInstruction(false, 1);
         }
 
         emulator.address = emulator.SP;
@@ -194,7 +193,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.SP = spPlus1;
         emulator.W = d;
         emulator.Z = p;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 7);
+        return emulator.CompleteInstruction(false, 7);
     }
 
     private static int POP_AF_DD_F1<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -211,7 +210,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.A = emulator.data;
         emulator.SP = spPlus1;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+        return emulator.CompleteInstruction(false, 6);
     }
 
     private static int JP_P_DD_F2<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -234,7 +233,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.PC = pc;
         emulator.W = nn1;
         emulator.Z = nn;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+        return emulator.CompleteInstruction(false, 6);
     }
 
     private static int DI_DD_F3<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -243,7 +242,7 @@ public sealed partial class Z80InstructionEmulator
         // Both flip-flops are cleared, so the interrupt state saved in iff2 is also lost.
         emulator.iff1 = false;
         emulator.iff2 = false;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 0);
+        return emulator.CompleteInstruction(false, 0);
     }
 
     private static int CALL_P_nn_DD_F4<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -263,7 +262,7 @@ public sealed partial class Z80InstructionEmulator
             emulator.PC = pc;
             emulator.W = nn1;
             emulator.Z = nn;
-            return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+            return emulator.CompleteInstruction(false, 6);
         }
 
         var sp = unchecked((ushort)(emulator.SP - 1));
@@ -279,7 +278,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.W = nn1;
         emulator.Z = nn;
         emulator.SP = sp;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 13);
+        return emulator.CompleteInstruction(false, 13);
     }
 
     private static int PUSH_AF_DD_F5<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -295,7 +294,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data = emulator.F;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         emulator.SP = sp;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 7);
+        return emulator.CompleteInstruction(false, 7);
     }
 
     private static int OR_n_DD_F6<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -311,7 +310,7 @@ public sealed partial class Z80InstructionEmulator
         f = unchecked(f | ((~BitOperations.PopCount(emulator.A) & 1) << 2));
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6));
         emulator.F = unchecked((byte)f);
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 3);
+        return emulator.CompleteInstruction(true, 3);
     }
 
     private static int RST_0x30_DD_F7<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -328,7 +327,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.WZ = 0x0030;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         emulator.SP = sp;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 7);
+        return emulator.CompleteInstruction(false, 7);
     }
 
     private static int RET_M_DD_F8<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -337,7 +336,7 @@ public sealed partial class Z80InstructionEmulator
         // RET M returns only when S is set. This is the inverse of RET P.
         if ((emulator.F & 0x80) == 0)
         {
-            return emulator.CompleteInstruction(incrementR: false, instructionCycles: 1);
+            return emulator.CompleteInstruction(false, 1);
         }
 
         emulator.address = emulator.SP;
@@ -352,7 +351,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.SP = spPlus1;
         emulator.W = d;
         emulator.Z = p;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 7);
+        return emulator.CompleteInstruction(false, 7);
     }
 
     private static int LD_SP_IX<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -361,7 +360,7 @@ public sealed partial class Z80InstructionEmulator
         // SP takes IX directly, with no memory access. The 2 extra cycles are the only cost
         // reported.
         emulator.SP = emulator.IX;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 2);
+        return emulator.CompleteInstruction(false, 2);
     }
 
     private static int JP_M_DD_FA<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -384,7 +383,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.PC = pc;
         emulator.W = nn1;
         emulator.Z = nn;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+        return emulator.CompleteInstruction(false, 6);
     }
 
     private static int EI_DD_FB<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -416,7 +415,7 @@ public sealed partial class Z80InstructionEmulator
             emulator.PC = pc;
             emulator.W = nn1;
             emulator.Z = nn;
-            return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+            return emulator.CompleteInstruction(false, 6);
         }
 
         var sp = unchecked((ushort)(emulator.SP - 1));
@@ -432,7 +431,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.W = nn1;
         emulator.Z = nn;
         emulator.SP = sp;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 13);
+        return emulator.CompleteInstruction(false, 13);
     }
 
     private static int DDFD_Redirect<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -440,7 +439,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.opcodeStepTable = OpcodeStepTableNoPrefix;
         // Switches the decoder so the next opcode is looked up in the FD table.
         emulator.opcodeStepTable = OpcodeStepTablePrefixFD;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 0);
+        return emulator.CompleteInstruction(false, 0);
     }
 
     private static int CP_n_DD_FE<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -465,7 +464,7 @@ public sealed partial class Z80InstructionEmulator
         // Z is tested on the full int diff, which is zero only when a equals n.
         f |= Unsafe.BitCast<bool, byte>(diff == 0) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 3);
+        return emulator.CompleteInstruction(true, 3);
     }
 
     private static int RST_0x38_DD_FF<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -482,7 +481,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.WZ = 0x0038;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         emulator.SP = sp;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 7);
+        return emulator.CompleteInstruction(false, 7);
     }
 
     private static int IN_B_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -501,7 +500,7 @@ public sealed partial class Z80InstructionEmulator
         f = unchecked(f | ((~BitOperations.PopCount(emulator.data) & 1) << 2));
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6));
         emulator.F = unchecked((byte)f);
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 4);
+        return emulator.CompleteInstruction(true, 4);
     }
 
     private static int OUT_B_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -512,7 +511,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.IOWrite, emulator.address, emulator.data);
         // OUT (C),r leaves the flags untouched. It only updates WZ to BC+1.
         unchecked { emulator.WZ = (ushort)(emulator.BC + 1); }
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 4);
+        return emulator.CompleteInstruction(false, 4);
     }
 
     private static int SBC_HL_BC<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -542,7 +541,7 @@ public sealed partial class Z80InstructionEmulator
         // Z is tested on the 16-bit result only, so sum=-0x10000 would still count as zero.
         f |= Unsafe.BitCast<bool, byte>(sum16 == 0) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 7);
+        return emulator.CompleteInstruction(true, 7);
     }
 
     private static int LD_nn_BC<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -568,7 +567,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.PC = pc;
         // WZ ends as nn+1, the address of the second write.
         emulator.WZ = wz;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 12);
+        return emulator.CompleteInstruction(false, 12);
     }
 
     private static int NEG<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -587,7 +586,7 @@ public sealed partial class Z80InstructionEmulator
                     (Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6);
             emulator.F = (byte)f;
         }
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 0);
+        return emulator.CompleteInstruction(true, 0);
     }
 
     private static int RETN<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -608,15 +607,15 @@ public sealed partial class Z80InstructionEmulator
         emulator.SP = spPlus1;
         emulator.W = h;
         emulator.Z = l;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+        return emulator.CompleteInstruction(false, 6);
     }
 
     private static int IM_0<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
     {
         emulator.opcodeStepTable = OpcodeStepTableNoPrefix;
         // Only the mode is changed here; the pending interrupt state is left alone.
-        emulator.im = ExecutionInterruptMode.Mode0;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 0);
+        emulator.im = 0;
+        return emulator.CompleteInstruction(false, 0);
     }
 
     private static int LD_I_A<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -624,7 +623,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.opcodeStepTable = OpcodeStepTableNoPrefix;
         // LD I,A does not change the flags.
         emulator.I = emulator.A;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 1);
+        return emulator.CompleteInstruction(false, 1);
     }
 
     private static int IN_C_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -641,7 +640,7 @@ public sealed partial class Z80InstructionEmulator
         f = unchecked(f | ((~BitOperations.PopCount(emulator.data) & 1) << 2));
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6));
         emulator.F = unchecked((byte)f);
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 4);
+        return emulator.CompleteInstruction(true, 4);
     }
 
     private static int OUT_C_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -651,7 +650,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data = emulator.C;
         handler.OnActionRequired(ActionRequired.IOWrite, emulator.address, emulator.data);
         unchecked { emulator.WZ = (ushort)(emulator.BC + 1); }
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 4);
+        return emulator.CompleteInstruction(false, 4);
     }
 
     /// <summary>
@@ -677,7 +676,7 @@ public sealed partial class Z80InstructionEmulator
         f |= ((hl ^ sum ^ bc) & 0x1000) >> 8;
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(sum16 == 0) << 6));
         emulator.F = unchecked((byte)f);
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 7);
+        return emulator.CompleteInstruction(true, 7);
     }
 
     private static int LD_BC_nn_ED_4B<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -705,7 +704,7 @@ public sealed partial class Z80InstructionEmulator
         // BC is written only after both reads, so an operand pointing into BC's own storage still
         // reads the old bytes.
         emulator.BC = (ushort)((h << 8) | l);
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 12);
+        return emulator.CompleteInstruction(false, 12);
     }
 
     private static int RETI<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -724,7 +723,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.SP = spPlus1;
         emulator.W = h;
         emulator.Z = l;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 6);
+        return emulator.CompleteInstruction(false, 6);
     }
 
     private static int LD_R_A<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -733,7 +732,7 @@ public sealed partial class Z80InstructionEmulator
         // R is loaded directly, and incrementR is false so CompleteInstruction does not advance
         // it.
         emulator.R = emulator.A;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 1);
+        return emulator.CompleteInstruction(false, 1);
     }
 
     private static int IN_D_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -748,7 +747,7 @@ public sealed partial class Z80InstructionEmulator
         f = unchecked(f | ((~BitOperations.PopCount(emulator.data) & 1) << 2));
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6));
         emulator.F = unchecked((byte)f);
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 4);
+        return emulator.CompleteInstruction(true, 4);
     }
 
     private static int OUT_D_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -758,7 +757,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data = emulator.D;
         handler.OnActionRequired(ActionRequired.IOWrite, emulator.address, emulator.data);
         unchecked { emulator.WZ = (ushort)(emulator.BC + 1); }
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 4);
+        return emulator.CompleteInstruction(false, 4);
     }
 
     private static int SBC_HL_DE<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -777,7 +776,7 @@ public sealed partial class Z80InstructionEmulator
         f |= ((hl ^ de ^ sum) & 0x1000) >> 8;
         f |= Unsafe.BitCast<bool, byte>(sum16 == 0) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(incrementR: true, instructionCycles: 7);
+        return emulator.CompleteInstruction(true, 7);
     }
 
     private static int LD_nn_DE<THandler>(Z80InstructionEmulator emulator, ref THandler handler) where THandler : IZ80BusHandler, allows ref struct
@@ -802,6 +801,6 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         emulator.PC = pc;
         emulator.WZ = wz;
-        return emulator.CompleteInstruction(incrementR: false, instructionCycles: 12);
+        return emulator.CompleteInstruction(false, 12);
     }
 }

@@ -46,7 +46,7 @@ public sealed partial class Z80InstructionEmulator
         // The write goes to the same address as the read. At this point data holds the result, not
         // the byte that was read.
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -102,7 +102,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -126,7 +126,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -150,7 +150,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -198,7 +198,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -222,7 +222,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -248,7 +248,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -272,7 +272,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -299,7 +299,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -323,7 +323,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -347,7 +347,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -371,7 +371,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -395,7 +395,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -419,7 +419,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -445,7 +445,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -469,7 +469,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -499,7 +499,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -523,7 +523,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -547,7 +547,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -571,7 +571,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -595,7 +595,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -619,7 +619,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -645,7 +645,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -669,7 +669,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -698,7 +698,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -722,7 +722,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -746,7 +746,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -770,7 +770,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -794,7 +794,7 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -818,6 +818,6 @@ public sealed partial class Z80InstructionEmulator
         }
 
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(incrementRefreshRegister: true, tStates: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 }

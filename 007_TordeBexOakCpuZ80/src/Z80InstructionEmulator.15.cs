@@ -39,7 +39,7 @@ public sealed partial class Z80InstructionEmulator
         // The write goes to the same address as the read, so address must not change between the
         // two calls.
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -86,7 +86,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -107,7 +107,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -128,7 +128,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -149,7 +149,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -170,7 +170,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -191,7 +191,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -211,7 +211,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -231,7 +231,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -256,7 +256,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -277,7 +277,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -298,7 +298,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -319,7 +319,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -340,7 +340,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -361,7 +361,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -381,7 +381,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -401,7 +401,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)flags;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -430,7 +430,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     private static int BIT_0x01_IX_plus_d<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -447,7 +447,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     private static int BIT_0x02_IX_plus_d<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -464,7 +464,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     private static int BIT_0x03_IX_plus_d<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -481,7 +481,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     private static int BIT_0x04_IX_plus_d<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -498,7 +498,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     private static int BIT_0x05_IX_plus_d<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -515,7 +515,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     private static int BIT_0x06_IX_plus_d<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -532,7 +532,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     private static int BIT_0x07_IX_plus_d<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -551,7 +551,7 @@ public sealed partial class Z80InstructionEmulator
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 2;
         flags |= Unsafe.BitCast<bool, byte>(value == 0x00) << 6;
         emulator.F = (byte)flags;
-        return emulator.CompleteInstruction(checkInterrupts: true, statesLeft: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -569,7 +569,7 @@ public sealed partial class Z80InstructionEmulator
         // B is assigned before the write, so B and memory hold the same byte.
         emulator.B = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -584,7 +584,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFE;
         emulator.C = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -599,7 +599,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFE;
         emulator.D = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -614,7 +614,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFE;
         emulator.E = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -629,7 +629,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFE;
         emulator.H = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -644,7 +644,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFE;
         emulator.L = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -658,7 +658,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.data &= 0xFE;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -673,7 +673,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFE;
         emulator.A = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -689,7 +689,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFD;
         emulator.B = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -704,7 +704,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFD;
         emulator.C = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -719,7 +719,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFD;
         emulator.D = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -734,6 +734,6 @@ public sealed partial class Z80InstructionEmulator
         emulator.data &= 0xFD;
         emulator.E = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(checkInterrupts: false, statesLeft: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 }

@@ -31,7 +31,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.H = emulator.data;
         // The write goes to the address read from and carries the modified byte.
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -48,7 +48,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b0100_0000;
         emulator.L = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -63,7 +63,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.data |= 0b0100_0000;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -79,7 +79,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b0100_0000;
         emulator.A = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -97,7 +97,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b1000_0000;
         emulator.B = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b1000_0000;
         emulator.C = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -129,7 +129,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b1000_0000;
         emulator.D = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -145,7 +145,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b1000_0000;
         emulator.E = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -161,7 +161,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b1000_0000;
         emulator.H = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b1000_0000;
         emulator.L = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.data |= 0b1000_0000;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -208,7 +208,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.data |= 0b1000_0000;
         emulator.A = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: false, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     /// <summary>
@@ -247,7 +247,7 @@ public sealed partial class Z80InstructionEmulator
         // Memory receives the rotated byte only after the flags are final, so the handler sees the
         // completed result.
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -269,7 +269,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -291,7 +291,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -313,7 +313,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -335,7 +335,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -357,7 +357,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -379,7 +379,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -401,7 +401,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -429,7 +429,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -451,7 +451,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -473,7 +473,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -495,7 +495,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -517,7 +517,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -539,7 +539,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -561,7 +561,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -583,7 +583,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -612,7 +612,7 @@ public sealed partial class Z80InstructionEmulator
         // this byte.
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -634,7 +634,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -656,7 +656,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -678,7 +678,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -700,7 +700,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -722,7 +722,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -746,7 +746,7 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -768,6 +768,6 @@ public sealed partial class Z80InstructionEmulator
         val |= Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6;
         emulator.F = (byte)val;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(isEDCBAndDDCBFDCB: true, instructionTStateCount: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 }

@@ -43,7 +43,7 @@ public sealed partial class Z80InstructionEmulator
         // The write comes after the flag update and sends the same byte that went into B.
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         // SRL takes 9 machine cycles and, unlike RES, requests the IX/IY cycle correction.
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     // Opcode 0xCB 0x39: SRL (IY+d), C
@@ -63,7 +63,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)f;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     // Opcode 0xCB 0x3A: SRL (IY+d), D
@@ -83,7 +83,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)f;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     // Opcode 0xCB 0x3B: SRL (IY+d), E
@@ -103,7 +103,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)f;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     // Opcode 0xCB 0x3C: SRL (IY+d), H
@@ -123,7 +123,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)f;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     // Opcode 0xCB 0x3D: SRL (IY+d), L
@@ -143,7 +143,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)f;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     // Opcode 0xCB 0x3E: SRL (IY+d)
@@ -161,7 +161,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)f;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     // Opcode 0xCB 0x3F: SRL (IY+d), A
@@ -182,7 +182,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(emulator.data == 0x00) << 6;
         emulator.F = (byte)f;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(true, 9);
     }
 
     /// <summary>
@@ -211,7 +211,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.F = (byte)f;
         // BIT takes 6 machine cycles, against 9 for the SRL and RES handlers, which write the byte
         // back.
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -230,7 +230,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 2;
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -249,7 +249,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 2;
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -269,7 +269,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 2;
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -288,7 +288,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 2;
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -308,7 +308,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 2;
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -327,7 +327,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 2;
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     /// <summary>
@@ -349,7 +349,7 @@ public sealed partial class Z80InstructionEmulator
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 2;
         f |= Unsafe.BitCast<bool, byte>(bitResult == 0x00) << 6;
         emulator.F = (byte)f;
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: true, machineCyclesInInstruction: 6);
+        return emulator.CompleteInstruction(true, 6);
     }
 
     // Opcode 0xCB 0x80: RES 0,(IY+d), B
@@ -368,7 +368,7 @@ public sealed partial class Z80InstructionEmulator
         // RES never touches F. The write happens even when the value did not change.
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         // No IX/IY cycle correction is requested here, in contrast to the SRL and BIT handlers.
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x81: RES 0,(IY+d), C
@@ -382,7 +382,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to C register
         emulator.C = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x82: RES 0,(IY+d), D
@@ -396,7 +396,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to D register
         emulator.D = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x83: RES 0,(IY+d), E
@@ -410,7 +410,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to E register
         emulator.E = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x84: RES 0,(IY+d), H
@@ -424,7 +424,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to H register
         emulator.H = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x85: RES 0,(IY+d), L
@@ -438,7 +438,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to L register
         emulator.L = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x86: RES 0,(IY+d)
@@ -451,7 +451,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.data &= 0xFE;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x87: RES 0,(IY+d), A
@@ -465,7 +465,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to A register
         emulator.A = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x88: RES 1,(IY+d), B
@@ -479,7 +479,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to B register
         emulator.B = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x89: RES 1,(IY+d), C
@@ -492,7 +492,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to C register
         emulator.C = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x8A: RES 1,(IY+d), D
@@ -505,7 +505,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to D register
         emulator.D = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x8B: RES 1,(IY+d), E
@@ -518,7 +518,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to E register
         emulator.E = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x8C: RES 1,(IY+d), H
@@ -531,7 +531,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to H register
         emulator.H = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x8D: RES 1,(IY+d), L
@@ -544,7 +544,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to L register
         emulator.L = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x8E: RES 1,(IY+d)
@@ -556,7 +556,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.data &= 0xFD;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x8F: RES 1,(IY+d), A
@@ -570,7 +570,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to A register
         emulator.A = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x90: RES 2,(IY+d), B
@@ -584,7 +584,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to B register
         emulator.B = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x91: RES 2,(IY+d), C
@@ -597,7 +597,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to C register
         emulator.C = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x92: RES 2,(IY+d), D
@@ -610,7 +610,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to D register
         emulator.D = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x93: RES 2,(IY+d), E
@@ -623,7 +623,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to E register
         emulator.E = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x94: RES 2,(IY+d), H
@@ -636,7 +636,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to H register
         emulator.H = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x95: RES 2,(IY+d), L
@@ -649,7 +649,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to L register
         emulator.L = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x96: RES 2,(IY+d)
@@ -661,7 +661,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.data &= 0xFB;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x97: RES 2,(IY+d), A
@@ -675,7 +675,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to A register
         emulator.A = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x98: RES 3,(IY+d), B
@@ -689,7 +689,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to B register
         emulator.B = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x99: RES 3,(IY+d), C
@@ -702,7 +702,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to C register
         emulator.C = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x9A: RES 3,(IY+d), D
@@ -715,7 +715,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to D register
         emulator.D = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     // Opcode 0xCB 0x9B: RES 3,(IY+d), E
@@ -728,7 +728,7 @@ public sealed partial class Z80InstructionEmulator
         // Undocumented: also copy result to E register
         emulator.E = emulator.data;
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
-        return emulator.CompleteInstruction(applyIxyCycleCorrection: false, machineCyclesInInstruction: 9);
+        return emulator.CompleteInstruction(false, 9);
     }
 
     #pragma warning restore MA0051

@@ -20,7 +20,7 @@ public sealed partial class Z80InstructionEmulator
 		// is shifted into place.
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int XOR_H<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -31,7 +31,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int XOR_L<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -42,7 +42,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int XOR_HL<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -59,7 +59,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 3);
+		return emulator.CompleteInstruction(true, 3);
 	}
 
 	private static int XOR_A<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -72,7 +72,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int OR_B<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -83,7 +83,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int OR_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -94,7 +94,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int OR_D<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -105,7 +105,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int OR_E<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -116,7 +116,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int OR_H<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -127,7 +127,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int OR_L<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -138,7 +138,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int OR_HL<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -152,7 +152,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 3);
+		return emulator.CompleteInstruction(true, 3);
 	}
 
 	private static int OR_A<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -164,7 +164,7 @@ public sealed partial class Z80InstructionEmulator
 		flags |= (~BitOperations.PopCount((uint)emulator.A) & 1) << 2;
 		flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int CP_B<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -192,7 +192,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int CP_C<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -209,7 +209,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int CP_D<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -226,7 +226,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int CP_E<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -243,7 +243,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int CP_H<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -260,7 +260,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int CP_L<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -277,7 +277,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int CP_HL<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -297,7 +297,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 3);
+		return emulator.CompleteInstruction(true, 3);
 	}
 
 	private static int CP_A<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -316,7 +316,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(sum == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 0);
+		return emulator.CompleteInstruction(true, 0);
 	}
 
 	private static int RET_NZ<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -326,7 +326,7 @@ public sealed partial class Z80InstructionEmulator
 		// conditional return costs 7 extra states, against 6 for an unconditional RET.
 		if ((emulator.F & 0x40) == 0x40)
 		{
-			return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 1);
+			return emulator.CompleteInstruction(false, 1);
 		}
 
 		// The stack pops little-endian: the low byte comes from SP and the high byte from SP+1.
@@ -349,7 +349,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.SP = adjustedStackPointer;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int POP_BC<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -371,7 +371,7 @@ public sealed partial class Z80InstructionEmulator
 
 		emulator.SP = sp;
 		emulator.BC = (ushort)((dataHigh << 8) | dataLow);
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+		return emulator.CompleteInstruction(false, 6);
 	}
 
 	private static int JP_NZ<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -399,7 +399,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.PC = adjustedProgramCounter;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+		return emulator.CompleteInstruction(false, 6);
 	}
 
 	private static int JP<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -421,7 +421,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.PC = adjustedProgramCounter;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+		return emulator.CompleteInstruction(false, 6);
 	}
 
 	private static int CALL_NZ_nn<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -446,7 +446,7 @@ public sealed partial class Z80InstructionEmulator
 			emulator.PC = adjustedProgramCounter;
 			emulator.W = dataHigh;
 			emulator.Z = dataLow;
-			return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+			return emulator.CompleteInstruction(false, 6);
 		}
 
 		// The return address is the PC past the two operand bytes. It is pushed high byte first at
@@ -470,7 +470,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 13);
+		return emulator.CompleteInstruction(false, 13);
 	}
 
 	private static int PUSH_BC<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -489,7 +489,7 @@ public sealed partial class Z80InstructionEmulator
 		handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
 
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int ADD_A_n<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -514,7 +514,7 @@ public sealed partial class Z80InstructionEmulator
 		// sets Z.
 		z80Flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 3);
+		return emulator.CompleteInstruction(true, 3);
 	}
 
 	private static int RST_0x00<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -537,7 +537,7 @@ public sealed partial class Z80InstructionEmulator
 		handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
 
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int RET_Z<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -546,7 +546,7 @@ public sealed partial class Z80InstructionEmulator
 		// Z clear means this return is skipped.
 		if ((emulator.F & 0x40) == 0)
 		{
-			return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 1);
+			return emulator.CompleteInstruction(false, 1);
 		}
 
 		emulator.address = emulator.SP;
@@ -565,7 +565,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.SP = sp;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int RET<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -587,7 +587,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.SP = sp;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+		return emulator.CompleteInstruction(false, 6);
 	}
 
 	private static int JP_Z<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -614,7 +614,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.PC = adjustedProgramCounter;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+		return emulator.CompleteInstruction(false, 6);
 	}
 
 	private static int CALL_Z_nn<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -638,7 +638,7 @@ public sealed partial class Z80InstructionEmulator
 			emulator.PC = adjustedProgramCounter;
 			emulator.W = dataHigh;
 			emulator.Z = dataLow;
-			return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+			return emulator.CompleteInstruction(false, 6);
 		}
 
 		var sp = (ushort)(emulator.SP - 1);
@@ -656,7 +656,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 13);
+		return emulator.CompleteInstruction(false, 13);
 	}
 
 	private static int CALL_nn<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -689,7 +689,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 13);
+		return emulator.CompleteInstruction(false, 13);
 	}
 
 	private static int ADC_A_n<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -711,7 +711,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 3);
+		return emulator.CompleteInstruction(true, 3);
 	}
 
 	private static int RST_0x08<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -730,7 +730,7 @@ public sealed partial class Z80InstructionEmulator
 		handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
 
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int RET_NC<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -740,7 +740,7 @@ public sealed partial class Z80InstructionEmulator
 		// not-taken returns.
 		if ((emulator.F & 0x01) == 0x01)
 		{
-			return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 1);
+			return emulator.CompleteInstruction(false, 1);
 		}
 
 		emulator.address = emulator.SP;
@@ -759,7 +759,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.SP = sp;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int POP_DE<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -779,7 +779,7 @@ public sealed partial class Z80InstructionEmulator
 
 		emulator.SP = sp;
 		emulator.DE = (ushort)((dataHigh << 8) | dataLow);
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+		return emulator.CompleteInstruction(false, 6);
 	}
 
 	private static int JP_NC<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -807,7 +807,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.PC = adjustedProgramCounter;
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+		return emulator.CompleteInstruction(false, 6);
 	}
 
 	private static int OUT_n_A<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -830,7 +830,7 @@ public sealed partial class Z80InstructionEmulator
 		lowAddressBits++;
 		emulator.W = accumulator;
 		emulator.Z = lowAddressBits;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int CALL_NC_nn<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -854,7 +854,7 @@ public sealed partial class Z80InstructionEmulator
 			emulator.PC = adjustedProgramCounter;
 			emulator.W = dataHigh;
 			emulator.Z = dataLow;
-			return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 6);
+			return emulator.CompleteInstruction(false, 6);
 		}
 
 		var sp = (ushort)(emulator.SP - 1);
@@ -872,7 +872,7 @@ public sealed partial class Z80InstructionEmulator
 		emulator.W = dataHigh;
 		emulator.Z = dataLow;
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 13);
+		return emulator.CompleteInstruction(false, 13);
 	}
 
 	private static int PUSH_DE<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -889,7 +889,7 @@ public sealed partial class Z80InstructionEmulator
 		handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
 
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 
 	private static int SUB_n<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -912,7 +912,7 @@ public sealed partial class Z80InstructionEmulator
 		z80Flags |= (accumulator ^ operand ^ sum) & 0x10;
 		z80Flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 		emulator.F = (byte)z80Flags;
-		return emulator.CompleteInstruction(resetMemPtr: true, extraTStates: 3);
+		return emulator.CompleteInstruction(true, 3);
 	}
 
 	private static int RST_0x10<THandler>(Z80InstructionEmulator emulator, ref THandler handler)
@@ -931,6 +931,6 @@ public sealed partial class Z80InstructionEmulator
 		handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
 
 		emulator.SP = sp;
-		return emulator.CompleteInstruction(resetMemPtr: false, extraTStates: 7);
+		return emulator.CompleteInstruction(false, 7);
 	}
 }

@@ -1,17 +1,5 @@
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using TordeBex.OakCpu.Z80.OpCodes;
-using TordeBex.OakCpu.Z80.OpCodes.Group4;
-using TordeBex.OakCpu.Z80.OpCodes.Group5;
-using TordeBex.OakCpu.Z80.OpCodes.Group6;
-using TordeBex.OakCpu.Z80.OpCodes.Group7Upper;
-using TordeBex.OakCpu.Z80.OpCodes.Group8;
-using TordeBex.OakCpu.Z80.OpCodes.Group9;
-using TordeBex.OakCpu.Z80.OpCodes.GroupA;
-using TordeBex.OakCpu.Z80.OpCodes.GroupB;
-using TordeBex.OakCpu.Z80.OpCodes.GroupDDFD;
-using TordeBex.OakCpu.Z80.OpCodes.GroupDDFD_CB;
-using TordeBex.OakCpu.Z80.OpCodes.GroupED;
 
 namespace TordeBex.OakCpu.Z80;
 

@@ -216,7 +216,7 @@ public sealed partial class Z80InstructionEmulator
     /// is zeroed otherwise, and pending interrupts are checked at each instruction boundary.
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private int CompleteInstruction(bool instructionUpdatesFlags, int tStates)
+    private int CompleteInstruction(bool instructionUpdatesFlags = false, int tStates = 0)
     {
         var emulator = this;
 
@@ -518,7 +518,7 @@ public sealed partial class Z80InstructionEmulator
         // S, Z and P are carried over from the old F. Only X and Y come from the new A, and H and
         // N end cleared.
         result |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
-        result |= A >> 7 & Z80FlagsMasks.CPU_C;
+        result |= A >> 7 & Z80Flags.CPU_C;
 
         emulator.F = (byte)result;
         return emulator.CompleteInstruction(true, 0);
@@ -556,7 +556,7 @@ public sealed partial class Z80InstructionEmulator
         // X and Y come from the high byte of the result.
         var f = (int)(highResult & (Z80Flags.CPU_X | Z80Flags.CPU_Y));
         f |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
-        f |= (result >> 16) & Z80FlagsMasks.CPU_C;
+        f |= (result >> 16) & Z80Flags.CPU_C;
         // Half-carry is the carry into bit 12, moved down to bit 4. For example, 0x0FFF + 0x0001
         // gives 0x1000, so H is set.
         f |= ((HL ^ result ^ BC) & 0x1000) >> 8;
@@ -785,7 +785,7 @@ public sealed partial class Z80InstructionEmulator
 
         var result = (int)(emulator.A & (Z80Flags.CPU_X | Z80Flags.CPU_Y));
         result |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
-        result |= A >> 7 & Z80FlagsMasks.CPU_C;
+        result |= A >> 7 & Z80Flags.CPU_C;
 
         emulator.F = (byte)result;
         return emulator.CompleteInstruction(true, 0);
@@ -825,7 +825,7 @@ public sealed partial class Z80InstructionEmulator
 
         var f = (int)(highResult & (Z80Flags.CPU_X | Z80Flags.CPU_Y));
         f |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
-        f |= (result >> 16) & Z80FlagsMasks.CPU_C;
+        f |= (result >> 16) & Z80Flags.CPU_C;
         f |= ((HL ^ result ^ DE) & 0x1000) >> 8;
 
         emulator.F = (byte)f;
