@@ -1,0 +1,163 @@
+using TordeBex.OakAsm;
+using TordeBex.OakAsm.Ast;
+using TordeBex.OakAsm.Disassembly;
+using TordeBex.OakAsm.Disassembly.OpcodeReader;
+using TordeBex.OakAsm.IO;
+using TordeBex.OakAsm.Parsing;
+using TordeBex.OakAsm.Z80;
+using Xunit;
+using static TordeBex.OakAsm.Z80.Z80Assembly;
+
+namespace TordeBex.Oak.Tests.Asm.Opcodes;
+
+public class OpcodeTableTests
+{
+    private static readonly Assembler Assembler = new(OpcodeDefinitions);
+
+    private static Output Assemble(params OakAsmNode[] nodes) => Assembler.Assemble(new Source([ORG(0x8000), .. nodes]));
+
+    private static string Hex(Output output)
+    {
+        Assert.Empty(output.Errors);
+        return Convert.ToHexString(output.Regions.Single().ToArray());
+    }
+
+    /// <summary>
+    /// A program in the parsed form: instructions and "name:" labels separated by ';', operands as
+    /// a parser would give them (numbers in decimal or with an h suffix).
+    /// </summary>
+    private static string AssembleParsed(string program) =>
+        Hex(Assemble(program.Split(';', StringSplitOptions.TrimEntries)
+                            .Select(line => line.EndsWith(':') ? Label(line[..^1]) : Parse(line))
+                            .ToArray()));
+
+    private static OakAsmNode Parse(string instruction)
+    {
+        var parts = instruction.Split(' ', 2);
+        return new Command(parts[0], parts.Length > 1 ? parts[1].Split(',').Select(Operand).ToArray() : []);
+    }
+
+    private static OakAsmNode Operand(string text) => text switch
+    {
+        ['(', .. var inner, ')'] => new ValueAt(inner.Replace("-", "+-").Split('+').Select(Operand).ToArray()),
+        [>= '0' and <= '9' or '-', ..] => new NumberLiteral(text.EndsWith('h') ? Convert.ToInt32(text[..^1], 16) : int.Parse(text)),
+        _ => new Identifier(text),
+    };
+
+    [Fact]
+    public void DslProgramAssemblesToTheManualsBytes()
+    {
+        var output = Assemble(Label("start"),
+                              RES2([HL]), RES2([IX + 5]), RES2([IX - 3], B), SET3([IY + 1]), SET3([IY + 1], A),
+                              RL(B), RR([HL]), SLA([IX + 2]), SRA([IX + 4], B),
+                              JR(NZ, "start"), JR("forward"), JP("start"), JP(Z, "forward"),
+                              Label("forward"), RLA());
+
+        Assert.Equal("CB96" + "DDCB0596" + "DDCBFD90" + "FDCB01DE" + "FDCB01DF" +
+                     "CB10" + "CB1E" + "DDCB0226" + "DDCB0428" +
+                     "20E0" + "1806" + "C30080" + "CA2880" +
+                     "17", Hex(output));
+    }
+
+    [Fact]
+    public void ParsedProgramAssemblesAndAWrongOperandIsReportedOnItsNode()
+    {
+        Assert.Equal("DD7E03" + "213412" + "77" + "80" + "19" + "F5" + "FDE1" + "ED78" + "D3FE" + "08" + "ED56" +
+                     "C40080" + "10E8" + "C9",
+                     AssembleParsed("loop:;LD A,(IX+3);LD HL,1234h;LD (HL),A;ADD A,B;ADD HL,DE;PUSH AF;POP IY;" +
+                                    "IN A,(C);OUT (0FEh),A;EX AF,AF';IM 1;CALL NZ,loop;DJNZ loop;RET"));
+
+        var tooBig = new NumberLiteral(300);
+        var output = Assemble(new Command("LD", new Identifier("A"), tooBig));
+
+        Assert.Equal(tooBig, Assert.Single(output.Errors).Node);
+    }
+
+    [Theory]
+    [InlineData("LD A,(IX+5)", "DD7E05")]
+    [InlineData("LD (IY-2),7", "FD36FE07")]
+    [InlineData("BIT 7,(IY+1)", "FDCB017E")]
+    [InlineData("RES 0,(IX)", "DDCB0086")]
+    [InlineData("LD BC,(1234h)", "ED4B3412")]
+    [InlineData("LD HL,(1234h)", "2A3412")]
+    [InlineData("LD (1234h),IX", "DD223412")]
+    [InlineData("EX (SP),IX", "DDE3")]
+    [InlineData("JP (IY)", "FDE9")]
+    [InlineData("ADD IY,IY", "FD29")]
+    [InlineData("SBC HL,SP", "ED72")]
+    public void PrefixedFormsTakeTheirPrefixAndTheOffsetAfterIt(string instruction, string bytes) =>
+        Assert.Equal(bytes, AssembleParsed(instruction));
+
+    [Theory]
+    [InlineData("LD A,(HL)", "7E")]
+    [InlineData("LD A,(4000h)", "3A0040")]
+    [InlineData("LD A,I", "ED57")]
+    [InlineData("LD SP,HL", "F9")]
+    [InlineData("IN A,(C)", "ED78")]
+    [InlineData("IN A,(0FEh)", "DBFE")]
+    [InlineData("OUT (C),A", "ED79")]
+    [InlineData("JP C,1234h", "DA3412")]
+    [InlineData("RET PE", "E8")]
+    [InlineData("RST 38h", "FF")]
+    [InlineData("IM 2", "ED5E")]
+    public void RegisterOperandsAreNotTakenForNumbersOrLabels(string instruction, string bytes) =>
+        Assert.Equal(bytes, AssembleParsed(instruction));
+
+    [Theory]
+    [InlineData("t:;JR t", "18FE")]
+    [InlineData("JR t;t:", "1800")]
+    [InlineData("JR NC,t;NOP;t:", "300100")]
+    [InlineData("t:;NOP;NOP;DJNZ t", "000010FC")]
+    public void RelativeJumpsCountFromTheNextInstruction(string program, string bytes) =>
+        Assert.Equal(bytes, AssembleParsed(program));
+
+    [Theory]
+    [InlineData("LD IXH,5", "DD2605")]
+    [InlineData("LD IXL,IXH", "DD6C")]
+    [InlineData("ADD A,IYL", "FD85")]
+    [InlineData("INC IYH", "FD24")]
+    [InlineData("SLL B", "CB30")]
+    [InlineData("RLC (IX+1),C", "DDCB0101")]
+    [InlineData("SET 0,(IY+0),A", "FDCB00C7")]
+    [InlineData("IN (C)", "ED70")]
+    [InlineData("OUT (C),0", "ED71")]
+    public void UndocumentedFormsAssemble(string instruction, string bytes) =>
+        Assert.Equal(bytes, AssembleParsed(instruction));
+
+    /// <summary>
+    /// The emulator adds TStates1 when a condition fails or a block instruction ends, TStates2 when
+    /// it jumps or repeats.
+    /// </summary>
+    [Theory]
+    [InlineData("JR NZ,NN", 7, 12)]
+    [InlineData("CALL Z,NNNN", 10, 17)]
+    [InlineData("RET C", 5, 11)]
+    [InlineData("DJNZ NN", 8, 13)]
+    [InlineData("LDIR", 16, 21)]
+    [InlineData("JR NN", 12, null)]
+    [InlineData("RET", 10, null)]
+    public void ConditionalAndRepeatingFormsHaveBothTimings(string form, int notTaken, int? taken)
+    {
+        var definition = OpcodeDefinitions.Single(d => d.ToString() == form);
+
+        Assert.Equal((notTaken, taken), (definition.TStates1, (int?)definition.TStates2));
+    }
+
+    /// <summary>
+    /// The emulator indexes an array by key, and the disassembler's byte tree must lead every byte
+    /// form, operands zero, back to its own definition.
+    /// </summary>
+    [Fact]
+    public void KeysAreDenseAndEachByteFormReadsBackAsItsDefinition()
+    {
+        var all = OpcodeDefinitions.SelectMany(d => d.DefinitionAndAlternatives).ToArray();
+        var lookup = new OpcodeInstructionLookup(OpcodeDefinitions);
+
+        Assert.Equal(Enumerable.Range(0, all.Length), all.Select(d => (int)d.Key).Order());
+        foreach (var definition in all)
+        {
+            var bytes = definition.InstructionTemplate.Select(b => b ?? 0).ToArray();
+            Assert.Same(definition, lookup.GetOpcodeDefinition(new ArrayMemoryReader(bytes), stackalloc byte[4]));
+        }
+    }
+}
