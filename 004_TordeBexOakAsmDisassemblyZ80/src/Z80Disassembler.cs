@@ -26,7 +26,7 @@ public sealed class Z80Disassembler : Disassembler
                 }
 
                 break;
-            case "JR":
+            case "JR" or "DJNZ":
                 if (opcode.Children.LastOfTypeOrDefault<OffsetLiteral>() is { } offset)
                 {
                     // JR target is relative to the address after the instruction: e.g. a 2-byte JR
