@@ -1,3 +1,4 @@
+using TordeBex.OakEmu;
 using TordeBex.OakEmu.Serialization;
 using Xunit;
 
@@ -66,5 +67,6 @@ public class BinarySerializerTests
 
         Assert.Throws<EndOfStreamException>(() => BinarySerializer.Deserialize<Sample>(bytes));
         Assert.Throws<EndOfStreamException>(() => BinarySerializer.Serialize(Filled(), new byte[25].AsSpan()));
+        Assert.Throws<EndOfStreamException>(() => BinarySerializer.Restore(new Memory(), new MemoryStream(new byte[0x10000])));
     }
 }

@@ -1,0 +1,150 @@
+using TordeBex.OakEmu.Cpus;
+using TordeBex.OakEmu.Cpus.Z80;
+using TordeBex.OakEmu.Serialization;
+using Xunit;
+
+namespace TordeBex.Oak.Tests.Emu;
+
+public class Z80EmulatorTests
+{
+    private sealed class Keyboard : InputDevice
+    {
+        public readonly List<ushort> Reads = [];
+        public override bool CanHandle(ushort port) => (port & 0xFF) == 0xFE;
+        public override byte Read(ushort port)
+        {
+            Reads.Add(port);
+            return 0x1F;
+        }
+    }
+
+    private sealed class Border : OutputDevice
+    {
+        public readonly List<(ushort Port, byte Value)> Writes = [];
+        public override bool CanHandle(ushort port) => (port & 0xFF) == 0xFF;
+        public override void Write(ushort port, byte value) => Writes.Add((port, value));
+    }
+
+    private const ushort Halted = 0x8029;
+
+    /// <summary>
+    /// Sums four bytes in a DJNZ loop, calls a subroutine (PUSH AF, ADD then DAA, POP AF, RET), copies the bytes with
+    /// LDIR, reads port FEh, writes port FFh, tries to write HL into the ROM, then EI and HALT; the IM 1 handler at 0038h
+    /// is INC E, EI, RET, returning to a second HALT.
+    /// </summary>
+    private static Z80Emulator Load(out Keyboard keyboard, out Border border)
+    {
+        var emulator = new Z80Emulator();
+        emulator.Memory.Load(0x8000, new byte[]
+        {
+            0x31, 0x00, 0x90, //       LD SP,9000h
+            0xED, 0x56, //             IM 1
+            0x21, 0x00, 0x81, //       LD HL,8100h
+            0x06, 0x04, //             LD B,4
+            0xAF, //                   XOR A
+            0x86, //             loop: ADD A,(HL)
+            0x23, //                   INC HL
+            0x10, 0xFC, //             DJNZ loop
+            0x32, 0x10, 0x81, //       LD (8110h),A
+            0xCD, 0x40, 0x80, //       CALL 8040h
+            0x21, 0x00, 0x81, //       LD HL,8100h
+            0x11, 0x20, 0x81, //       LD DE,8120h
+            0x01, 0x04, 0x00, //       LD BC,4
+            0xED, 0xB0, //             LDIR
+            0xDB, 0xFE, //             IN A,(FEh)
+            0xD3, 0xFF, //             OUT (FFh),A
+            0x22, 0x40, 0x00, //       LD (0040h),HL
+            0xFB, //                   EI
+            0x76, //                   HALT
+            0x76, //                   HALT
+        });
+        emulator.Memory.Load(0x8040, new byte[] { 0xF5, 0x3E, 0x38, 0xC6, 0x49, 0x27, 0x32, 0x11, 0x81, 0xF1, 0xC9 });
+        emulator.Memory.Load(0x8100, new byte[] { 0x11, 0x22, 0x33, 0x44 });
+        emulator.Memory.Load(0x0038, new byte[] { 0x1C, 0xFB, 0xC9 });
+        emulator.Memory.RomArea = (0x0000, 0x3FFF);
+        emulator.Registers.PC = 0x8000;
+        emulator.IO.AddDevice(keyboard = new Keyboard());
+        emulator.IO.AddDevice(border = new Border());
+        return emulator;
+    }
+
+    /// <summary>Runs to the first HALT, raises the interrupt and runs to the HALT the handler returns to.</summary>
+    private static void RunWithInterrupt(Z80Emulator emulator)
+    {
+        emulator.Run();
+        emulator.Interrupts.TriggerInterrupt();
+        emulator.Run();
+    }
+
+    [Fact]
+    public void ProgramLeavesRegistersFlagsMemoryAndTStatesAsTheManualGives()
+    {
+        var emulator = Load(out var keyboard, out var border);
+
+        emulator.Run();
+        // 39 set-up, 99 loop, 13 store, 17 CALL, 62 subroutine, 30 loads, 79 LDIR, 11 IN, 11 OUT, 16 LD (nn),HL, 4 EI, 4 HALT.
+        Assert.Equal((385ul, Halted, (byte)0xA8), (emulator.TStates, emulator.Registers.PC, emulator.Registers.F));
+        emulator.Interrupts.TriggerInterrupt();
+        emulator.Run();
+
+        var registers = emulator.Registers;
+        // 13 for the IM 1 response, 4 INC E, 4 EI, 10 RET, 4 HALT.
+        Assert.Equal(420ul, emulator.TStates);
+        Assert.Equal((0x1F, 0x20, 0x0000, 0x8125, 0x8104, 0x9000, Halted + 1), (registers.A, registers.F, registers.BC, registers.DE, registers.HL, registers.SP, registers.PC));
+        Assert.True(emulator.IsHalted);
+        Assert.True(emulator.Interrupts.IFF1);
+        Assert.Equal(InterruptMode.IM1, emulator.Interrupts.IM);
+        // The sum 0xAA, DAA's 0x38 + 0x49 = 0x87, the copy, and the ROM left as it was.
+        Assert.Equal(new byte[] { 0xAA, 0x87 }, emulator.Memory.AsSpan(0x8110, 2).ToArray());
+        Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44 }, emulator.Memory.AsSpan(0x8120, 4).ToArray());
+        Assert.Equal(new byte[] { 0, 0 }, emulator.Memory.AsSpan(0x0040, 2).ToArray());
+        Assert.Equal([(ushort)0xAAFE], keyboard.Reads);
+        Assert.Equal([((ushort)0x1FFF, (byte)0x1F)], border.Writes);
+    }
+
+    [Theory]
+    [InlineData(AfterBreakpoint.Stop, 0x8012, 151)]
+    [InlineData(AfterBreakpoint.SkipThenStop, 0x8015, 168)]
+    public void BreakpointStopsTheRunAtItsAddress(AfterBreakpoint after, ushort pc, ulong tStates)
+    {
+        var emulator = Load(out _, out _);
+        using var breakpoint = emulator.Breakpoints.Register(0x8012, () => after);
+
+        emulator.Run();
+
+        // The CALL at 8012h pushed nothing either way.
+        Assert.Equal((pc, tStates, (ushort)0x9000), (emulator.Registers.PC, emulator.TStates, emulator.Registers.SP));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void SavedAndRestoredStateRunsOnToTheSameResult(bool throughStream)
+    {
+        var original = Load(out _, out _);
+        original.RunUntilAddressReached(0x801E);
+        Z80Emulator restored;
+        if (throughStream)
+        {
+            using var stream = new MemoryStream();
+            BinarySerializer.Serialize(original, stream);
+            stream.Position = 0;
+            restored = new Z80Emulator();
+            BinarySerializer.Restore(restored, stream);
+        }
+        else
+        {
+            restored = BinarySerializer.Deserialize<Z80Emulator>(BinarySerializer.Serialize(original));
+        }
+        restored.IO.AddDevice(new Keyboard());
+        restored.IO.AddDevice(new Border());
+
+        RunWithInterrupt(original);
+        RunWithInterrupt(restored);
+
+        Assert.Equal(420ul, restored.TStates);
+        Assert.Equal(original.Registers.ToString(), restored.Registers.ToString());
+        Assert.Equal(original.Memory.AsSpan().ToArray(), restored.Memory.AsSpan().ToArray());
+        Assert.Equal(original.Memory.RomArea, restored.Memory.RomArea);
+    }
+}
