@@ -1,7 +1,10 @@
+using TordeBex.OakAsm;
 using TordeBex.OakAsm.Ast;
 using TordeBex.OakAsm.Disassembly;
 using TordeBex.OakAsm.Disassembly.Z80;
 using TordeBex.OakAsm.Formatting;
+using TordeBex.OakAsm.Formatting.Configuration;
+using TordeBex.OakAsm.Z80;
 using Xunit;
 
 namespace TordeBex.Oak.Tests.Disassembly;
@@ -27,7 +30,7 @@ public class Z80DisassemblerTests
     ];
 
     [Fact]
-    public void BytesDisassembleIntoLabelledSourceThatFormatsAsAssembly()
+    public void BytesDisassembleIntoLabelledSourceThatFormatsAndAssemblesBack()
     {
         var source = Z80Disassembler.Instance.Disassemble(new DisassemblerOptions(), "program", Program, [0]);
 
@@ -53,6 +56,11 @@ public class Z80DisassemblerTests
                          DEFB $11, $22, $33
 
                      """, AssemblyFormatter.Default.Write(source));
+        Assert.Contains("0x000E:     JR 0011", new AssemblyFormatter(FormattingConfiguration.Fuse with { IncludeLocation = true }).Write(source));
+
+        var output = new Assembler(Z80Assembly.OpcodeDefinitions).Assemble(source);
+        Assert.Empty(output.Errors);
+        Assert.Equal(Program, output.Regions.Single());
     }
 
     [Theory]
