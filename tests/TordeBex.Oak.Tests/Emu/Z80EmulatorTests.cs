@@ -1,7 +1,12 @@
+using TordeBex.OakAsm;
+using TordeBex.OakAsm.Ast;
+using TordeBex.OakAsm.IO;
+using TordeBex.OakAsm.Parsing;
 using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Cpus.Z80;
 using TordeBex.OakEmu.Serialization;
 using Xunit;
+using static TordeBex.OakAsm.Z80.Z80Assembly;
 
 namespace TordeBex.Oak.Tests.Emu;
 
@@ -32,35 +37,35 @@ public class Z80EmulatorTests
     /// LDIR, reads port FEh, writes port FFh, tries to write HL into the ROM, then EI and HALT; the IM 1 handler at 0038h
     /// is INC E, EI, RET, returning to a second HALT.
     /// </summary>
+    private const string Program =
+        "org 38h; inc e; ei; ret;" +
+        "org 8000h; ld sp,9000h; im 1; ld hl,data; ld b,4; xor a; loop:; add a,(hl); inc hl; djnz loop; ld (8110h),a;" +
+        "call bcd; ld hl,data; ld de,8120h; ld bc,4; ldir; in a,(0FEh); out (0FFh),a; ld (40h),hl; ei; halt; halt;" +
+        "org 8040h; bcd:; push af; ld a,38h; add a,49h; daa; ld (8111h),a; pop af; ret;" +
+        "org 8100h; data:; defb 11h,22h,33h,44h";
+
+    private static readonly Output Assembled = new Assembler(OpcodeDefinitions).Assemble(new Source(
+        Program.Split(';', StringSplitOptions.TrimEntries).Select(line => line.EndsWith(':') ? Label(line[..^1]) : Parse(line)).ToArray()));
+
+    /// <summary>An instruction as a parser gives it: operands are registers, numbers (h suffix for hex) or (operand).</summary>
+    private static OakAsmNode Parse(string instruction)
+    {
+        var parts = instruction.Split(' ', 2);
+        return new Command(parts[0], parts.Length > 1 ? parts[1].Split(',').Select(Operand).ToArray() : []);
+    }
+
+    private static OakAsmNode Operand(string text) => text switch
+    {
+        ['(', .. var inner, ')'] => new ValueAt(Operand(inner)),
+        [>= '0' and <= '9', ..] => new NumberLiteral(text.EndsWith('h') ? Convert.ToInt32(text[..^1], 16) : int.Parse(text)),
+        _ => new Identifier(text),
+    };
+
     private static Z80Emulator Load(out Keyboard keyboard, out Border border)
     {
+        Assert.Empty(Assembled.Errors);
         var emulator = new Z80Emulator();
-        emulator.Memory.Load(0x8000, new byte[]
-        {
-            0x31, 0x00, 0x90, //       LD SP,9000h
-            0xED, 0x56, //             IM 1
-            0x21, 0x00, 0x81, //       LD HL,8100h
-            0x06, 0x04, //             LD B,4
-            0xAF, //                   XOR A
-            0x86, //             loop: ADD A,(HL)
-            0x23, //                   INC HL
-            0x10, 0xFC, //             DJNZ loop
-            0x32, 0x10, 0x81, //       LD (8110h),A
-            0xCD, 0x40, 0x80, //       CALL 8040h
-            0x21, 0x00, 0x81, //       LD HL,8100h
-            0x11, 0x20, 0x81, //       LD DE,8120h
-            0x01, 0x04, 0x00, //       LD BC,4
-            0xED, 0xB0, //             LDIR
-            0xDB, 0xFE, //             IN A,(FEh)
-            0xD3, 0xFF, //             OUT (FFh),A
-            0x22, 0x40, 0x00, //       LD (0040h),HL
-            0xFB, //                   EI
-            0x76, //                   HALT
-            0x76, //                   HALT
-        });
-        emulator.Memory.Load(0x8040, new byte[] { 0xF5, 0x3E, 0x38, 0xC6, 0x49, 0x27, 0x32, 0x11, 0x81, 0xF1, 0xC9 });
-        emulator.Memory.Load(0x8100, new byte[] { 0x11, 0x22, 0x33, 0x44 });
-        emulator.Memory.Load(0x0038, new byte[] { 0x1C, 0xFB, 0xC9 });
+        emulator.Memory.Load(Assembled);
         emulator.Memory.RomArea = (0x0000, 0x3FFF);
         emulator.Registers.PC = 0x8000;
         emulator.IO.AddDevice(keyboard = new Keyboard());
