@@ -1,4 +1,4 @@
-namespace TordeBex.OakAsm.IO.ZXSpectrum.Tap;
+namespace TordeBex.OakIO.ZXSpectrum.Tape.Tap;
 
 /// <summary>
 /// Members take implicit values 0 to 3; reordering changes them.

@@ -1,8 +1,7 @@
 using TordeBex.OakEmu.Machines.ZXSpectrum.Cpu;
-using TordeBex.OakIO;
-using TordeBex.OakIO.Tape;
 using TordeBex.OakIO.ZXSpectrum.Tape;
 using System;
+using TapeFile = TordeBex.OakEmu.Machines.ZXSpectrum.Storage.Tapes.Tape;
 
 namespace TordeBex.OakEmu.Machines.ZXSpectrum.Storage;
 
@@ -38,7 +37,7 @@ public sealed class TapePlayer(ZXSpectrum spectrum)
         }
     }
 
-    public void InsertTape(ZXSpectrumTapeFile file) => Tape = IOFileConversion.Convert<TapeFile>(file);
+    public void InsertTape(ZXSpectrumTapeFile file) => Tape = TapeFile.Create(file);
 
     public bool Signal { get; private set; }
 

@@ -1,21 +1,21 @@
-using TordeBex.OakAsm.IO.ZXSpectrum.Pzx;
-using TordeBex.OakAsm.IO.ZXSpectrum.Tap;
-using TordeBex.OakAsm.IO.ZXSpectrum.Tzx;
+using TordeBex.OakIO.ZXSpectrum.Tape.Pzx;
+using TordeBex.OakIO.ZXSpectrum.Tape.Tap;
+using TordeBex.OakIO.ZXSpectrum.Tape.Tzx;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Storage.Tapes.Sounds;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Storage.Tapes.States;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using PauseBlock = TordeBex.OakAsm.IO.ZXSpectrum.Pzx.PauseBlock;
+using PauseBlock = TordeBex.OakIO.ZXSpectrum.Tape.Pzx.PauseBlock;
 using Pulse = TordeBex.OakEmu.Machines.ZXSpectrum.Storage.Tapes.Sounds.Pulse;
-using PulseSequenceBlock = TordeBex.OakAsm.IO.ZXSpectrum.Pzx.PulseSequenceBlock;
+using PulseSequenceBlock = TordeBex.OakIO.ZXSpectrum.Tape.Pzx.PulseSequenceBlock;
 
 namespace TordeBex.OakEmu.Machines.ZXSpectrum.Storage.Tapes;
 
 public sealed class Tape
 {
-    public static Tape Create(OakAsm.IO.IOFile tape)
+    public static Tape Create(OakIO.IOFile tape)
     {
         // Dispatches on the concrete file type. Any other format is rejected with its file
         // extension in the message.
@@ -101,13 +101,13 @@ public sealed class Tape
     /// </summary>
     private static IEnumerable<TapeState> CreateStates(TzxFile tzx)
     {
-        TordeBex.OakAsm.IO.ZXSpectrum.Tzx.LoopStartBlock? loopStartBlock = null;
+        TordeBex.OakIO.ZXSpectrum.Tape.Tzx.LoopStartBlock? loopStartBlock = null;
         List<TapeState>? loopStates = null;
         foreach (TzxBlock block in tzx.Blocks)
         {
             switch (block)
             {
-                case TordeBex.OakAsm.IO.ZXSpectrum.Tzx.LoopStartBlock loopStart:
+                case TordeBex.OakIO.ZXSpectrum.Tape.Tzx.LoopStartBlock loopStart:
                     if (loopStartBlock is not null)
                     {
                         throw new InvalidOperationException("Loop start block found when already in loop.");
@@ -118,7 +118,7 @@ public sealed class Tape
                     // leak into this one.
                     loopStates = [];
                     break;
-                case TordeBex.OakAsm.IO.ZXSpectrum.Tzx.LoopEndBlock:
+                case TordeBex.OakIO.ZXSpectrum.Tape.Tzx.LoopEndBlock:
                     if (loopStartBlock is null)
                     {
                         throw new InvalidOperationException("Loop end block found when not in loop.");
@@ -155,8 +155,8 @@ public sealed class Tape
                                                                               ArchiveInfoBlock => [],
                                                                               GroupEndBlock => [],
                                                                               GroupStartBlock => [],
-                                                                              TordeBex.OakAsm.IO.ZXSpectrum.Tzx.PauseBlock pauseBlock => CreateStates(pauseBlock),
-                                                                              TordeBex.OakAsm.IO.ZXSpectrum.Tzx.PulseSequenceBlock pulseSequenceBlock => CreateStates(pulseSequenceBlock),
+                                                                              TordeBex.OakIO.ZXSpectrum.Tape.Tzx.PauseBlock pauseBlock => CreateStates(pauseBlock),
+                                                                              TordeBex.OakIO.ZXSpectrum.Tape.Tzx.PulseSequenceBlock pulseSequenceBlock => CreateStates(pulseSequenceBlock),
                                                                               PureDataBlock pureDataBlock => CreateStates(pureDataBlock),
                                                                               PureToneBlock pureToneBlock => CreateStates(pureToneBlock),
                                                                               StandardSpeedDataBlock standardSpeedBlock => CreateStates(standardSpeedBlock),
@@ -166,7 +166,7 @@ public sealed class Tape
                                                                               _ => throw new NotSupportedException($"The TZX block type {block.Header.Type} is not supported.")
                                                                           };
 
-    private static IEnumerable<TapeState> CreateStates(TordeBex.OakAsm.IO.ZXSpectrum.Tzx.PauseBlock block)
+    private static IEnumerable<TapeState> CreateStates(TordeBex.OakIO.ZXSpectrum.Tape.Tzx.PauseBlock block)
     {
         // A zero-length TZX pause is treated as "stop the tape" and ends playback, not as an empty
         // pause.
@@ -180,7 +180,7 @@ public sealed class Tape
         }
     }
 
-    private static IEnumerable<TapeState> CreateStates(TordeBex.OakAsm.IO.ZXSpectrum.Tzx.PulseSequenceBlock block) => [ new SoundState(Sound.PulseSequence(block.Pulses)) ];
+    private static IEnumerable<TapeState> CreateStates(TordeBex.OakIO.ZXSpectrum.Tape.Tzx.PulseSequenceBlock block) => [ new SoundState(Sound.PulseSequence(block.Pulses)) ];
 
     private static IEnumerable<TapeState> CreateStates(PureDataBlock block)
     {
