@@ -69,4 +69,24 @@ public class BinarySerializerTests
         Assert.Throws<EndOfStreamException>(() => BinarySerializer.Serialize(Filled(), new byte[25].AsSpan()));
         Assert.Throws<EndOfStreamException>(() => BinarySerializer.Restore(new Memory(), new MemoryStream(new byte[0x10000])));
     }
+
+    private sealed class Counter : IHasSerializableState
+    {
+        public string Name = "";
+        public ulong Count;
+        public void SaveState(BinaryWriter writer) { writer.Write(Name); writer.Write(Count); }
+        public void LoadState(BinaryReader reader) { Name = reader.ReadString(); Count = reader.ReadUInt64(); }
+    }
+
+    [Fact]
+    public void StateSerializerReadsBackFromBytesAndFromAList()
+    {
+        var bytes = StateSerializer.Save(new Counter { Name = "Ä", Count = 42 });
+
+        var fromList = StateSerializer.Load<Counter>(new List<byte>(bytes));
+        var copy = StateSerializer.Copy(fromList);
+
+        Assert.Equal(("Ä", 42ul), (copy.Name, copy.Count));
+        Assert.Throws<EndOfStreamException>(() => StateSerializer.Load<Counter>(new List<byte>(bytes[..^1])));
+    }
 }
