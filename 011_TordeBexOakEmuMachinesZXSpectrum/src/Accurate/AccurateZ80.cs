@@ -1,3 +1,4 @@
+using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Cpus.Z80;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Cpu;
 using TordeBex.OakEmu.Serialization;
@@ -10,6 +11,12 @@ namespace TordeBex.OakEmu.Machines.ZXSpectrum.Accurate;
 internal sealed class AccurateZ80 : Z80
 {
     private ContendedZ80StepEmulator emulator;
+
+    internal AccurateZ80(ContendedZ80StepEmulator emulator)
+        : base(new OakCpuZ80Registers(emulator.Registers), new AccurateZ80Interrupts(emulator), new Breakpoints())
+    {
+        this.emulator = emulator;
+    }
 
     public override EmulatorType Type => EmulatorType.Accurate;
 

@@ -9,6 +9,12 @@ internal sealed class AccurateZ80Interrupts : OakCpuZ80Interrupts
 {
     private ContendedZ80StepEmulator emulator;
 
+    internal AccurateZ80Interrupts(ContendedZ80StepEmulator emulator)
+        : base(emulator.Interrupts)
+    {
+        this.emulator = emulator;
+    }
+
     internal bool InterruptLine { get; private set; }
 
     public override bool Interrupt

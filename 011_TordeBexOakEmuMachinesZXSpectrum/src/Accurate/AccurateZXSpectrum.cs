@@ -90,7 +90,7 @@ internal sealed class AccurateZXSpectrum : ZXSpectrum
             // are not run.
             if (HandleBreakpoints())
             {
-                return ExecutionResult.Paused;
+                return ExecutionResult.BreakpointStop;
             }
         }
 
@@ -118,24 +118,24 @@ internal sealed class AccurateZXSpectrum : ZXSpectrum
     {
         switch (actionRequired)
         {
-            case ActionRequired.Nothing:
+            case ActionRequired.None:
                 return;
-            case ActionRequired.ReadOpcode:
+            case ActionRequired.OpcodeRead:
                 Z80.Data = Memory.ReadByte(Z80.Address);
                 ExecutionController?.OnOpcodeRead(Z80.Address, Z80.Data);
                 return;
-            case ActionRequired.ReadData:
+            case ActionRequired.MemoryRead:
                 Z80.Data = Memory.ReadByte(Z80.Address);
                 return;
-            case ActionRequired.WriteData:
+            case ActionRequired.MemoryWrite:
                 Memory.WriteByte(Z80.Address, Z80.Data);
                 return;
-            case ActionRequired.InputOutput:
-                // Only a cycle with both IORQ and RD asserted counts as ContendedIORD. Every other
-                // pin combination is reported as OtherIORD.
-                Z80.Data = IORead(Z80.Address, (Z80.Pins & (Z80Pins.IORQ | Z80Pins.RD)) == (Z80Pins.IORQ | Z80Pins.RD) ? AccurateZXSpectrumIOReadKind.ContendedIORD : AccurateZXSpectrumIOReadKind.OtherIORD);
+            case ActionRequired.IORead:
+                // Only a cycle with both IORQ and RD asserted counts as Port. Every other pin
+                // combination is reported as InterruptAcknowledge.
+                Z80.Data = IORead(Z80.Address, (Z80.Pins & (Z80Pins.IORQ | Z80Pins.RD)) == (Z80Pins.IORQ | Z80Pins.RD) ? AccurateZXSpectrumIOReadKind.Port : AccurateZXSpectrumIOReadKind.InterruptAcknowledge);
                 return;
-            case ActionRequired.OutputInput:
+            case ActionRequired.IOWrite:
                 IOWrite(Z80.Address, Z80.Data);
                 return;
             default:
@@ -161,10 +161,9 @@ internal sealed class AccurateZXSpectrum : ZXSpectrum
             return value;
         }
 
-        byte deviceValue = default;
         // Device value first, otherwise the ULA, which falls back to the floating bus for ports it
         // does not handle.
-        byte dataValue = IO.TryRead(port, ref deviceValue) ? deviceValue : Ula.ReadPort(port);
+        byte dataValue = IO.TryRead(port, out byte deviceValue) ? deviceValue : Ula.ReadPort(port);
         ExecutionController?.OnRead(port, kind, dataValue);
         return dataValue;
     }
@@ -188,8 +187,8 @@ internal sealed class AccurateZXSpectrum : ZXSpectrum
         AfterBreakpoint afterBreakpoint = Cpu.Breakpoints.Evaluate(pc);
         return afterBreakpoint switch
         {
-            AfterBreakpoint.Continue => false,
-            AfterBreakpoint.Pause => true,
+            AfterBreakpoint.Execute => false,
+            AfterBreakpoint.Stop => true,
             _ => throw new NotSupportedException($"The {nameof(AfterBreakpoint)} value {afterBreakpoint} is not supported."),
         };
     }

@@ -44,7 +44,7 @@ internal sealed class RzxRecordingController : AccurateZXSpectrumExecutionContro
     public override void OnRead(ushort port, AccurateZXSpectrumIOReadKind kind, byte value)
     {
         // Only real input reads are logged; other read kinds are not part of the recording.
-        if (kind != AccurateZXSpectrumIOReadKind.Input)
+        if (kind != AccurateZXSpectrumIOReadKind.Port)
         {
             return;
         }

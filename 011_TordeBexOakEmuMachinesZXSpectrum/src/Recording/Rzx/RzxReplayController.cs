@@ -92,7 +92,7 @@ internal sealed class RzxReplayController : AccurateZXSpectrumExecutionControlle
     public override bool TryRead(ushort port, AccurateZXSpectrumIOReadKind kind, out byte value)
     {
         // Returning false lets non-input reads fall through to normal emulation.
-        if (kind != AccurateZXSpectrumIOReadKind.Input)
+        if (kind != AccurateZXSpectrumIOReadKind.Port)
         {
             value = 0;
             return false;
