@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace TordeBex.OakCpu.Z80;
 
-[StructLayout(LayoutKind.Explicit)]
 public sealed partial class Z80StepEmulator
 {
     private static unsafe void Step687(Z80StepEmulator emulator, ref ActionRequired actionRequired)

@@ -157,10 +157,11 @@ public sealed partial class Z80StepEmulator
     /// <summary>
     /// An entry's position in this array is the value SerializeOverlapPipeline writes. Entries can
     /// only be appended; reordering or removing one makes a previously saved state restore the
-    /// wrong function.
+    /// wrong function. Entry 0 is null, the value for no pending overlap, so OverlapN is at N + 1.
     /// </summary>
     private static readonly unsafe delegate*<Z80StepEmulator, void>[] Overlaps =
     [
+        null,
         &Overlap0, &Overlap1, &Overlap2, &Overlap3, &Overlap4, &Overlap5, &Overlap6, &Overlap7, &Overlap8, &Overlap9,
         &Overlap10, &Overlap11, &Overlap12, &Overlap13, &Overlap14, &Overlap15, &Overlap16, &Overlap17, &Overlap18, &Overlap19,
         &Overlap20, &Overlap21, &Overlap22, &Overlap23, &Overlap24, &Overlap25, &Overlap26, &Overlap27, &Overlap28, &Overlap29,
@@ -168,7 +169,53 @@ public sealed partial class Z80StepEmulator
         &Overlap40, &Overlap41, &Overlap42, &Overlap43, &Overlap44, &Overlap45, &Overlap46, &Overlap47, &Overlap48, &Overlap49,
         &Overlap50, &Overlap51, &Overlap52, &Overlap53, &Overlap54, &Overlap55, &Overlap56, &Overlap57, &Overlap58, &Overlap59,
         &Overlap60, &Overlap61, &Overlap62, &Overlap63, &Overlap64, &Overlap65, &Overlap66, &Overlap67, &Overlap68, &Overlap69,
-        &Overlap70
+        &Overlap70,
+        &Overlap71, &Overlap72, &Overlap73, &Overlap74, &Overlap75, &Overlap76, &Overlap77, &Overlap78, &Overlap79, &Overlap80,
+        &Overlap81, &Overlap82, &Overlap83, &Overlap84, &Overlap85, &Overlap86, &Overlap87, &Overlap88, &Overlap89, &Overlap90,
+        &Overlap91, &Overlap92, &Overlap93, &Overlap94, &Overlap95, &Overlap96, &Overlap97, &Overlap98, &Overlap99, &Overlap100,
+        &Overlap101, &Overlap102, &Overlap103, &Overlap104, &Overlap105, &Overlap106, &Overlap107, &Overlap108, &Overlap109, &Overlap110,
+        &Overlap111, &Overlap112, &Overlap113, &Overlap114, &Overlap115, &Overlap116, &Overlap117, &Overlap118, &Overlap119, &Overlap120,
+        &Overlap121, &Overlap122, &Overlap123, &Overlap124, &Overlap125, &Overlap126, &Overlap127, &Overlap128, &Overlap129, &Overlap130,
+        &Overlap131, &Overlap132, &Overlap133, &Overlap134, &Overlap135, &Overlap136, &Overlap137, &Overlap138, &Overlap139, &Overlap140,
+        &Overlap141, &Overlap142, &Overlap143, &Overlap144, &Overlap145, &Overlap146, &Overlap147, &Overlap148, &Overlap149, &Overlap150,
+        &Overlap151, &Overlap152, &Overlap153, &Overlap154, &Overlap155, &Overlap156, &Overlap157, &Overlap158, &Overlap159, &Overlap160,
+        &Overlap161, &Overlap162, &Overlap163, &Overlap164, &Overlap165, &Overlap166, &Overlap167, &Overlap168, &Overlap169, &Overlap170,
+        &Overlap171, &Overlap172, &Overlap173, &Overlap174, &Overlap175, &Overlap176, &Overlap177, &Overlap178, &Overlap179, &Overlap180,
+        &Overlap181, &Overlap182, &Overlap183, &Overlap184, &Overlap185, &Overlap186, &Overlap187, &Overlap188, &Overlap189, &Overlap190,
+        &Overlap191, &Overlap192, &Overlap193, &Overlap194, &Overlap195, &Overlap196, &Overlap197, &Overlap198, &Overlap199, &Overlap200,
+        &Overlap201, &Overlap202, &Overlap203, &Overlap204, &Overlap205, &Overlap206, &Overlap207, &Overlap208, &Overlap209, &Overlap210,
+        &Overlap211, &Overlap212, &Overlap213, &Overlap214, &Overlap215, &Overlap216, &Overlap217, &Overlap218, &Overlap219, &Overlap220,
+        &Overlap221, &Overlap222, &Overlap223, &Overlap224, &Overlap225, &Overlap226, &Overlap227, &Overlap228, &Overlap229, &Overlap230,
+        &Overlap231, &Overlap232, &Overlap233, &Overlap234, &Overlap235, &Overlap236, &Overlap237, &Overlap238, &Overlap239, &Overlap240,
+        &Overlap241, &Overlap242, &Overlap243, &Overlap244, &Overlap245, &Overlap246, &Overlap247, &Overlap248, &Overlap249, &Overlap250,
+        &Overlap251, &Overlap252, &Overlap253, &Overlap254, &Overlap255, &Overlap256, &Overlap257, &Overlap258, &Overlap259, &Overlap260,
+        &Overlap261, &Overlap262, &Overlap263, &Overlap264, &Overlap265, &Overlap266, &Overlap267, &Overlap268, &Overlap269, &Overlap270,
+        &Overlap271, &Overlap272, &Overlap273, &Overlap274, &Overlap275, &Overlap276, &Overlap277, &Overlap278, &Overlap279, &Overlap280,
+        &Overlap281, &Overlap282, &Overlap283, &Overlap284, &Overlap285, &Overlap286, &Overlap287, &Overlap288, &Overlap289, &Overlap290,
+        &Overlap291, &Overlap292, &Overlap293, &Overlap294, &Overlap295, &Overlap296, &Overlap297, &Overlap298, &Overlap299, &Overlap300,
+        &Overlap301, &Overlap302, &Overlap303, &Overlap304, &Overlap305, &Overlap306, &Overlap307, &Overlap308, &Overlap309, &Overlap310,
+        &Overlap311, &Overlap312, &Overlap313, &Overlap314, &Overlap315, &Overlap316, &Overlap317, &Overlap318, &Overlap319, &Overlap320,
+        &Overlap321, &Overlap322, &Overlap323, &Overlap324, &Overlap325, &Overlap326, &Overlap327, &Overlap328, &Overlap329, &Overlap330,
+        &Overlap331, &Overlap332, &Overlap333, &Overlap334, &Overlap335, &Overlap336, &Overlap337, &Overlap338, &Overlap339, &Overlap340,
+        &Overlap341, &Overlap342, &Overlap343, &Overlap344, &Overlap345, &Overlap346, &Overlap347, &Overlap348, &Overlap349, &Overlap350,
+        &Overlap351, &Overlap352, &Overlap353, &Overlap354, &Overlap355, &Overlap356, &Overlap357, &Overlap358, &Overlap359, &Overlap360,
+        &Overlap361, &Overlap362, &Overlap363, &Overlap364, &Overlap365, &Overlap366, &Overlap367, &Overlap368, &Overlap369, &Overlap370,
+        &Overlap371, &Overlap372, &Overlap373, &Overlap374, &Overlap375, &Overlap376, &Overlap377, &Overlap378, &Overlap379, &Overlap380,
+        &Overlap381, &Overlap382, &Overlap383, &Overlap384, &Overlap385, &Overlap386, &Overlap387, &Overlap388, &Overlap389, &Overlap390,
+        &Overlap391, &Overlap392, &Overlap393, &Overlap394, &Overlap395, &Overlap396, &Overlap397, &Overlap398, &Overlap399, &Overlap400,
+        &Overlap401, &Overlap402, &Overlap403, &Overlap404, &Overlap405, &Overlap406, &Overlap407, &Overlap408, &Overlap409, &Overlap410,
+        &Overlap411, &Overlap412, &Overlap413, &Overlap414, &Overlap415, &Overlap416, &Overlap417, &Overlap418, &Overlap419, &Overlap420,
+        &Overlap421, &Overlap422, &Overlap423, &Overlap424, &Overlap425, &Overlap426, &Overlap427, &Overlap428, &Overlap429, &Overlap430,
+        &Overlap431, &Overlap432, &Overlap433, &Overlap434, &Overlap435, &Overlap436, &Overlap437, &Overlap438, &Overlap439, &Overlap440,
+        &Overlap441, &Overlap442, &Overlap443, &Overlap444, &Overlap445, &Overlap446, &Overlap447, &Overlap448, &Overlap449, &Overlap450,
+        &Overlap451, &Overlap452, &Overlap453, &Overlap454, &Overlap455, &Overlap456, &Overlap457, &Overlap458, &Overlap459, &Overlap460,
+        &Overlap461, &Overlap462, &Overlap463, &Overlap464, &Overlap465, &Overlap466, &Overlap467, &Overlap468, &Overlap469, &Overlap470,
+        &Overlap471, &Overlap472, &Overlap473, &Overlap474, &Overlap475, &Overlap476, &Overlap477, &Overlap478, &Overlap479, &Overlap480,
+        &Overlap481, &Overlap482, &Overlap483, &Overlap484, &Overlap485, &Overlap486, &Overlap487, &Overlap488, &Overlap489, &Overlap490,
+        &Overlap491, &Overlap492, &Overlap493, &Overlap494, &Overlap495, &Overlap496, &Overlap497, &Overlap498, &Overlap499, &Overlap500,
+        &Overlap501, &Overlap502, &Overlap503, &Overlap504, &Overlap505, &Overlap506, &Overlap507, &Overlap508, &Overlap509, &Overlap510,
+        &Overlap511, &Overlap512, &Overlap513, &Overlap514, &Overlap515, &Overlap516, &Overlap517, &Overlap518, &Overlap519, &Overlap520,
+        &Overlap521, &Overlap522, &Overlap523, &Overlap524, &Overlap525, &Overlap526, &Overlap527
     ];
 
     private static readonly ushort[] OpcodeStepTableNoPrefix;
