@@ -301,14 +301,14 @@ public sealed class Tape
 
     /// <summary>
     /// Consumes tStates across as many states as needed and returns the signal level at the end. A
-    /// non-zero remainder means the current state ended early, and the leftover T-states carry into
-    /// the next state.
+    /// state that has ended hands its leftover T-states (none when it ended exactly) to the next
+    /// state.
     /// </summary>
     public bool Advance(int tStates)
     {
         TapeState state = States[Position];
         int remaining = state.Advance(tStates);
-        if (remaining == 0)
+        if (remaining == 0 && !state.HasEnded)
         {
             return state.Signal;
         }

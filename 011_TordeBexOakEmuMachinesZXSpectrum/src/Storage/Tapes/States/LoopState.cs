@@ -18,6 +18,10 @@ public sealed class LoopState(int repetitions, List<TapeState> states) : TapeSta
             states[0].Start(previous);
             Signal = states[0].Signal;
         }
+        else
+        {
+            HasEnded = true;
+        }
     }
 
     public override int Advance(int tStates)
@@ -27,7 +31,7 @@ public sealed class LoopState(int repetitions, List<TapeState> states) : TapeSta
             TapeState state = states[index];
             tStates = state.Advance(tStates);
             Signal = state.Signal;
-            if (tStates == 0)
+            if (tStates == 0 && !state.HasEnded)
             {
                 return 0;
             }
@@ -39,6 +43,7 @@ public sealed class LoopState(int repetitions, List<TapeState> states) : TapeSta
                 repetition++;
                 if (repetition == repetitions)
                 {
+                    HasEnded = true;
                     break;
                 }
             }

@@ -46,19 +46,15 @@ public sealed class PauseState : TapeState
         }
 
         remaining = duration;
+        HasEnded = duration == 0;
     }
 
     public override int Advance(int tStates)
     {
-        if (tStates <= remaining)
-        {
-            remaining -= tStates;
-            return 0;
-        }
-
-        tStates -= remaining;
-        remaining = 0;
-        return tStates;
+        int played = Math.Min(tStates, remaining);
+        remaining -= played;
+        HasEnded = remaining == 0;
+        return tStates - played;
     }
 
     private static int ToTStates(TimeSpan duration) => (int)(duration.Ticks * TStatesPerSecond / TimeSpan.TicksPerSecond);

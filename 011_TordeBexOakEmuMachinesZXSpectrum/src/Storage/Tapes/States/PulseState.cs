@@ -9,7 +9,6 @@ public abstract class PulseState(bool? initialLevel) : TapeState
 {
     private IEnumerator<int>? pulses;
     private int remaining;
-    private bool ended;
 
     protected abstract IEnumerable<int> GetPulses();
 
@@ -22,13 +21,12 @@ public abstract class PulseState(bool? initialLevel) : TapeState
         }
 
         pulses = GetPulses().GetEnumerator();
-        ended = false;
         NextPulse();
     }
 
     public override int Advance(int tStates)
     {
-        while (!ended)
+        while (!HasEnded)
         {
             if (tStates < remaining)
             {
@@ -55,6 +53,6 @@ public abstract class PulseState(bool? initialLevel) : TapeState
             }
         }
 
-        ended = true;
+        HasEnded = true;
     }
 }
