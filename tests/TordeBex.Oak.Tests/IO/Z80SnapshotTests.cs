@@ -62,4 +62,47 @@ public class Z80SnapshotTests
                      (z80.Registers.AF, z80.Registers.BC, z80.Registers.DE, z80.Registers.HL, z80.Registers.IX, z80.Registers.IY, z80.Registers.PC, z80.Registers.SP, z80.Registers.IR));
         Assert.Equal((0xA1B2, 0xB2C3, 0xC3D4, 0xD4E5), (z80.Registers.Shadow.AF, z80.Registers.Shadow.BC, z80.Registers.Shadow.DE, z80.Registers.Shadow.HL));
     }
+
+    [Fact]
+    public void V3_48k_file_made_from_the_documented_layout_reads()
+    {
+        byte[] header = new byte[30];
+        header[0] = 0x11;
+        header[1] = 0x22;
+        header[12] = 3 << 1;
+        header[29] = 1;
+        byte[] additional = new byte[54];
+        additional[0] = 0x00;
+        additional[1] = 0x60;
+        static byte[] Runs(byte value, int count) => [.. Enumerable.Repeat<byte[]>([0xED, 0xED, 0xFF, value], count / 255).SelectMany(r => r), 0xED, 0xED, (byte)(count % 255), value];
+        byte[] page4 = Runs(0x22, 0x4000);
+        byte[] page5 = [1, 2, 3, .. Runs(0x33, 0x4000 - 3)];
+        byte[] file =
+        [
+            .. header, 54, 0, .. additional,
+            0xFF, 0xFF, 8, .. Enumerable.Repeat((byte)0x11, 0x4000),
+            (byte)page4.Length, (byte)(page4.Length >> 8), 4, .. page4,
+            (byte)page5.Length, (byte)(page5.Length >> 8), 5, .. page5
+        ];
+
+        Z80File z80 = Z80Format.Instance.Read(file);
+
+        byte[] memory = new byte[0x10000];
+        z80.LoadInto(memory);
+        Assert.Equal((0x6000, 0x1122, (byte)3, (byte)1), (z80.Registers.PC, z80.Registers.AF, z80.Header.BorderColour, z80.Header.InterruptMode));
+        Assert.Equal((0x11, 0x11, 0x22, 0x22), (memory[0x4000], memory[0x7FFF], memory[0x8000], memory[0xBFFF]));
+        Assert.Equal([1, 2, 3, 0x33], memory[0xC000..0xC004]);
+        Assert.Equal(0x33, memory[0xFFFF]);
+    }
+
+    [Theory]
+    [InlineData(new byte[] { 0x41, 0x41, 0x41, 0x41 }, new byte[] { 0x41, 0x41, 0x41, 0x41 })]
+    [InlineData(new byte[] { 0x41, 0x41, 0x41, 0x41, 0x41 }, new byte[] { 0xED, 0xED, 5, 0x41 })]
+    [InlineData(new byte[] { 0xED, 0xED }, new byte[] { 0xED, 0xED, 2, 0xED })]
+    [InlineData(new byte[] { 0xED, 0, 0, 0, 0, 0, 0 }, new byte[] { 0xED, 0, 0xED, 0xED, 5, 0 })]
+    public void Compression_codes_runs_of_five_and_double_eds(byte[] data, byte[] compressed)
+    {
+        Assert.Equal(compressed, Z80Format.Compress(data));
+        Assert.Equal(data, Z80Format.Decompress(compressed, data.Length));
+    }
 }
