@@ -5,13 +5,13 @@ namespace TordeBex.Oak.Tests.Cpu.Step;
 
 /// <summary>
 /// Drives Z80StepEmulator one T-state at a time over a 64K array and answers each bus request.
-/// Ports read as 0xFF unless Ports holds a value; writes to ports are kept in Outputs.
+/// Ports read through ReadPort (0xFF by default); writes to ports are kept in Outputs.
 /// </summary>
 internal sealed class StepMachine
 {
     public Z80StepEmulator Cpu = new();
     public readonly byte[] Memory = new byte[0x10000];
-    public readonly Dictionary<ushort, byte> Ports = [];
+    public Func<ushort, byte> ReadPort = _ => 0xFF;
     public readonly List<(ushort Port, byte Value)> Outputs = [];
     public long TStates;
 
@@ -21,6 +21,12 @@ internal sealed class StepMachine
     {
         var action = Cpu.Step();
         TStates++;
+        Answer(action);
+        return action;
+    }
+
+    public void Answer(ActionRequired action)
+    {
         switch (action)
         {
             case ActionRequired.OpcodeRead or ActionRequired.MemoryRead:
@@ -30,14 +36,12 @@ internal sealed class StepMachine
                 Memory[Cpu.Address] = Cpu.Data;
                 break;
             case ActionRequired.IORead:
-                Cpu.Data = Ports.GetValueOrDefault(Cpu.Address, (byte)0xFF);
+                Cpu.Data = ReadPort(Cpu.Address);
                 break;
             case ActionRequired.IOWrite:
                 Outputs.Add((Cpu.Address, Cpu.Data));
                 break;
         }
-
-        return action;
     }
 
     /// <summary>
