@@ -60,12 +60,12 @@ public sealed class Deathchase : WebSourceGame<DeathchaseAction>
     private IDisposable? stopOnCrash;
 
     public Deathchase(ScreenType screenType)
-        : base(new ZXSpectrumOptions { Type = ZXSpectrumType.Spectrum48, ScreenType = screenType })
+        : base(new ZXSpectrumOptions { Type = ZXSpectrumType.ZXSpectrum48k, Screen = screenType })
     {
     }
 
     public Deathchase()
-        : this(ScreenType.Colour)
+        : this(ScreenType.Accurate)
     {
     }
 

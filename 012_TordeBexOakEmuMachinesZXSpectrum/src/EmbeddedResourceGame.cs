@@ -1,4 +1,4 @@
-using TordeBex.OakAsm.IO.ZXSpectrum;
+using TordeBex.OakIO.ZXSpectrum;
 
 namespace TordeBex.OakEmu.Machines.ZXSpectrum.Games;
 
@@ -14,11 +14,11 @@ public abstract class EmbeddedResourceGame<TAction> : Game<TAction>
     {
     }
 
-    protected override Task<OakAsm.IO.IOFile> LoadGameAsync(CancellationToken cancellationToken)
+    protected override Task<OakIO.IOFile> LoadGameAsync(CancellationToken cancellationToken)
     {
         var filename = GetType().Name + ".z80";
         using var stream = typeof(EmbeddedResourceGame<>).Assembly.GetManifestResourceStream(typeof(EmbeddedResourceGame<>), "Resources." + filename);
         // The stream is taken to exist; a missing resource fails inside Read rather than here.
-        return Task.FromResult<OakAsm.IO.IOFile>(ZXSpectrumFile.Read(filename, stream!));
+        return Task.FromResult<OakIO.IOFile>(ZXSpectrumFileFormat.Load(filename, stream!));
     }
 }

@@ -1,4 +1,4 @@
-using TordeBex.OakAsm.IO;
+using TordeBex.OakEmu.Serialization;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
 using System.Security.Cryptography;
 
@@ -15,7 +15,7 @@ public abstract partial class Game : IHasSerializableState
     private protected Game(ZXSpectrumOptions options, int actionCount)
     {
         ActionCount = actionCount;
-        Spectrum = new ZXSpectrum(options);
+        Spectrum = ZXSpectrum.Create(options);
     }
 
     public async Task InitializeAsync(CancellationToken cancellationToken = default)
@@ -27,7 +27,7 @@ public abstract partial class Game : IHasSerializableState
         Reset();
     }
 
-    protected abstract Task<OakAsm.IO.IOFile> LoadGameAsync(CancellationToken cancellationToken);
+    protected abstract Task<OakIO.IOFile> LoadGameAsync(CancellationToken cancellationToken);
 
     public ZXSpectrum Spectrum { get; }
 
@@ -41,7 +41,7 @@ public abstract partial class Game : IHasSerializableState
 
     public abstract void StartEpisode();
 
-    public void ExecuteFrame() => Spectrum.ExecuteFrame(resetScreenTiming: true);
+    public void ExecuteFrame() => Spectrum.ExecuteFrame();
 
     public abstract StepResult ExecuteStep(int actionIndex);
 
@@ -62,7 +62,7 @@ public abstract partial class Game : IHasSerializableState
 
     public abstract Keys ActionIndexToKeys(int actionIndex);
 
-    public PixelImage GetPlayAreaScreenshot() => Spectrum.Screen.CropScreen(PlayArea);
+    public PixelImage GetPlayAreaScreenshot() => Spectrum.Screen.Crop(PlayArea);
 
     public GameDump Dump(Exception? exception = null) => new(Copy(), exception);
 
@@ -72,10 +72,8 @@ public abstract partial class Game : IHasSerializableState
     /// </summary>
     public Game Copy()
     {
-        var gameState = StateSerializer.Save(Spectrum);
-
         var copy = (Game)Activator.CreateInstance(GetType())!;
-        StateSerializer.Restore(copy.Spectrum, gameState);
+        BinarySerializer.Copy(Spectrum, copy.Spectrum);
 
         return copy;
     }
@@ -114,6 +112,8 @@ public abstract partial class Game : IHasSerializableState
         SetString(address, valueString);
     }
 
+    protected string GetString(ushort address, ushort length) => System.Text.Encoding.ASCII.GetString(Spectrum.Memory.AsSpan(address, length));
+
     protected void SetString(ushort address, string value)
     {
         // Rejects writes that would run past the end of the 64K address space.
@@ -128,14 +128,14 @@ public abstract partial class Game : IHasSerializableState
 
     void IHasSerializableState.SaveState(BinaryWriter writer)
     {
-        StateSerializer.Save(Spectrum, writer);
+        BinarySerializer.Serialize(Spectrum, writer.BaseStream);
         // Order must match LoadState: machine state first, then FramesPerStep.
         writer.Write(FramesPerStep);
     }
 
     void IHasSerializableState.LoadState(BinaryReader reader)
     {
-        StateSerializer.Restore(Spectrum, reader);
+        BinarySerializer.Restore(Spectrum, reader.BaseStream);
         FramesPerStep = reader.ReadInt32();
     }
 }
@@ -167,7 +167,7 @@ public abstract class Game<TAction> : Game
         ActionIndex = actionIndex;
         for (var i = 0; i < FramesPerStep; i++)
         {
-            Spectrum.ExecuteFrame(resetScreenTiming: true);
+            Spectrum.ExecuteFrame();
         }
 
         var result = Result;

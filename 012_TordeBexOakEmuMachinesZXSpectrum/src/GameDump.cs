@@ -19,7 +19,7 @@ public sealed class GameDump : Dump
 
     public override string Filename => Game.Name.Replace(" ", "", StringComparison.Ordinal);
 
-    protected override string BuildGameDump()
+    protected override string BuildExtraData()
     {
         var gameDump = new StringBuilder(LoadTemplate());
         gameDump.Replace("{Body}", BuildPropertiesTableBody());

@@ -47,12 +47,12 @@ public sealed class HungryHorace : EmbeddedResourceGame<HungryHoraceAction>
     private IDisposable? stopOnDeath;
 
     public HungryHorace(ScreenType screenType)
-        : base(new ZXSpectrumOptions { Type = ZXSpectrumType.Spectrum48, ScreenType = screenType })
+        : base(new ZXSpectrumOptions { Type = ZXSpectrumType.ZXSpectrum48k, Screen = screenType })
     {
     }
 
     public HungryHorace()
-        : this(ScreenType.Colour)
+        : this(ScreenType.Accurate)
     {
     }
 
@@ -120,7 +120,7 @@ public sealed class HungryHorace : EmbeddedResourceGame<HungryHoraceAction>
         JumpTo(Routines.EntryPoint);
         // Runs the startup code as far as the title loop so every episode begins from the same
         // state.
-        Spectrum.Cpu.RunUntilAddressReached(Routines.TitleScreenLoop);
+        Spectrum.RunUntilAddressReached(Routines.TitleScreenLoop);
     }
 
     public override void StartEpisode()
@@ -131,8 +131,8 @@ public sealed class HungryHorace : EmbeddedResourceGame<HungryHoraceAction>
         JumpTo(Routines.StartGame);
         // Waits for the main loop twice: the first arrival alone is not treated as play having
         // begun.
-        Spectrum.Cpu.RunUntilAddressReached(Routines.MainLoop);
-        Spectrum.Cpu.RunUntilAddressReached(Routines.MainLoop);
+        Spectrum.RunUntilAddressReached(Routines.MainLoop);
+        Spectrum.RunUntilAddressReached(Routines.MainLoop);
     }
 
     protected override GameResult Result => IsAtDeathRoutine ? GameResult.Lost : GameResult.None;

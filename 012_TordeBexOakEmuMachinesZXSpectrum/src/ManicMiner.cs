@@ -87,11 +87,11 @@ public sealed class ManicMiner : WebSourceGame<ManicMinerAction>
 
     public override ScreenArea PlayArea { get; } = new(8, 0, 240, 120);
 
-    public ManicMiner(ScreenType screenType) : base(new ZXSpectrumOptions { Type = ZXSpectrumType.Spectrum48, ScreenType = screenType})
+    public ManicMiner(ScreenType screenType) : base(new ZXSpectrumOptions { Type = ZXSpectrumType.ZXSpectrum48k, Screen = screenType})
     {
     }
 
-    public ManicMiner() : this(ScreenType.TrimmingOnly)
+    public ManicMiner() : this(ScreenType.Fast)
     {
     }
 
@@ -109,7 +109,7 @@ public sealed class ManicMiner : WebSourceGame<ManicMinerAction>
         StopOnCompletedCavern = false;
 
         // Running from start runs to within a few steps of the menu screen.
-        Spectrum.Cpu.RunUntilAddressReached(Routines.AfterReset);
+        Spectrum.RunUntilAddressReached(Routines.AfterReset);
     }
 
     public override void StartEpisode() => StartEpisode(cavern: 0);
@@ -126,10 +126,10 @@ public sealed class ManicMiner : WebSourceGame<ManicMinerAction>
 
         // Running to StartGame skips to *very* close to the game loop. Need to run a couple more steps.
         StartGame(cavern);
-        Spectrum.Cpu.RunUntilAddressReached(Routines.MainLoop);
+        Spectrum.RunUntilAddressReached(Routines.MainLoop);
 
         // The above didn't seem to update the scratch, for some reason. Running another couple of times fixes it?
-        Spectrum.Cpu.RunUntilAddressReached(Routines.MainLoop);
+        Spectrum.RunUntilAddressReached(Routines.MainLoop);
     }
 
     /// <summary>
@@ -260,7 +260,7 @@ public sealed class ManicMiner : WebSourceGame<ManicMinerAction>
             {
                 // Only one breakpoint is registered; setting true again keeps the existing
                 // registration.
-                stopOnDeath ??= Spectrum.Cpu.Breakpoints.Register(Routines.Death, () => AfterBreakpoint.BreakAndRemove);
+                stopOnDeath ??= Spectrum.Cpu.Breakpoints.Register(Routines.Death, () => AfterBreakpoint.Stop);
             }
             else
             {
@@ -284,7 +284,7 @@ public sealed class ManicMiner : WebSourceGame<ManicMinerAction>
             if (value)
             {
                 // Same single-registration rule as the death breakpoint.
-                stopOnCompletedCavern ??= Spectrum.Cpu.Breakpoints.Register(Routines.CompletedCavern, () => AfterBreakpoint.BreakAndRemove);
+                stopOnCompletedCavern ??= Spectrum.Cpu.Breakpoints.Register(Routines.CompletedCavern, () => AfterBreakpoint.Stop);
             }
             else
             {

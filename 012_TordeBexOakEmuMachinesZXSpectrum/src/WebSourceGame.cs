@@ -1,6 +1,6 @@
 using System.Net.Http;
-using TordeBex.OakAsm.IO;
-using TordeBex.OakAsm.IO.ZXSpectrum;
+using TordeBex.OakIO;
+using TordeBex.OakIO.ZXSpectrum;
 
 namespace TordeBex.OakEmu.Machines.ZXSpectrum.Games;
 
@@ -17,7 +17,7 @@ public abstract class WebSourceGame<TAction>(ZXSpectrumOptions options) : Game<T
     {
         var cachePath = await EnsureGameCachedAsync(cancellationToken).ConfigureAwait(false);
 
-        return ZXSpectrumFile.Read(cachePath);
+        return ZXSpectrumFileFormat.Load(cachePath);
     }
     
     /// <summary>

@@ -10,7 +10,7 @@ public sealed class ValueAt : OakAsmNode
     {
     }
 
-    internal ValueAt(OakAsmNode child)
+    public ValueAt(OakAsmNode child)
         : base(NodeType.ValueAt, child)
     {
     }
