@@ -405,6 +405,8 @@ public sealed partial class Z80StepEmulator
     private static void Step9(Z80StepEmulator emulator, ref ActionRequired actionRequired)
     {
         emulator.ExecuteOverlap();
+        // An interrupt taken at a HALT's decode comes before HALT's overlap sets halted.
+        emulator.halted = false;
         emulator.iff1 = false;
         emulator.iff2 = false;
         emulator.address = emulator.PC;

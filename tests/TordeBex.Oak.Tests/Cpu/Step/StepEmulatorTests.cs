@@ -146,13 +146,18 @@ public class StepEmulatorTests
         }
     }
 
-    [Fact]
-    public void HaltedCpuTakesAnIM1InterruptWithItsAcknowledgeCycle()
+    /// <summary>
+    /// In IM 0 the bus's 0xFF is RST 38, which takes the same 13 T-states as IM 1.
+    /// </summary>
+    [Theory]
+    [InlineData(0x46)] // IM 0
+    [InlineData(0x56)] // IM 1
+    public void HaltedCpuTakesAnInterruptWithItsAcknowledgeCycle(byte interruptMode)
     {
         var machine = new StepMachine(
-            0xED, 0x56, // IM 1
-            0xFB,       // EI
-            0x76);      // HALT
+            0xED, interruptMode, // IM 0 / IM 1
+            0xFB,                // EI
+            0x76);               // HALT
         machine.Cpu.Registers.SP = 0x8000;
         machine.RunToHalt();
 
@@ -166,6 +171,24 @@ public class StepEmulatorTests
         Assert.Equal(new byte[] { 0x04, 0x00 }, machine.Memory[0x7FFE..0x8000]);
         Assert.False(machine.Cpu.Interrupts.Halted);
         Assert.False(machine.Cpu.Interrupts.IFF1);
+    }
+
+    [Fact]
+    public void InterruptTakenAtAHaltLeavesTheHaltedState()
+    {
+        var machine = new StepMachine(
+            0xED, 0x56, // IM 1     8
+            0xFB,       // EI       4
+            0x76);      // HALT     4, then the interrupt: 13
+        machine.Cpu.Registers.SP = 0x8000;
+        machine.Cpu.Interrupts.Interrupt = true;
+
+        var trace = machine.Trace(8 + 4 + 4 + 13 + 1);
+
+        Assert.Equal("O...O..." + "O..." + "O..." + "..I....W..W.." + "O", trace);
+        Assert.Equal(0x0039, machine.Cpu.Registers.PC);
+        Assert.Equal(new byte[] { 0x04, 0x00 }, machine.Memory[0x7FFE..0x8000]);
+        Assert.False(machine.Cpu.Interrupts.Halted);
     }
 
     [Fact]
