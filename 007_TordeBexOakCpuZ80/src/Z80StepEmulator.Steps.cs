@@ -14,6 +14,10 @@ namespace TordeBex.OakCpu.Z80;
 /// internal. "oN" is an instruction done by OverlapN alone, "hN" the same entering the halted loop,
 /// "pN" the fixed step N. An instruction's last T-state runs a step that ends it (StepN setting
 /// currentStep to 0, most often Step21 or Step29).
+/// StepN numbers name the step methods, not places in Steps: the constants put IM1's first T-state
+/// at 17 and IM2's at 30, where Step18 is an operand read and Step30 LD A,(BC)'s address. Places
+/// 0-48 hold the fixed chains at those constants; the instruction chains follow from 49, shared
+/// where their tails are equal.
 /// </summary>
 public sealed partial class Z80StepEmulator
 {
