@@ -1,5 +1,7 @@
 using TordeBex.Oak.Stubs.Games;
+using TordeBex.OakEmu.Machines.ZXSpectrum;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Games;
+using TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
 using Xunit;
 
 namespace TordeBex.Oak.Tests.Games;
@@ -25,6 +27,9 @@ public class GameTests
 
         Assert.Equal(new StepResult(GameResult.None, 10), game.ExecuteStep(ManicMinerAction.MoveRight));
         Assert.Equal(new StepResult(GameResult.None, 11), game.ExecuteStep(ManicMinerAction.JumpRight));
+        // The Fast screen shows the frame before: the miner's column 1 painted green at row 8 (y 64), column 2 not yet.
+        var playArea = game.GetPlayAreaScreenshot();
+        Assert.Equal((240, 120, PixelColour.Green, PixelColour.Black), (playArea.Width, playArea.Height, playArea[0, 64], playArea[8, 64]));
         Assert.Equal(new StepResult(GameResult.None, 1), game.ExecuteStep(ManicMinerAction.JumpUp));
         for (var step = 0; step < 5; step++)
         {
@@ -133,5 +138,22 @@ public class GameTests
             Assert.Throws<ArgumentException>(() => game.ExecuteStep(game.ActionCount));
             Assert.Throws<ArgumentException>(() => game.ExecuteStep(-1));
         }
+    }
+
+    [Fact]
+    public async Task EveryActionReadsBackFromTheKeysItPresses()
+    {
+        Game[] games = [await Start<ManicMiner>(), await Start<HungryHorace>(), await Start<Deathchase>()];
+        foreach (var game in games)
+        {
+            for (var actionIndex = 0; actionIndex < game.ActionCount; actionIndex++)
+            {
+                game.ActionIndex = actionIndex;
+                Assert.Equal(actionIndex, game.ActionIndex);
+            }
+        }
+
+        var miner = (ManicMiner)games[0];
+        Assert.Equal((ManicMinerAction.JumpLeft, Keys.Space | Keys.O), (miner.KeysToAction(Keys.Q | Keys.SymbolShift), miner.ActionToKeys(ManicMinerAction.JumpLeft)));
     }
 }
