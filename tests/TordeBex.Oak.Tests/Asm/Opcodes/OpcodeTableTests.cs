@@ -5,6 +5,7 @@ using TordeBex.OakAsm.Disassembly.OpcodeReader;
 using TordeBex.OakAsm.IO;
 using TordeBex.OakAsm.Parsing;
 using TordeBex.OakAsm.Z80;
+using TordeBex.OakEmu.Cpus.Z80.Instructions;
 using Xunit;
 using static TordeBex.OakAsm.Z80.Z80Assembly;
 
@@ -159,5 +160,18 @@ public class OpcodeTableTests
             var bytes = definition.InstructionTemplate.Select(b => b ?? 0).ToArray();
             Assert.Same(definition, lookup.GetOpcodeDefinition(new ArrayMemoryReader(bytes), stackalloc byte[4]));
         }
+    }
+
+    /// <summary>
+    /// The Basic emulator finds each definition's instruction by class name.
+    /// </summary>
+    [Fact]
+    public void NamesAreTheEmulatorsInstructionClasses()
+    {
+        var classes = typeof(Z80Instruction).Assembly.GetTypes()
+                                            .Where(t => !t.IsAbstract && t.IsAssignableTo(typeof(Z80Instruction)))
+                                            .Select(t => t.Name);
+
+        Assert.Equal(classes.Order(), OpcodeDefinitions.Select(d => d.Name).Distinct().Order());
     }
 }
