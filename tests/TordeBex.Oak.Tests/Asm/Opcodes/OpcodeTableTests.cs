@@ -1,4 +1,6 @@
+using System.Reflection;
 using TordeBex.OakAsm;
+using TordeBex.OakAsm.Assembly;
 using TordeBex.OakAsm.Ast;
 using TordeBex.OakAsm.Disassembly;
 using TordeBex.OakAsm.Disassembly.OpcodeReader;
@@ -58,6 +60,27 @@ public class OpcodeTableTests
                      "CB10" + "CB1E" + "DDCB0226" + "DDCB0428" +
                      "20E0" + "1806" + "C30080" + "CA2880" +
                      "17", Hex(output));
+    }
+
+    /// <summary>
+    /// Each DSL method (the span forms build the same nodes) with its operands: registers and
+    /// conditions, (IX+7)/(IY+7), a word 1234h or an offset -2.
+    /// </summary>
+    [Fact]
+    public void EveryDslMethodAssembles()
+    {
+        static object Operand(Type type) => type switch
+        {
+            { IsClass: true } => Activator.CreateInstance(type)!,
+            { Name: "ReferenceOrWord" } => (ReferenceOrWord)0x1234,
+            { Name: "ReferenceOrOffset" } => (ReferenceOrOffset)(-2),
+            _ => Activator.CreateInstance(type, BindingFlags.NonPublic | BindingFlags.Instance, null,
+                                          [Operand(type.GetGenericArguments()[0]), .. type.Name.StartsWith("RegisterWithOffset") ? new object[] { (sbyte)7 } : []], null)!,
+        };
+
+        var methods = typeof(Z80Assembly).GetMethods().Where(m => m.ReturnType == typeof(Opcode) && !m.GetParameters().Any(p => p.ParameterType.IsByRefLike));
+
+        Assert.All(methods, method => Assert.Empty(Assemble((Opcode)method.Invoke(null, method.GetParameters().Select(p => Operand(p.ParameterType)).ToArray())!).Errors));
     }
 
     [Fact]
