@@ -1,4 +1,5 @@
 using TordeBex.Oak.Stubs.Games;
+using TordeBex.OakEmu;
 using TordeBex.OakEmu.Machines.ZXSpectrum;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Games;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
@@ -99,19 +100,25 @@ public class GameTests
         Assert.Throws<ArgumentOutOfRangeException>(() => chase.Score = 1_000_000);
     }
 
+    /// <summary>Copy, and the saved state (IHasSerializableState) restored into a new game.</summary>
     [Fact]
-    public async Task CopyRunsOnIdentically()
+    public async Task CopyAndSavedStateRunOnIdentically()
     {
         var game = await Start<Deathchase>();
         game.ExecuteStep(DeathchaseAction.Fire);
         var copy = (Deathchase)game.Copy();
+        var restored = new Deathchase();
+        StateSerializer.Restore(restored, StateSerializer.Save(game));
 
         foreach (var action in new[] { DeathchaseAction.FireAccelerate, DeathchaseAction.Accelerate, DeathchaseAction.None })
         {
-            Assert.Equal(game.ExecuteStep(action), copy.ExecuteStep(action));
+            var step = game.ExecuteStep(action);
+            Assert.Equal(step, copy.ExecuteStep(action));
+            Assert.Equal(step, restored.ExecuteStep(action));
         }
-        Assert.Equal((220, 3), (copy.Score, copy.Lives));
+        Assert.Equal((220, 3, 220), (copy.Score, copy.Lives, restored.Score));
         Assert.Equal(game.Spectrum.Memory.AsSpan().ToArray(), copy.Spectrum.Memory.AsSpan().ToArray());
+        Assert.Equal(game.Spectrum.Memory.AsSpan().ToArray(), restored.Spectrum.Memory.AsSpan().ToArray());
     }
 
     [Fact]
