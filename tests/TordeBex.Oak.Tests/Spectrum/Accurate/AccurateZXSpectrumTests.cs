@@ -104,6 +104,27 @@ public class AccurateZXSpectrumTests
     }
 
     /// <summary>
+    /// IN A,(n) takes 11 T-states (pc:4, pc+1:3, port:4), the port cycle starting 7 T-states in, at
+    /// 14335 here. A port whose high byte is 40h-7Fh waits at T1; an even port waits once more at T2
+    /// (C:1,C:3 or N:1,C:3), an odd one at every T-state (C:1 x 4) or never (N:4).
+    /// </summary>
+    [Theory]
+    [InlineData(0x00, 0xFF, 0)]
+    [InlineData(0x00, 0xFE, 5)]
+    [InlineData(0x40, 0xFE, 6)]
+    [InlineData(0x40, 0xFF, 12)]
+    public void Port_read_waits_the_48K_IO_delay(byte high, byte low, int delay)
+    {
+        // LD A,high (7 T), then IN A,(low).
+        byte[] program = [.. Filler(14335 - 7 - 7), 0x3E, high, 0xDB, low];
+        var spectrum = Machine(program);
+
+        var tStates = RunUntilInstructionAt(spectrum, ProgramStart + program.Length);
+
+        Assert.Equal((ulong)(14335 - 7 + 11 + delay), tStates);
+    }
+
+    /// <summary>
     /// IN A,(FFh) with A = 0 reads port 00FFh, which nothing answers: the floating bus gives the
     /// byte the ULA fetches for the display at that T-state (pixel, attribute, pixel, attribute,
     /// then 4 idle T-states) and FFh in the border.
