@@ -327,6 +327,26 @@ public static partial class Z80Assembly
             }
         }
 
+        // A DD or FD prefix before an instruction it does not change runs that instruction 4 T-states
+        // later, and ED before a byte it does not define is an 8 T-state NOP: these byte forms are
+        // alternatives of the plain instruction.
+        var forms = definitions.SelectMany(d => d.DefinitionAndAlternatives).Where(d => d.Length > 1)
+                               .Select(d => (d.InstructionTemplate[0], d.InstructionTemplate[1])).ToHashSet();
+
+        OpcodeDefinition? Prefixed(OpcodeDefinition definition, byte prefix, byte?[] template) =>
+            forms.Add((prefix, template[0]))
+                ? new OpcodeDefinition(definition.Name, key++, [prefix, .. template], [], (byte)(definition.TStates1 + 4),
+                                       (byte?)(definition.TStates2 + 4),
+                                       definition.Parameters.Select(p => new Parameter(p.Type, p.Name, p.TemplateOffset + 1, p.Constant, p.Endian)).ToArray())
+                : null;
+
+        definitions = definitions.Select(d => d.InstructionTemplate[0] is 0xCB or 0xDD or 0xED or 0xFD
+            ? d
+            : new OpcodeDefinition(d.Name, d.Key, d.InstructionTemplate,
+                                   [.. new byte[] { 0xDD, 0xFD }.Select(prefix => Prefixed(d, prefix, [.. d.InstructionTemplate])).OfType<OpcodeDefinition>(),
+                                    .. (d.Name == "NOP" ? Enumerable.Range(0, 256).Select(b => Prefixed(d, 0xED, [(byte)b])).OfType<OpcodeDefinition>() : [])],
+                                   d.TStates1, d.TStates2, [.. d.Parameters])).ToList();
+
         // The resolver takes the first definition that matches, and a number, label or (nn) slot
         // also matches a parsed register name, so definitions without such a slot go first.
         return definitions.OrderBy(d => d.Parameters.Count(p => p.Type is ParameterType.Byte or ParameterType.Word

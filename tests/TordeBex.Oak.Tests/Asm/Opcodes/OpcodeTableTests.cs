@@ -149,6 +149,24 @@ public class OpcodeTableTests
         Assert.Equal(bytes, AssembleParsed(instruction));
 
     /// <summary>
+    /// DD/FD before an instruction that does not use HL, and ED before a byte it does not define,
+    /// are read as the plain instruction (or NOP), 4 T-states slower.
+    /// </summary>
+    [Theory]
+    [InlineData("DD3E05", "LD A,NN", 11)]
+    [InlineData("FD20FE", "JR NZ,NN", 11)]
+    [InlineData("DDEB", "EX DE,HL", 8)]
+    [InlineData("FD76", "HALT", 8)]
+    [InlineData("ED00", "NOP", 8)]
+    [InlineData("ED77", "NOP", 8)]
+    public void IgnoredPrefixesReadAsThePlainInstruction(string bytes, string form, int tStates)
+    {
+        var definition = new OpcodeInstructionLookup(OpcodeDefinitions).GetOpcodeDefinition(new ArrayMemoryReader(Convert.FromHexString(bytes + "00")), stackalloc byte[4]);
+
+        Assert.Equal((form, tStates, bytes.Length / 2), (definition.ToString(), (int)definition.TStates1, (int)definition.Length));
+    }
+
+    /// <summary>
     /// The emulator adds TStates1 when a condition fails or a block instruction ends, TStates2 when
     /// it jumps or repeats.
     /// </summary>
