@@ -408,9 +408,10 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
         RestoreRegisterSnapshot(snapshot.Registers);
         if (snapshot is Z80File z80File)
         {
-            // Only Z80 files carry interrupt flags and mode here; other formats keep the values
-            // left by the reset.
+            // Only Z80 files carry interrupt flags, mode and border here; other formats keep the
+            // values left by the reset.
             RestoreInterruptState(z80File.Header);
+            Screen.Border = (Colour)z80File.Header.BorderColour;
         }
 
         Screen.Initialize(this);

@@ -1,42 +1,49 @@
 using System.Text;
 using System.Text.RegularExpressions;
+using TordeBex.OakAsm;
+using TordeBex.OakAsm.Ast;
+using TordeBex.OakAsm.IO;
+using TordeBex.OakAsm.Parsing;
+using TordeBex.OakEmu;
 using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Machines.ZXSpectrum;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Audio.Wav;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
 using TordeBex.OakIO.ZXSpectrum.Snapshot.Z80;
 using Xunit;
+using static TordeBex.OakAsm.Z80.Z80Assembly;
 
 namespace TordeBex.Oak.Tests.Spectrum;
 
 public class ZXSpectrumTests
 {
     /// <summary>
-    /// At 0x8000: draws 8 red pixels on blue at the top left, then loops: reads keys B..Space (port 0x7FFE) into 0x9000,
-    /// beeps (speaker on, wait, off, wait) with a red border.
+    /// Draws 8 red pixels on blue at the top left, then loops: reads keys B..Space (port 7FFEh) into 9000h and beeps
+    /// (speaker on, wait, off, wait) with a red border. "beep" (the speaker on) is at 8016h.
     /// </summary>
-    private static readonly byte[] Program =
-    [
-        0xF3,             // 8000 DI
-        0x3E, 0x02,       // 8001 LD A,2
-        0xD3, 0xFE,       // 8003 OUT (FEh),A
-        0x21, 0x00, 0x40, // 8005 LD HL,4000h
-        0x36, 0xFF,       // 8008 LD (HL),FFh
-        0x21, 0x00, 0x58, // 800A LD HL,5800h
-        0x36, 0x0A,       // 800D LD (HL),0Ah      ; ink red, paper blue
-        0x3E, 0x7F,       // 800F LD A,7Fh         ; loop
-        0xDB, 0xFE,       // 8011 IN A,(FEh)
-        0x32, 0x00, 0x90, // 8013 LD (9000h),A
-        0x3E, 0x12,       // 8016 LD A,12h         ; speaker on, border red
-        0xD3, 0xFE,       // 8018 OUT (FEh),A
-        0x06, 0x00,       // 801A LD B,0
-        0x10, 0xFE,       // 801C DJNZ 801Ch
-        0x3E, 0x02,       // 801E LD A,2           ; speaker off
-        0xD3, 0xFE,       // 8020 OUT (FEh),A
-        0x06, 0x00,       // 8022 LD B,0
-        0x10, 0xFE,       // 8024 DJNZ 8024h
-        0x18, 0xE7,       // 8026 JR 800Fh
-    ];
+    private const string Program =
+        "org 8000h; di; ld a,2; out (0FEh),a; ld hl,4000h; ld (hl),0FFh; ld hl,5800h; ld (hl),0Ah;" +
+        "loop:; ld a,7Fh; in a,(0FEh); ld (9000h),a;" +
+        "beep:; ld a,12h; out (0FEh),a; ld b,0; on:; djnz on; ld a,2; out (0FEh),a; ld b,0; off:; djnz off; jr loop";
+
+    private const ushort Beep = 0x8016;
+
+    private static readonly Output Assembled = new Assembler(OpcodeDefinitions).Assemble(new Source(
+        Program.Split(';', StringSplitOptions.TrimEntries).Select(line => line.EndsWith(':') ? Label(line[..^1]) : Parse(line)).ToArray()));
+
+    /// <summary>An instruction as a parser gives it: operands are registers, numbers (h suffix for hex) or (operand).</summary>
+    private static OakAsmNode Parse(string instruction)
+    {
+        var parts = instruction.Split(' ', 2);
+        return new Command(parts[0], parts.Length > 1 ? parts[1].Split(',').Select(Operand).ToArray() : []);
+    }
+
+    private static OakAsmNode Operand(string text) => text switch
+    {
+        ['(', .. var inner, ')'] => new ValueAt(Operand(inner)),
+        [>= '0' and <= '9', ..] => new NumberLiteral(text.EndsWith('h') ? Convert.ToInt32(text[..^1], 16) : int.Parse(text)),
+        _ => new Identifier(text),
+    };
 
     public static TheoryData<EmulatorType> Emulators => [EmulatorType.Fast, EmulatorType.Basic];
 
@@ -109,6 +116,8 @@ public class ZXSpectrumTests
 
         fromV1.Load(Z80Format.Instance.Read(spectrum.GetZ80SnapshotV1().ToByteArray()));
         fromV2.Load(Z80Format.Instance.Read(spectrum.GetZ80SnapshotV2().ToByteArray()));
+        Assert.Equal(Colour.Red, fromV1.Screen.Border);
+        Assert.Equal(Colour.Red, fromV2.Screen.Border);
 
         foreach (var machine in new[] { spectrum, fromV1, fromV2 })
         {
@@ -149,14 +158,14 @@ public class ZXSpectrumTests
     {
         var spectrum = LoadProgram(ZXSpectrum.Create48k(emulator));
 
-        using (spectrum.Cpu.Breakpoints.Register(0x8016, () => AfterBreakpoint.Stop))
+        using (spectrum.Cpu.Breakpoints.Register(Beep, () => AfterBreakpoint.Stop))
         {
             Assert.Equal(ExecutionResult.BreakpointStop, spectrum.ExecuteFrame());
-            Assert.Equal(0x8016, spectrum.Cpu.Registers.PC);
+            Assert.Equal(Beep, spectrum.Cpu.Registers.PC);
         }
 
-        spectrum.RunUntilAddressReached(0x8016);
-        Assert.Equal(0x8016, spectrum.Cpu.Registers.PC);
+        spectrum.RunUntilAddressReached(Beep);
+        Assert.Equal(Beep, spectrum.Cpu.Registers.PC);
         Assert.Equal(ExecutionResult.Completed, spectrum.ExecuteFrame());
     }
 
@@ -164,7 +173,7 @@ public class ZXSpectrumTests
     public void DumpWritesRegistersDisassemblyAndScreenshot()
     {
         var spectrum = LoadProgram(ZXSpectrum.Create48k());
-        spectrum.RunUntilAddressReached(0x8016);
+        spectrum.RunUntilAddressReached(Beep);
 
         var html = spectrum.Dump().ToHtml();
 
@@ -176,9 +185,10 @@ public class ZXSpectrumTests
 
     private static ZXSpectrum LoadProgram(ZXSpectrum spectrum)
     {
-        var memory = new byte[0x10000];
-        Program.CopyTo(memory, 0x8000);
-        var snapshot = Z80V1File.Create48k(memory, compress: true);
+        Assert.Empty(Assembled.Errors);
+        var memory = new Memory();
+        memory.Load(Assembled);
+        var snapshot = Z80V1File.Create48k(memory.AsSpan(), compress: true);
         snapshot.Header.Registers.PC = 0x8000;
         snapshot.Header.Registers.SP = 0xFF00;
         var path = Path.Combine(Path.GetTempPath(), $"zx-{Guid.NewGuid():N}.z80");
