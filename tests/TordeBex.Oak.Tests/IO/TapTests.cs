@@ -51,6 +51,7 @@ public class TapTests
         foreach (TapBlock block in tap.Blocks)
         {
             expected.Pulses([.. Enumerable.Repeat(2168, 8063), 667, 735], false).Bits(block.Header.Data, 855, 1710)
+                    .Pause(3_500_000, false)
                     .Pulses([.. Enumerable.Repeat(2168, 3223), 667, 735], false).Bits(block.Data, 855, 1710)
                     .Pause(3_500_000, false);
         }

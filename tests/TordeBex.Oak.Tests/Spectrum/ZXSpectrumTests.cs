@@ -10,6 +10,9 @@ using TordeBex.OakEmu.Machines.ZXSpectrum;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Audio.Wav;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
 using TordeBex.OakIO.ZXSpectrum.Snapshot.Z80;
+using TordeBex.OakIO.ZXSpectrum.Tape;
+using TordeBex.OakIO.ZXSpectrum.Tape.Tap;
+using TordeBex.Oak.Tests.IO;
 using Xunit;
 using static TordeBex.OakAsm.Z80.Z80Assembly;
 
@@ -167,6 +170,28 @@ public class ZXSpectrumTests
         spectrum.RunUntilAddressReached(Beep);
         Assert.Equal(Beep, spectrum.Cpu.Registers.PC);
         Assert.Equal(ExecutionResult.Completed, spectrum.ExecuteFrame());
+    }
+
+    [Fact]
+    public void LoadsATapThroughTheTapePath()
+    {
+        var code = Assembled.Regions.Single().ToArray();
+        var spectrum = ZXSpectrum.Create48k();
+        spectrum.TapePlayer.InsertTape((ZXSpectrumTapeFile)TapFormat.Instance.Read([.. TapTests.CodeHeader("prog", (ushort)code.Length, 0x8000), .. TapTests.Block([0xFF, .. code])]));
+        spectrum.ExecuteFrames(100);
+
+        // The installed ROM takes keywords letter by letter (StartLoadingTape presses the 48K ROM's keyword key J).
+        foreach (var key in new[] { Keys.L, Keys.O, Keys.A, Keys.D, Keys.Space, Keys.QuotationMark, Keys.QuotationMark, Keys.Space, Keys.C, Keys.O, Keys.D, Keys.E, Keys.Enter })
+        {
+            spectrum.Keyboard.Pressed = key;
+            spectrum.ExecuteFrames(5);
+            spectrum.Keyboard.Pressed = Keys.None;
+            spectrum.ExecuteFrames(5);
+        }
+        spectrum.ExecuteFrames(450);
+
+        Assert.True(spectrum.TapePlayer.IsPlaying);
+        Assert.Equal(code, spectrum.Memory.AsSpan(0x8000, code.Length).ToArray());
     }
 
     [Fact]

@@ -78,12 +78,13 @@ public sealed class Tape
 
     /// <summary>
     /// Each TAP block becomes its header and its data. Each part gets its own standard pilot tone
-    /// and sync, and a one-second pause follows.
+    /// and sync, and a one-second pause follows each (its edge ends the part's last pulse).
     /// </summary>
     private static IEnumerable<TapeState> CreateStates(TapBlock block)
     {
         yield return new SoundState(Sound.StandardHeaderPureToneAndSync(), false);
         yield return new DataState(block.Header.Data);
+        yield return PauseState.OneSecond();
 
         yield return new SoundState(Sound.StandardDataPureToneAndSync(), false);
         yield return new DataState(block.Data);
