@@ -6,7 +6,6 @@ namespace TordeBex.OakCpu.Z80;
 internal static class Z80FlagBit
 {
     public const int C = 0x01;
-    public const int N = 0x02;
     public const int PV = 0x04;
     public const int X = 0x08;
     public const int H = 0x10;

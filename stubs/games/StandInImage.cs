@@ -3,6 +3,7 @@
 // the project's assembler and saves it with the project's Z80 snapshot writer (48K, IM 1 with the ROM's handler).
 using TordeBex.OakAsm;
 using TordeBex.OakAsm.Ast;
+using TordeBex.OakAsm.IO;
 using TordeBex.OakAsm.Parsing;
 using TordeBex.OakIO.ZXSpectrum.Snapshot.Z80;
 using static TordeBex.OakAsm.Z80.Z80Assembly;
@@ -12,13 +13,11 @@ namespace TordeBex.Oak.Stubs.Games;
 public static class StandInImage
 {
     /// <summary>
-    /// One instruction per line, "name:" for a label, ';' starts a comment; operands are registers, labels, numbers
-    /// (h suffix for hex), "text" (DEFB only) or (operand).
+    /// The program assembled (see Assemble) and saved as a 48K snapshot that starts at pc.
     /// </summary>
     public static byte[] Build(string program, ushort pc)
     {
-        var lines = program.Split('\n').Select(line => line.Split(';')[0].Trim()).Where(line => line.Length > 0);
-        var output = new Assembler(OpcodeDefinitions).Assemble(new Source(lines.Select(line => line.EndsWith(':') ? Label(line[..^1]) : Parse(line)).ToArray()));
+        var output = Assemble(program);
         if (output.Errors.Count > 0)
         {
             throw new InvalidOperationException(string.Join(Environment.NewLine, output.Errors.Select(error => error.Error.Text)));
@@ -39,6 +38,16 @@ public static class StandInImage
         file.Header.IFF1 = file.Header.IFF2 = true;
         file.Header.BorderColour = 1;
         return file.ToByteArray();
+    }
+
+    /// <summary>
+    /// One instruction per line, "name:" for a label, ';' starts a comment; operands are registers, labels, numbers
+    /// (h suffix for hex), "text" (DEFB only) or (operand).
+    /// </summary>
+    public static Output Assemble(string program)
+    {
+        var lines = program.Split('\n').Select(line => line.Split(';')[0].Trim()).Where(line => line.Length > 0);
+        return new Assembler(OpcodeDefinitions).Assemble(new Source(lines.Select(line => line.EndsWith(':') ? Label(line[..^1]) : Parse(line)).ToArray()));
     }
 
     /// <summary>Writes a web game's image where WebSourceGame looks before downloading: the temp folder.</summary>

@@ -1,12 +1,9 @@
-using TordeBex.OakAsm;
-using TordeBex.OakAsm.Ast;
+using TordeBex.Oak.Stubs.Games;
 using TordeBex.OakAsm.IO;
-using TordeBex.OakAsm.Parsing;
 using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Cpus.Z80;
 using TordeBex.OakEmu.Serialization;
 using Xunit;
-using static TordeBex.OakAsm.Z80.Z80Assembly;
 
 namespace TordeBex.Oak.Tests.Emu;
 
@@ -37,29 +34,48 @@ public class Z80EmulatorTests
     /// LDIR, reads port FEh, writes port FFh, tries to write HL into the ROM, then EI and HALT; the IM 1 handler at 0038h
     /// is INC E, EI, RET, returning to a second HALT.
     /// </summary>
-    private const string Program =
-        "org 38h; inc e; ei; ret;" +
-        "org 8000h; ld sp,9000h; im 1; ld hl,data; ld b,4; xor a; loop:; add a,(hl); inc hl; djnz loop; ld (8110h),a;" +
-        "call bcd; ld hl,data; ld de,8120h; ld bc,4; ldir; in a,(0FEh); out (0FFh),a; ld (40h),hl; ei; halt; halt;" +
-        "org 8040h; bcd:; push af; ld a,38h; add a,49h; daa; ld (8111h),a; pop af; ret;" +
-        "org 8100h; data:; defb 11h,22h,33h,44h";
+    private const string Program = """
+        org 38h
+        inc e
+        ei
+        ret
+        org 8000h
+        ld sp,9000h
+        im 1
+        ld hl,data
+        ld b,4
+        xor a
+        loop:
+        add a,(hl)
+        inc hl
+        djnz loop
+        ld (8110h),a
+        call bcd
+        ld hl,data
+        ld de,8120h
+        ld bc,4
+        ldir
+        in a,(0FEh)
+        out (0FFh),a
+        ld (40h),hl
+        ei
+        halt
+        halt
+        org 8040h
+        bcd:
+        push af
+        ld a,38h
+        add a,49h
+        daa
+        ld (8111h),a
+        pop af
+        ret
+        org 8100h
+        data:
+        defb 11h,22h,33h,44h
+        """;
 
-    private static readonly Output Assembled = new Assembler(OpcodeDefinitions).Assemble(new Source(
-        Program.Split(';', StringSplitOptions.TrimEntries).Select(line => line.EndsWith(':') ? Label(line[..^1]) : Parse(line)).ToArray()));
-
-    /// <summary>An instruction as a parser gives it: operands are registers, numbers (h suffix for hex) or (operand).</summary>
-    private static OakAsmNode Parse(string instruction)
-    {
-        var parts = instruction.Split(' ', 2);
-        return new Command(parts[0], parts.Length > 1 ? parts[1].Split(',').Select(Operand).ToArray() : []);
-    }
-
-    private static OakAsmNode Operand(string text) => text switch
-    {
-        ['(', .. var inner, ')'] => new ValueAt(Operand(inner)),
-        [>= '0' and <= '9', ..] => new NumberLiteral(text.EndsWith('h') ? Convert.ToInt32(text[..^1], 16) : int.Parse(text)),
-        _ => new Identifier(text),
-    };
+    private static readonly Output Assembled = StandInImage.Assemble(Program);
 
     private static Z80Emulator Load(out Keyboard keyboard, out Border border)
     {

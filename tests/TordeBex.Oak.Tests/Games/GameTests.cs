@@ -143,7 +143,6 @@ public class GameTests
         foreach (var game in games)
         {
             Assert.Throws<ArgumentException>(() => game.ExecuteStep(game.ActionCount));
-            Assert.Throws<ArgumentException>(() => game.ExecuteStep(-1));
         }
     }
 

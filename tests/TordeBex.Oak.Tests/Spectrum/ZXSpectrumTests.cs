@@ -1,9 +1,6 @@
 using System.Text;
-using System.Text.RegularExpressions;
-using TordeBex.OakAsm;
-using TordeBex.OakAsm.Ast;
+using TordeBex.Oak.Stubs.Games;
 using TordeBex.OakAsm.IO;
-using TordeBex.OakAsm.Parsing;
 using TordeBex.OakEmu;
 using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Machines.ZXSpectrum;
@@ -14,7 +11,6 @@ using TordeBex.OakIO.ZXSpectrum.Tape;
 using TordeBex.OakIO.ZXSpectrum.Tape.Tap;
 using TordeBex.Oak.Tests.IO;
 using Xunit;
-using static TordeBex.OakAsm.Z80.Z80Assembly;
 
 namespace TordeBex.Oak.Tests.Spectrum;
 
@@ -24,29 +20,36 @@ public class ZXSpectrumTests
     /// Draws 8 red pixels on blue at the top left, then loops: reads keys B..Space (port 7FFEh) into 9000h and beeps
     /// (speaker on, wait, off, wait) with a red border. "beep" (the speaker on) is at 8016h.
     /// </summary>
-    private const string Program =
-        "org 8000h; di; ld a,2; out (0FEh),a; ld hl,4000h; ld (hl),0FFh; ld hl,5800h; ld (hl),0Ah;" +
-        "loop:; ld a,7Fh; in a,(0FEh); ld (9000h),a;" +
-        "beep:; ld a,12h; out (0FEh),a; ld b,0; on:; djnz on; ld a,2; out (0FEh),a; ld b,0; off:; djnz off; jr loop";
+    private const string Program = """
+        org 8000h
+        di
+        ld a,2
+        out (0FEh),a
+        ld hl,4000h
+        ld (hl),0FFh
+        ld hl,5800h
+        ld (hl),0Ah
+        loop:
+        ld a,7Fh
+        in a,(0FEh)
+        ld (9000h),a
+        beep:
+        ld a,12h
+        out (0FEh),a
+        ld b,0
+        on:
+        djnz on
+        ld a,2
+        out (0FEh),a
+        ld b,0
+        off:
+        djnz off
+        jr loop
+        """;
 
     private const ushort Beep = 0x8016;
 
-    private static readonly Output Assembled = new Assembler(OpcodeDefinitions).Assemble(new Source(
-        Program.Split(';', StringSplitOptions.TrimEntries).Select(line => line.EndsWith(':') ? Label(line[..^1]) : Parse(line)).ToArray()));
-
-    /// <summary>An instruction as a parser gives it: operands are registers, numbers (h suffix for hex) or (operand).</summary>
-    private static OakAsmNode Parse(string instruction)
-    {
-        var parts = instruction.Split(' ', 2);
-        return new Command(parts[0], parts.Length > 1 ? parts[1].Split(',').Select(Operand).ToArray() : []);
-    }
-
-    private static OakAsmNode Operand(string text) => text switch
-    {
-        ['(', .. var inner, ')'] => new ValueAt(Operand(inner)),
-        [>= '0' and <= '9', ..] => new NumberLiteral(text.EndsWith('h') ? Convert.ToInt32(text[..^1], 16) : int.Parse(text)),
-        _ => new Identifier(text),
-    };
+    private static readonly Output Assembled = StandInImage.Assemble(Program);
 
     public static TheoryData<EmulatorType> Emulators => [EmulatorType.Fast, EmulatorType.Basic];
 

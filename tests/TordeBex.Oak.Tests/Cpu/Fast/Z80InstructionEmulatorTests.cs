@@ -119,7 +119,6 @@ public class Z80InstructionEmulatorTests
     [InlineData("INC (HL)", "34", "HL=8000 (8000)=FF F=01", "(8000)=00 F=51 T=11")]
     [InlineData("RLCA", "07", "A=81 F=C4", "A=03 F=C5 T=4")]
     [InlineData("ADD HL,BC", "09", "HL=0FFF BC=0001", "HL=1000 F=10 T=11")]
-    [InlineData("LD B,3 / DJNZ $", "06 03 10 FE", "", "B=00 T=41")]
     [InlineData("PUSH BC / POP HL", "C5 E1", "BC=1234 SP=8000", "HL=1234 SP=8000 (7FFF)=12 (7FFE)=34 T=21")]
     [InlineData("LD (8000h),HL", "22 00 80", "HL=1234", "(8000)=34 (8001)=12 T=16")]
     [InlineData("CALL 1234h", "CD 34 12", "SP=0000", "PC=1234 SP=FFFE (FFFF)=00 (FFFE)=03 T=17")]

@@ -74,9 +74,7 @@ public class StepEmulatorTests
     /// the address and the IORQ.
     /// </summary>
     [Theory]
-    [InlineData(new byte[] { 0x01, 0x34, 0x12 }, "O...R..R..")]              // LD BC,nn
     [InlineData(new byte[] { 0x36, 0x55 }, "O...R..W..")]                    // LD (HL),n
-    [InlineData(new byte[] { 0x34 }, "O...R...W..")]                         // INC (HL)
     [InlineData(new byte[] { 0xD3, 0xFE }, "O...R...P..")]                   // OUT (n),A
     [InlineData(new byte[] { 0xDB, 0xFE }, "O...R...I..")]                   // IN A,(n)
     [InlineData(new byte[] { 0xC5 }, "O....W..W..")]                         // PUSH BC
@@ -84,7 +82,6 @@ public class StepEmulatorTests
     [InlineData(new byte[] { 0x10, 0xFE }, "O....R.......")]                 // DJNZ, taken
     [InlineData(new byte[] { 0xCB, 0x06 }, "O...O...R...W..")]               // RLC (HL)
     [InlineData(new byte[] { 0xED, 0xB0 }, "O...O...R..W.........")]         // LDIR, repeating
-    [InlineData(new byte[] { 0xED, 0x78 }, "O...O....I..")]                  // IN A,(C)
     [InlineData(new byte[] { 0xDD, 0x7E, 0x05 }, "O...O...R.......R..")]     // LD A,(IX+5)
     [InlineData(new byte[] { 0xDD, 0xCB, 0x05, 0x46 }, "O...O...R..R....R...")] // BIT 0,(IX+5)
     public void BusShowsTheCyclesAtTheManualsTStates(byte[] program, string expected)

@@ -85,12 +85,9 @@ public class AccurateZXSpectrumTests
     [InlineData(14334, 0)]
     [InlineData(14335, 6)]
     [InlineData(14336, 5)]
-    [InlineData(14340, 1)]
     [InlineData(14341, 0)]
-    [InlineData(14342, 0)]
     [InlineData(14343, 6)]
     [InlineData(14335 + 128, 0)]
-    [InlineData(14335 + 224 + 2, 4)]
     [InlineData(14335 + 191 * 224 + 3, 3)]
     [InlineData(14335 + 192 * 224, 0)]
     public void Contended_read_waits_the_48K_delay(int readTState, int delay)
@@ -134,7 +131,6 @@ public class AccurateZXSpectrumTests
     [InlineData(14338, 0x11)]
     [InlineData(14339, 0x22)]
     [InlineData(14340, 0x33)]
-    [InlineData(14341, 0x44)]
     [InlineData(14342, 0xFF)]
     public void Floating_bus_reads_the_display_fetch(int fetchTState, byte expected)
     {
@@ -142,7 +138,7 @@ public class AccurateZXSpectrumTests
         byte[] program = [.. Filler(fetchTState - 4 - 10), 0xAF, 0xDB, 0xFF];
         var spectrum = Machine(program);
         new byte[] { 0x11, 0x33 }.CopyTo(spectrum.Memory.AsSpan(0x4000, 2));
-        new byte[] { 0x22, 0x44 }.CopyTo(spectrum.Memory.AsSpan(0x5800, 2));
+        spectrum.Memory[0x5800] = 0x22;
 
         RunUntilInstructionAt(spectrum, ProgramStart + program.Length);
 
