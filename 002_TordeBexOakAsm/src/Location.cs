@@ -21,6 +21,4 @@ public readonly record struct Location
     /// Moves the location on by an offset, wrapping at the end of memory.
     /// </summary>
     public static Location operator +(Location location, int offset) => new((ushort)(location.Address + offset));
-
-    public override string ToString() => IsResolved ? $"{Address:X4}h" : "Unresolved";
 }

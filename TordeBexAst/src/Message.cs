@@ -13,6 +13,4 @@ public sealed class Message
     public string Text { get; }
 
     public static Message Error(string text) => new(text);
-
-    public override string ToString() => Text;
 }

@@ -18,11 +18,6 @@ public abstract class Node<TNode>
         Children = new NodeCollection<TNode>((TNode)this);
     }
 
-    protected Node(params TNode[] children)
-        : this((IEnumerable<TNode>)children)
-    {
-    }
-
     protected Node(IEnumerable<TNode> children)
         : this()
     {

@@ -4,10 +4,7 @@ namespace VYaml.Annotations;
 
 public enum NamingConvention
 {
-    LowerCamelCase,
-    UpperCamelCase,
-    SnakeCase,
-    KebabCase
+    LowerCamelCase
 }
 
 /// <summary>

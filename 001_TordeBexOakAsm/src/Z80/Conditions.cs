@@ -4,7 +4,7 @@ using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakAsm.Z80;
 
-public sealed partial class ConditionC : Condition
+public sealed class ConditionC : Condition
 {
     public ConditionC()
         : base("C")
@@ -12,7 +12,7 @@ public sealed partial class ConditionC : Condition
     }
 }
 
-public sealed partial class ConditionNC : Condition
+public sealed class ConditionNC : Condition
 {
     public ConditionNC()
         : base("NC")
@@ -20,7 +20,7 @@ public sealed partial class ConditionNC : Condition
     }
 }
 
-public sealed partial class ConditionZ : Condition
+public sealed class ConditionZ : Condition
 {
     public ConditionZ()
         : base("Z")
@@ -28,7 +28,7 @@ public sealed partial class ConditionZ : Condition
     }
 }
 
-public sealed partial class ConditionNZ : Condition
+public sealed class ConditionNZ : Condition
 {
     public ConditionNZ()
         : base("NZ")
@@ -36,7 +36,7 @@ public sealed partial class ConditionNZ : Condition
     }
 }
 
-public sealed partial class ConditionP : Condition
+public sealed class ConditionP : Condition
 {
     public ConditionP()
         : base("P")
@@ -44,7 +44,7 @@ public sealed partial class ConditionP : Condition
     }
 }
 
-public sealed partial class ConditionPE : Condition
+public sealed class ConditionPE : Condition
 {
     public ConditionPE()
         : base("PE")
@@ -52,7 +52,7 @@ public sealed partial class ConditionPE : Condition
     }
 }
 
-public sealed partial class ConditionPO : Condition
+public sealed class ConditionPO : Condition
 {
     public ConditionPO()
         : base("PO")

@@ -1,10 +1,11 @@
 // Registers as operand types of the Z80Assembly methods; each use makes a new node.
 
+using TordeBex.OakAsm.Assembly;
 using TordeBex.OakAsm.Ast;
 
 namespace TordeBex.OakAsm.Z80;
 
-public sealed partial class RegisterA : Register
+public sealed class RegisterA : Register
 {
     public RegisterA()
         : base("A")
@@ -12,7 +13,7 @@ public sealed partial class RegisterA : Register
     }
 }
 
-public sealed partial class RegisterB : Register
+public sealed class RegisterB : Register
 {
     public RegisterB()
         : base("B")
@@ -20,7 +21,7 @@ public sealed partial class RegisterB : Register
     }
 }
 
-public sealed partial class RegisterC : Register
+public sealed class RegisterC : Register
 {
     public RegisterC()
         : base("C")
@@ -28,7 +29,7 @@ public sealed partial class RegisterC : Register
     }
 }
 
-public sealed partial class RegisterD : Register
+public sealed class RegisterD : Register
 {
     public RegisterD()
         : base("D")
@@ -36,7 +37,7 @@ public sealed partial class RegisterD : Register
     }
 }
 
-public sealed partial class RegisterE : Register
+public sealed class RegisterE : Register
 {
     public RegisterE()
         : base("E")
@@ -44,7 +45,7 @@ public sealed partial class RegisterE : Register
     }
 }
 
-public sealed partial class RegisterH : Register
+public sealed class RegisterH : Register
 {
     public RegisterH()
         : base("H")
@@ -52,7 +53,7 @@ public sealed partial class RegisterH : Register
     }
 }
 
-public sealed partial class RegisterL : Register
+public sealed class RegisterL : Register
 {
     public RegisterL()
         : base("L")
@@ -60,7 +61,7 @@ public sealed partial class RegisterL : Register
     }
 }
 
-public sealed partial class RegisterHL : Register
+public sealed class RegisterHL : Register
 {
     public RegisterHL()
         : base("HL")
@@ -68,18 +69,32 @@ public sealed partial class RegisterHL : Register
     }
 }
 
-public sealed partial class RegisterIX : Register
+public sealed class RegisterIX : Register
 {
     public RegisterIX()
         : base("IX")
     {
     }
+
+    /// <summary>
+    /// The (IX+d) operand, written [IX + d] or [IX - d].
+    /// </summary>
+    public static RegisterWithOffset<RegisterIX> operator +(RegisterIX register, sbyte offset) => new(register, offset);
+
+    public static RegisterWithOffset<RegisterIX> operator -(RegisterIX register, sbyte offset) => new(register, (sbyte)-offset);
 }
 
-public sealed partial class RegisterIY : Register
+public sealed class RegisterIY : Register
 {
     public RegisterIY()
         : base("IY")
     {
     }
+
+    /// <summary>
+    /// The (IY+d) operand, written [IY + d] or [IY - d].
+    /// </summary>
+    public static RegisterWithOffset<RegisterIY> operator +(RegisterIY register, sbyte offset) => new(register, offset);
+
+    public static RegisterWithOffset<RegisterIY> operator -(RegisterIY register, sbyte offset) => new(register, (sbyte)-offset);
 }

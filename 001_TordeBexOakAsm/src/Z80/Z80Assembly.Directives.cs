@@ -19,8 +19,6 @@ public static partial class Z80Assembly
 
     public static Equ EQU(ushort value) => new(value);
 
-    public static End END() => new();
-
     public static End END(ushort entryPoint) => new(new Location(entryPoint));
 
     /// <summary>

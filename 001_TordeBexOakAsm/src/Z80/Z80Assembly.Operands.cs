@@ -31,23 +31,3 @@ public static partial class Z80Assembly
     public static ConditionPE PE => new();
     public static ConditionPO PO => new();
 }
-
-public sealed partial class RegisterIX
-{
-    /// <summary>
-    /// The (IX+d) operand, written [IX + d] or [IX - d].
-    /// </summary>
-    public static RegisterWithOffset<RegisterIX> operator +(RegisterIX register, sbyte offset) => new(register, offset);
-
-    public static RegisterWithOffset<RegisterIX> operator -(RegisterIX register, sbyte offset) => new(register, (sbyte)-offset);
-}
-
-public sealed partial class RegisterIY
-{
-    /// <summary>
-    /// The (IY+d) operand, written [IY + d] or [IY - d].
-    /// </summary>
-    public static RegisterWithOffset<RegisterIY> operator +(RegisterIY register, sbyte offset) => new(register, offset);
-
-    public static RegisterWithOffset<RegisterIY> operator -(RegisterIY register, sbyte offset) => new(register, (sbyte)-offset);
-}

@@ -35,11 +35,9 @@ public sealed class Pipeline<TContext, TNode>
         internal List<PipelineStage<TContext, TNode>> Stages { get; } = [];
 
         public Builder AddStage<TStage>()
-            where TStage : PipelineStage<TContext, TNode>, new() => AddStage(new TStage());
-
-        public Builder AddStage(PipelineStage<TContext, TNode> stage)
+            where TStage : PipelineStage<TContext, TNode>, new()
         {
-            Stages.Add(stage);
+            Stages.Add(new TStage());
             return this;
         }
     }

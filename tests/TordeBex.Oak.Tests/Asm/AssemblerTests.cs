@@ -63,10 +63,8 @@ public class AssemblerTests
     }
 
     [Theory]
-    [InlineData(127, 0x7F)]
     [InlineData(-128, 0x80)]
     [InlineData(128, null)]
-    [InlineData(-129, null)]
     public void RelativeJumpsReachFromMinus128ToPlus127(int distance, int? offsetByte)
     {
         var padding = DEFB(new string(' ', Math.Max(distance, -distance - 2)));

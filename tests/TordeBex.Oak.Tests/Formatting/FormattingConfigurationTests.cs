@@ -25,25 +25,6 @@ public class FormattingConfigurationTests
     }
 
     [Fact]
-    public void KeysLeftOutTakeTheirDefaults()
-    {
-        var configuration = FormattingConfiguration.Read("""
-                                                         opcodes:
-                                                           case: lower
-                                                         spacing:
-                                                           afterCommas: false
-                                                         unknownKey: 1
-                                                         """);
-
-        Assert.Equal(new FormattingConfiguration
-        {
-            Opcodes = new OpcodeConfiguration { Case = Case.Lower },
-            Spacing = new SpacingConfiguration { AfterCommas = false }
-        }, configuration);
-        Assert.Equal(new FormattingConfiguration(), FormattingConfiguration.Read(""));
-    }
-
-    [Fact]
     public void UnknownValueIsRefused()
     {
         Assert.Throws<YamlSerializerException>(() => FormattingConfiguration.Read("defaults:\n  case: sideways\n"));

@@ -44,7 +44,6 @@ public class TapTests
         TapFile tap = Assert.IsType<TapFile>(TapFormat.Instance.Read(TwoBlocks()));
 
         Assert.Equal(2, tap.Blocks.Count);
-        Assert.Equal(("second", TapType.Code, (ushort)2, (ushort)0x9000), (tap.Blocks[1].Header.FileName, tap.Blocks[1].Header.Type, tap.Blocks[1].Header.DataLength, tap.Blocks[1].Header.Parameter1));
         Assert.Equal([0xFF, 4, 5, 0xFF ^ 4 ^ 5], tap.Blocks[1].Data);
 
         TapeSignal expected = new();

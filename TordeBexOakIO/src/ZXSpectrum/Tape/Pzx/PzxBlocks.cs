@@ -1,12 +1,9 @@
 namespace TordeBex.OakIO.ZXSpectrum.Tape.Pzx;
 
 /// <summary>
-/// The PZXT block: format version and tape information, kept as the block's bytes.
+/// The PZXT block: format version and tape information.
 /// </summary>
-public sealed class PzxHeaderBlock(byte[] data) : PzxBlock(new PzxBlockHeader("PZXT"))
-{
-    public byte[] Data { get; } = data;
-}
+public sealed class PzxHeaderBlock() : PzxBlock(new PzxBlockHeader("PZXT"));
 
 /// <summary>
 /// <paramref name="Count"/> pulses of <paramref name="Duration"/> T-states each.
@@ -65,15 +62,9 @@ public sealed class PauseHeader(uint duration, bool initialPulseLevel) : PzxBloc
 /// </summary>
 public sealed class PauseBlock(PauseHeader header) : PzxBlock<PauseHeader>(header);
 
-public sealed class BrowsePointBlock(string text) : PzxBlock(new PzxBlockHeader("BRWS"))
-{
-    public string Text { get; } = text;
-}
+public sealed class BrowsePointBlock() : PzxBlock(new PzxBlockHeader("BRWS"));
 
 /// <summary>
 /// STOP: the tape stops here (flag 1: on a 48K machine only).
 /// </summary>
-public sealed class StopBlock(ushort flags) : PzxBlock(new PzxBlockHeader("STOP"))
-{
-    public ushort Flags { get; } = flags;
-}
+public sealed class StopBlock() : PzxBlock(new PzxBlockHeader("STOP"));

@@ -32,12 +32,12 @@ public sealed class PzxFormat : FileFormat<PzxFile>
             using BinaryReader reader = new(new MemoryStream(body), Encoding.ASCII);
             blocks.Add(tag switch
                        {
-                           "PZXT" => new PzxHeaderBlock(body),
+                           "PZXT" => new PzxHeaderBlock(),
                            "PULS" => new PulseSequenceBlock(ReadPulses(reader)),
                            "DATA" => ReadData(reader),
                            "PAUS" => ReadPause(reader),
-                           "BRWS" => new BrowsePointBlock(Encoding.ASCII.GetString(body)),
-                           "STOP" => new StopBlock(reader.ReadUInt16()),
+                           "BRWS" => new BrowsePointBlock(),
+                           "STOP" => new StopBlock(),
                            _ => throw new NotSupportedException($"The PZX block type {tag} is not supported.")
                        });
         }

@@ -1,5 +1,4 @@
 using static System.Buffers.Binary.BinaryPrimitives;
-using System.Text;
 
 namespace TordeBex.OakIO.ZXSpectrum.Tape.Tap;
 
@@ -23,14 +22,8 @@ public sealed class TapHeader
 
     public TapType Type => (TapType)Data[1];
 
-    public string FileName => Encoding.ASCII.GetString(Data, 2, 10).TrimEnd();
-
-    public ushort DataLength => ReadUInt16LittleEndian(Data.AsSpan(12));
-
     /// <summary>
     /// The start address of a <see cref="TapType.Code"/> block; the autostart line of a program.
     /// </summary>
     public ushort Parameter1 => ReadUInt16LittleEndian(Data.AsSpan(14));
-
-    public ushort Parameter2 => ReadUInt16LittleEndian(Data.AsSpan(16));
 }

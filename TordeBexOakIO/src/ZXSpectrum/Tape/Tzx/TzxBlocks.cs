@@ -89,10 +89,7 @@ public sealed class PauseHeader(ushort pauseMs) : TzxBlockHeader(TzxBlockType.Pa
 
 public sealed class PauseBlock(PauseHeader header) : TzxBlock<PauseHeader>(header);
 
-public sealed class GroupStartBlock(string name) : TzxBlock(new TzxBlockHeader(TzxBlockType.GroupStart))
-{
-    public string Name { get; } = name;
-}
+public sealed class GroupStartBlock() : TzxBlock(new TzxBlockHeader(TzxBlockType.GroupStart));
 
 public sealed class GroupEndBlock() : TzxBlock(new TzxBlockHeader(TzxBlockType.GroupEnd));
 
@@ -107,15 +104,9 @@ public sealed class LoopEndBlock() : TzxBlock(new TzxBlockHeader(TzxBlockType.Lo
 
 public sealed class StopTheTapeIf48KBlock() : TzxBlock(new TzxBlockHeader(TzxBlockType.StopTheTapeIf48K));
 
-public sealed class TextDescriptionBlock(string text) : TzxBlock(new TzxBlockHeader(TzxBlockType.TextDescription))
-{
-    public string Text { get; } = text;
-}
+public sealed class TextDescriptionBlock() : TzxBlock(new TzxBlockHeader(TzxBlockType.TextDescription));
 
 /// <summary>
-/// Title, publisher and the like; kept as the block's bytes.
+/// Title, publisher and the like.
 /// </summary>
-public sealed class ArchiveInfoBlock(byte[] data) : TzxBlock(new TzxBlockHeader(TzxBlockType.ArchiveInfo))
-{
-    public byte[] Data { get; } = data;
-}
+public sealed class ArchiveInfoBlock() : TzxBlock(new TzxBlockHeader(TzxBlockType.ArchiveInfo));

@@ -61,7 +61,8 @@ public sealed class TzxFormat : FileFormat<TzxFile>
             case TzxBlockType.Pause:
                 return new PauseBlock(new PauseHeader(reader.ReadUInt16()));
             case TzxBlockType.GroupStart:
-                return new GroupStartBlock(Encoding.ASCII.GetString(ReadData(reader, reader.ReadByte())));
+                ReadData(reader, reader.ReadByte());
+                return new GroupStartBlock();
             case TzxBlockType.GroupEnd:
                 return new GroupEndBlock();
             case TzxBlockType.LoopStart:
@@ -73,9 +74,11 @@ public sealed class TzxFormat : FileFormat<TzxFile>
                 ReadData(reader, reader.ReadInt32());
                 return new StopTheTapeIf48KBlock();
             case TzxBlockType.TextDescription:
-                return new TextDescriptionBlock(Encoding.ASCII.GetString(ReadData(reader, reader.ReadByte())));
+                ReadData(reader, reader.ReadByte());
+                return new TextDescriptionBlock();
             case TzxBlockType.ArchiveInfo:
-                return new ArchiveInfoBlock(ReadData(reader, reader.ReadUInt16()));
+                ReadData(reader, reader.ReadUInt16());
+                return new ArchiveInfoBlock();
             default:
                 throw new NotSupportedException($"The TZX block type 0x{(byte)type:X2} is not supported.");
         }
