@@ -7,26 +7,21 @@ namespace TordeBex.OakEmu.Machines.ZXSpectrum.Accurate;
 /// </summary>
 internal sealed class ContentionTable
 {
-    private const int TStatesPerFrame = 69888;
-    private const int TStatesPerLine = 224;
-    private const int ContendedLines = 192;
-    private const int ContendedTStatesPerLine = 128;
-
     private static readonly byte[] Pattern = [6, 5, 4, 3, 2, 1, 0, 0];
 
     internal static readonly ContentionTable EarlyTimings = new(14335);
 
     internal static readonly ContentionTable LateTimings = new(14336);
 
-    private readonly byte[] delays = new byte[TStatesPerFrame];
+    private readonly byte[] delays = new byte[UlaTiming.TStatesPerFrame];
 
     private ContentionTable(int firstContendedTState)
     {
-        for (var line = 0; line < ContendedLines; line++)
+        for (var line = 0; line < UlaTiming.DisplayLines; line++)
         {
-            for (var tState = 0; tState < ContendedTStatesPerLine; tState++)
+            for (var tState = 0; tState < UlaTiming.DisplayFetchTStatesPerLine; tState++)
             {
-                delays[firstContendedTState + line * TStatesPerLine + tState] = Pattern[tState % Pattern.Length];
+                delays[firstContendedTState + line * UlaTiming.TStatesPerLine + tState] = Pattern[tState % Pattern.Length];
             }
         }
     }

@@ -48,12 +48,12 @@ internal sealed class StepMachine
     /// Runs until the program's closing HALT has entered the halted loop and returns the T-states
     /// before that HALT (its fetch and the first halted T-state, 5 in all, are left out).
     /// </summary>
-    public long RunToHalt(int limit = 100_000)
+    public long RunToHalt()
     {
         while (!Cpu.Interrupts.Halted)
         {
             Step();
-            Assert.True(TStates < limit, "The program did not halt.");
+            Assert.True(TStates < 100_000, "The program did not halt.");
         }
 
         return TStates - 5;

@@ -28,11 +28,14 @@ public class RzxTests
     }
 
     /// <summary>
-    /// Records 24 frames at the ROM's prompt while P, then R, then nothing is held, and reads the
-    /// file back from its bytes.
+    /// 24 frames recorded at the ROM's prompt while P, then R, then nothing is held, the file read
+    /// back from its bytes, and the screens of the recording; recorded once for both tests.
     /// </summary>
-    private static RzxFile RecordSession(FrameRecorder screen)
+    private static readonly Lazy<(RzxFile File, FrameRecorder Screen)> Session = new(RecordSession);
+
+    private static (RzxFile, FrameRecorder) RecordSession()
     {
+        var screen = new FrameRecorder();
         var spectrum = ZXSpectrum.Create48k(EmulatorType.Accurate);
         spectrum.ExecuteFrames(120);
 
@@ -50,14 +53,13 @@ public class RzxTests
             }
         }
 
-        return RzxFormat.Instance.Read(rzxRecorder.Stop().ToByteArray());
+        return (RzxFormat.Instance.Read(rzxRecorder.Stop().ToByteArray()), screen);
     }
 
     [Fact]
     public void Recorded_session_with_key_presses_replays_to_the_same_screen()
     {
-        var recorded = new FrameRecorder();
-        var file = RecordSession(recorded);
+        var (file, recorded) = Session.Value;
 
         var replayed = new FrameRecorder();
         new RzxReplayRunner(file, enableSound: false).ReplayToVideo(replayed);
@@ -69,7 +71,7 @@ public class RzxTests
     [Fact]
     public void Replay_whose_input_runs_out_throws()
     {
-        var file = RecordSession(new FrameRecorder());
+        var file = Session.Value.File;
         var frames = file.InputRecordings.Single().Frames;
         RzxFile starved = new([file.Snapshot!, new RzxInputRecordingBlock([.. frames.Select(frame => new RzxInputFrame(frame.FetchCount, []))])]);
 
