@@ -7,6 +7,19 @@ using System.Runtime.CompilerServices;
 #pragma warning disable IDE1006 // Naming Styles
 #pragma warning disable IDE0044 // Add readonly modifier
 
+/// <summary>
+/// Bus action a step can request through its ref parameter. None means no transfer is pending.
+/// </summary>
+public enum ActionRequired
+{
+    None,
+    OpcodeRead,
+    MemoryRead,
+    MemoryWrite,
+    IORead,
+    IOWrite
+}
+
 public sealed partial class Z80StepEmulator
 {
     #region Step functions
