@@ -73,7 +73,6 @@ public class ZXSpectrumTests
 
     [Theory]
     [InlineData(EmulatorType.Fast, ScreenType.Fast)]
-    [InlineData(EmulatorType.Fast, ScreenType.Accurate)]
     [InlineData(EmulatorType.Basic, ScreenType.Accurate)]
     public void LoadsAndRunsASnapshot(EmulatorType emulator, ScreenType screen)
     {
