@@ -54,8 +54,22 @@ public sealed class OpcodeInstructionLookup
         throw new InvalidOperationException($"Could not find opcode {string.Join(", ", strings)}.");
     }
     
+    /// <summary>
+    /// False also when the reader runs out of bytes before the instruction ends (its "not enough data" exception).
+    /// </summary>
     public bool TryGetOpcodeDefinition<TSequence>(TSequence memorySequence, scoped Span<byte> bytesRead, [MaybeNullWhen(false)] out OpcodeDefinition definition)
-        where TSequence : IMemoryReader, allows ref struct => TryGetOpcodeDefinition(memorySequence, bytesRead, out _, out definition);
+        where TSequence : IMemoryReader, allows ref struct
+    {
+        try
+        {
+            return TryGetOpcodeDefinition(memorySequence, bytesRead, out _, out definition);
+        }
+        catch (InvalidOperationException)
+        {
+            definition = null;
+            return false;
+        }
+    }
 
     /// <summary>
     /// bytesRead must hold at least MaximumInstructionLength bytes. On success it holds the whole

@@ -1,6 +1,7 @@
 // Stand-in for the VYaml package (not served by the package registry): only the members the formatting
 // configuration uses, handing the work to YamlDotNet. Keys and enum values are lower camel case, keys the type does
-// not know are skipped, an empty document reads as null and streams are left open, as the callers expect.
+// not know are skipped, strings that would read back otherwise are quoted, an empty document reads as null and streams
+// are left open, as the callers expect.
 using System.Text;
 using VYaml.Parser;
 using YamlDotNet.Core;
@@ -16,6 +17,7 @@ public static class YamlSerializer
     private static readonly ISerializer Serializer = new SerializerBuilder()
         .WithNamingConvention(CamelCaseNamingConvention.Instance)
         .WithEnumNamingConvention(CamelCaseNamingConvention.Instance)
+        .WithQuotingNecessaryStrings()
         .Build();
 
     private static readonly IDeserializer Deserializer = new DeserializerBuilder()

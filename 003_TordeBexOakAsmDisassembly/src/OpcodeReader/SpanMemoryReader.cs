@@ -5,5 +5,5 @@ public ref struct SpanMemoryReader(ReadOnlySpan<byte> memory, ushort startIndex 
     private readonly ReadOnlySpan<byte> memory = memory;
     private ushort currentIndex = startIndex;
         
-    public byte ReadNext() => memory[currentIndex++];
+    public byte ReadNext() => currentIndex < memory.Length ? memory[currentIndex++] : throw new InvalidOperationException("Not enough data to read an opcode.");
 }

@@ -19,6 +19,7 @@ public class OpcodeReaderTests
         Assert.Equal("LD A, (IX - $03)", AssemblyFormatter.Default.Write(reader.Read([0xDD, 0x7E, 0xFD])));
         Assert.True(reader.TryRead([0xED, 0xB0], out var opcode));
         Assert.Equal("LDIR", opcode.Name);
+        Assert.False(reader.TryRead([0xC3, 0x00], out _));
         Assert.Throws<InvalidOperationException>(() => reader.Read([0xDD]));
     }
 }

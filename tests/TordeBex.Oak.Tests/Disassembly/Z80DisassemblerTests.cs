@@ -63,6 +63,14 @@ public class Z80DisassemblerTests
         Assert.Equal(Program, output.Regions.Single());
     }
 
+    [Fact]
+    public void InstructionCutOffByTheEndIsData()
+    {
+        var source = Z80Disassembler.Instance.Disassemble(new DisassemblerOptions(), "program", new byte[] { 0x00, 0xC3, 0x00 }, [0]);
+
+        Assert.Equal("    ORG $0000\n    NOP\n\n    DEFB $C3, $00\n", AssemblyFormatter.Default.Write(source));
+    }
+
     [Theory]
     [InlineData(true, null, "CALL sub", "screen: EQU $4000")]
     [InlineData(false, null, "CALL sub", "DEFB $FF, $C9")]

@@ -12,6 +12,7 @@ public class FormattingConfigurationTests
         var configuration = FormattingConfiguration.Fuse with
         {
             IncludeLocation = true,
+            Spacing = FormattingConfiguration.Fuse.Spacing with { Indent = "\t" },
             Directives = new DirectiveConfiguration { Case = Case.Lower, Numbers = NumberFormat.Binary },
             Opcodes = FormattingConfiguration.Fuse.Opcodes with { Case = Case.Lower, Conditions = new OpcodeArgumentConfiguration { Case = Case.Upper } }
         };
