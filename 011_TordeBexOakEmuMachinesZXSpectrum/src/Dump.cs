@@ -145,11 +145,16 @@ public class Dump
                 .Select((o, i) => (Address: i, Instruction: o))
                 .ToList();
         // If fewer than seven opcodes follow PC, the remaining "{AddressN}" and "{OpcodeN}"
-        // placeholders stay unreplaced in the page.
+        // placeholders are cleared, leaving those rows empty.
         foreach (var (i, o) in instructions)
         {
             html.Replace($"{{Address{i}}}", ToHex((ushort)o.Location));
             html.Replace($"{{Opcode{i}}}", AssemblyFormatter.Default.Write(o));
+        }
+        for (var i = instructions.Count; i < 7; i++)
+        {
+            html.Replace($"{{Address{i}}}", "");
+            html.Replace($"{{Opcode{i}}}", "");
         }
     }
 

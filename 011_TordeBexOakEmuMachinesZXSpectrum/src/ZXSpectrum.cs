@@ -442,12 +442,20 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
         Cpu.Interrupts.IM = header.InterruptMode;
     }
 
+    private void SetInterruptState(Z80V1Header header)
+    {
+        header.IFF1 = Cpu.Interrupts.IFF1;
+        header.IFF2 = Cpu.Interrupts.IFF2;
+        header.InterruptMode = Cpu.Interrupts.IM;
+    }
+
     public Z80V1File GetZ80SnapshotV1()
     {
         // Both snapshot versions store only the 48k memory image, whatever the machine type.
         var snapshot = Z80V1File.Create48k(Memory.AsSpan(), compress: true);
         snapshot.Header.BorderColour = (byte)Screen.Border;
         SetRegisterSnapshot(snapshot.Header.Registers);
+        SetInterruptState(snapshot.Header);
         return snapshot;
     }
 
@@ -456,6 +464,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
         var snapshot = Z80V2File.Create48k(Memory.AsSpan(), compress: true);
         snapshot.Header.BorderColour = (byte)Screen.Border;
         SetRegisterSnapshot(snapshot.Header.Registers);
+        SetInterruptState(snapshot.Header);
         return snapshot;
     }
 

@@ -11,7 +11,7 @@ internal sealed class BasicZXSpectrum : ZXSpectrum
     private readonly Z80Emulator z80;
 
     internal BasicZXSpectrum(ZXSpectrumOptions options)
-        : this(options, new Z80Emulator(), true)
+        : this(options, new Z80Emulator { Memory = { RomArea = (0x0000, 0x3FFF) } }, true)
     {
     }
 

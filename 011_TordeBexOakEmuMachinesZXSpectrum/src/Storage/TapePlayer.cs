@@ -37,7 +37,14 @@ public sealed class TapePlayer(ZXSpectrum spectrum)
         }
     }
 
-    public void InsertTape(ZXSpectrumTapeFile file) => Tape = TapeFile.Create(file);
+    /// <summary>
+    /// Stops a tape still playing, so the ROM's LD-BYTES breakpoint starts the new one.
+    /// </summary>
+    public void InsertTape(ZXSpectrumTapeFile file)
+    {
+        Stop();
+        Tape = TapeFile.Create(file);
+    }
 
     public bool Signal { get; private set; }
 

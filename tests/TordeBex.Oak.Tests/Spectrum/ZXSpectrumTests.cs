@@ -140,6 +140,41 @@ public class ZXSpectrumTests
         }
     }
 
+    [Fact]
+    public void SavedZ80SnapshotsKeepTheInterruptState()
+    {
+        var spectrum = ZXSpectrum.Create48k();
+        spectrum.ExecuteFrames(150);
+        var fromV1 = ZXSpectrum.Create48k();
+        var fromV2 = ZXSpectrum.Create48k();
+
+        fromV1.Load(Z80Format.Instance.Read(spectrum.GetZ80SnapshotV1().ToByteArray()));
+        fromV2.Load(Z80Format.Instance.Read(spectrum.GetZ80SnapshotV2().ToByteArray()));
+
+        // The ROM's interrupt routine counts FRAMES (5C78h).
+        foreach (var machine in new[] { spectrum, fromV1, fromV2 })
+        {
+            var frames = machine.Memory.ReadWord(0x5C78);
+            machine.ExecuteFrames(50);
+            Assert.Equal(frames + 50, machine.Memory.ReadWord(0x5C78));
+        }
+    }
+
+    [Theory]
+    [MemberData(nameof(Emulators))]
+    public void RomIsNotWritable(EmulatorType emulator)
+    {
+        var spectrum = ZXSpectrum.Create48k(emulator);
+        var rom = spectrum.Memory.ReadByte(0x0001);
+        spectrum.Memory.Load(StandInImage.Assemble("org 8000h\nld a,5Ah\nld (0001h),a\nhalt"));
+        spectrum.Cpu.Registers.PC = 0x8000;
+
+        spectrum.Run(100);
+
+        Assert.Equal(0x8006, spectrum.Cpu.Registers.PC);
+        Assert.Equal(rom, spectrum.Memory.ReadByte(0x0001));
+    }
+
     [Theory]
     [MemberData(nameof(Emulators))]
     public void CopyRunsOnIdentically(EmulatorType emulator)
@@ -175,25 +210,30 @@ public class ZXSpectrumTests
     }
 
     [Fact]
-    public void LoadsATapThroughTheTapePath()
+    public void LoadsTapsThroughTheTapePath()
     {
         var code = Assembled.Regions.Single().ToArray();
         var spectrum = ZXSpectrum.Create48k();
-        spectrum.TapePlayer.InsertTape((ZXSpectrumTapeFile)TapFormat.Instance.Read([.. TapTests.CodeHeader("prog", (ushort)code.Length, 0x8000), .. TapTests.Block([0xFF, .. code])]));
         spectrum.ExecuteFrames(100);
 
-        // The installed ROM takes keywords letter by letter (StartLoadingTape presses the 48K ROM's keyword key J).
-        foreach (var key in new[] { Keys.L, Keys.O, Keys.A, Keys.D, Keys.Space, Keys.QuotationMark, Keys.QuotationMark, Keys.Space, Keys.C, Keys.O, Keys.D, Keys.E, Keys.Enter })
+        // A second tape in the same machine loads as the first.
+        foreach (var bytes in new[] { code, code.Reverse().ToArray() })
         {
-            spectrum.Keyboard.Pressed = key;
-            spectrum.ExecuteFrames(5);
-            spectrum.Keyboard.Pressed = Keys.None;
-            spectrum.ExecuteFrames(5);
-        }
-        spectrum.ExecuteFrames(450);
+            spectrum.TapePlayer.InsertTape((ZXSpectrumTapeFile)TapFormat.Instance.Read([.. TapTests.CodeHeader("prog", (ushort)bytes.Length, 0x8000), .. TapTests.Block([0xFF, .. bytes])]));
 
-        Assert.True(spectrum.TapePlayer.IsPlaying);
-        Assert.Equal(code, spectrum.Memory.AsSpan(0x8000, code.Length).ToArray());
+            // The installed ROM takes keywords letter by letter (StartLoadingTape presses the 48K ROM's keyword key J).
+            foreach (var key in new[] { Keys.L, Keys.O, Keys.A, Keys.D, Keys.Space, Keys.QuotationMark, Keys.QuotationMark, Keys.Space, Keys.C, Keys.O, Keys.D, Keys.E, Keys.Enter })
+            {
+                spectrum.Keyboard.Pressed = key;
+                spectrum.ExecuteFrames(5);
+                spectrum.Keyboard.Pressed = Keys.None;
+                spectrum.ExecuteFrames(5);
+            }
+            spectrum.ExecuteFrames(450);
+
+            Assert.True(spectrum.TapePlayer.IsPlaying);
+            Assert.Equal(bytes, spectrum.Memory.AsSpan(0x8000, bytes.Length).ToArray());
+        }
     }
 
     [Fact]
@@ -208,6 +248,10 @@ public class ZXSpectrumTests
         Assert.Contains("<td>0x8016</td><td>LD A, $12</td>", html);
         Assert.Contains("data:image/bmp;base64,Qk", html);
         Assert.DoesNotMatch(@"\{[A-Za-z0-9']+\}", html);
+
+        // Four opcodes from OUT (FEh),A to the JR: the other rows are empty.
+        spectrum.RunUntilAddressReached(0x8020);
+        Assert.DoesNotMatch(@"\{[A-Za-z0-9']+\}", spectrum.Dump().ToHtml());
     }
 
     private static ZXSpectrum LoadProgram(ZXSpectrum spectrum)
