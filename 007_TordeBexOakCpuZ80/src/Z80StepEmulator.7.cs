@@ -339,7 +339,8 @@ public sealed partial class Z80StepEmulator
     /// <summary>
     /// Decodes the opcode in data through the active table without a bounds check, so every table
     /// needs an entry for each value data can hold. When the decoded step carries an overlap, that
-    /// work is deferred until the next fetch and interrupts are checked now.
+    /// work is deferred until the next fetch and interrupts are checked now; when one could be taken, the
+    /// overlap runs first, so DI and IM n act before the interrupt is sampled, as on the fast core.
     /// </summary>
     private static unsafe void Step2(Z80StepEmulator emulator, ref ActionRequired actionRequired)
     {
@@ -353,6 +354,10 @@ public sealed partial class Z80StepEmulator
         {
             emulator.overlapPipeline = step.Overlap;
             emulator.currentStep = step.NextStep;
+            if (emulator.interrupt & emulator.iff1)
+            {
+                emulator.ExecuteOverlap();
+            }
 
             HandleInterrupts(emulator, ref actionRequired);
 
@@ -405,8 +410,6 @@ public sealed partial class Z80StepEmulator
     private static void Step9(Z80StepEmulator emulator, ref ActionRequired actionRequired)
     {
         emulator.ExecuteOverlap();
-        // An interrupt taken at a HALT's decode comes before HALT's overlap sets halted.
-        emulator.halted = false;
         emulator.iff1 = false;
         emulator.iff2 = false;
         emulator.address = emulator.PC;

@@ -210,4 +210,24 @@ public class StepEmulatorTests
         Assert.Equal((0x01, 0x9001), (machine.Cpu.Registers.A, machine.Cpu.Registers.PC));
         Assert.Equal(new byte[] { 0x05, 0x00 }, machine.Memory[0x7FFE..0x8000]);
     }
+
+    /// <summary>
+    /// With INT held, DI and IM n act before the interrupt is sampled at their end: EI; DI; HALT
+    /// halts, and IM 2 after IM 1 enters through the vector (19 T-states), not at 0x0038 (13).
+    /// </summary>
+    [Theory]
+    [InlineData(new byte[] { 0xFB, 0xF3, 0x76 }, 4 + 4, 0x0003)]                         // EI; DI; HALT
+    [InlineData(new byte[] { 0xED, 0x56, 0xFB, 0xED, 0x5E, 0x76 }, 8 + 4 + 8 + 19, 0x9001)] // IM 1; EI; IM 2; HALT
+    public void DIAndIMTakeEffectBeforeTheInterruptIsSampled(byte[] program, long tStates, int pc)
+    {
+        var machine = new StepMachine(program);
+        machine.Cpu.Registers.SP = 0x8000;
+        machine.Cpu.Registers.I = 0x80;
+        machine.Memory[0x0038] = 0x76; // HALT
+        machine.Memory[0x8100] = 0x90; // The vector at 0x80FF: 0x9000.
+        machine.Memory[0x9000] = 0x76; // HALT
+        machine.Cpu.Interrupts.Interrupt = true;
+
+        Assert.Equal((tStates, pc), (machine.RunToHalt(), (int)machine.Cpu.Registers.PC));
+    }
 }
