@@ -6,7 +6,7 @@ namespace TordeBex.OakAsm.Formatting.Configuration;
 /// Mnemonic formatting configuration.
 /// </summary>
 [YamlObject]
-public record MnemonicConfiguration
+public partial record MnemonicConfiguration
 {
     /// <summary>
     /// Only derived records in this assembly can construct this, so a mnemonic configuration always
