@@ -6,7 +6,7 @@ namespace TordeBex.OakAsm.Formatting.Configuration;
 /// Number formatting configuration.
 /// </summary>
 [YamlObject]
-public sealed record NumberFormat
+public sealed partial record NumberFormat
 {
     /// <summary>
     /// Gets hexadecimal upper case number format defaults.
