@@ -58,11 +58,17 @@ public sealed class Registers
     }
 
     /// <summary>
-    /// Throws ArgumentException for an unknown name, because GetIndex does.
+    /// Throws ArgumentException for an unknown name, and for AF', whose index is outside the main array.
     /// </summary>
     public byte GetRegister(string register)
     {
-        return GetRegister(GetIndex(register));
+        return GetRegister(GetMainIndex(register));
+    }
+
+    private static int GetMainIndex(string register)
+    {
+        var index = GetIndex(register);
+        return index >= 0 ? index : throw new ArgumentException("Value is not a valid register.", nameof(register));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -83,7 +89,7 @@ public sealed class Registers
 
     public void SetRegister(string register, byte value)
     {
-        SetRegister(GetIndex(register), value);
+        SetRegister(GetMainIndex(register), value);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -100,7 +106,7 @@ public sealed class Registers
 
     public ushort GetRegisterPair(string register)
     {
-        return GetRegisterPair(GetIndex(register));
+        return GetRegisterPair(GetMainIndex(register));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -123,7 +129,7 @@ public sealed class Registers
 
     public void SetRegisterPair(string register, ushort value)
     {
-        SetRegisterPair(GetIndex(register), value);
+        SetRegisterPair(GetMainIndex(register), value);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
