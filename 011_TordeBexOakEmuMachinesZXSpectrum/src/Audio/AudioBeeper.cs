@@ -83,7 +83,7 @@ public sealed class AudioBeeper : Beeper
             return;
         }
 
-        if (tStatesElapsed > 1)
+        if (tStatesElapsed == 1)
         {
             currentState = NextState || TapeSignal;
             if (currentState)

@@ -112,6 +112,21 @@ public class ZXSpectrumTests
     }
 
     [Fact]
+    public void ABeeperUpdateClosesEverySampleItSpans()
+    {
+        var beeper = ZXSpectrum.Create48k(enableSound: true).Beeper;
+        var samples = new List<double>();
+
+        // 200 T-states of silence at about 79.4 a sample.
+        using (beeper.SubscribeToUpdates(samples.Add))
+        {
+            beeper.Update(200);
+        }
+
+        Assert.Equal([-1.0, -1.0], samples);
+    }
+
+    [Fact]
     public void SavedZ80SnapshotsRunOnIdentically()
     {
         var spectrum = LoadProgram(ZXSpectrum.Create48k());
