@@ -55,7 +55,7 @@ public sealed class OerFormat : RecordingFormat<OerFile>
 
             var blockType = (OerBlockType)(byte)endOfFile;
 
-            var block = blockType switch
+            OerBlock block = blockType switch
             {
                 OerBlockType.Snapshot => new SnapshotBlock(stream),
                 OerBlockType.Recording => new RecordingBlock(stream),
