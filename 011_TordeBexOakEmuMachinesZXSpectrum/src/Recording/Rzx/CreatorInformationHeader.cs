@@ -34,7 +34,7 @@ public sealed class CreatorInformationHeader : RzxBlockHeader
     /// <summary>
     ///     Gets the block length.
     /// </summary>
-    public override int BlockLength => (int)GetUInt32(0);
+    public override int BlockLength => (int)GetUInt32(0) - Size - 1;
 
     /// <summary>
     ///     Gets the identifier of the creator.
