@@ -83,6 +83,8 @@ internal static class Lzw<TColourEnum> where TColourEnum : struct, Enum
                 if (state.Count == 4096)
                 {
                     yield return InitializeCodeTable(ref state);
+                    node = state.CodeTable.Children[value];
+                    continue;
                 }
                 else if (state.Count == state.IncreaseCodeSizeAt)
                 {
