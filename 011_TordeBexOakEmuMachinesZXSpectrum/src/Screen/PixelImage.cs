@@ -296,6 +296,7 @@ public sealed class PixelImage : IReadOnlyPixelImage
         // Disposing the writer at the end of this method does that, and leaveOpen keeps the stream
         // open.
         using var writer = new StreamWriter(stream, System.Text.Encoding.ASCII, -1, true);
+        writer.NewLine = "\n";
 
         // P6 is the binary form, and a maximum of 255 means one byte per channel.
         writer.WriteLine("P6");
