@@ -49,12 +49,15 @@ public abstract class ScreenConverter
     }
 
     /// <summary>
-    /// GetBuffer returns the whole underlying array from offset 0, ignoring Position; only the
+    /// The stream's contents are read from its start, ignoring Position; only the
     /// first 6912 bytes are read.
     /// </summary>
-    public PixelImage Convert(MemoryStream stream) => Convert(stream.GetBuffer());
+    public PixelImage Convert(MemoryStream stream) => Convert(GetContents(stream));
 
-    public void Convert(MemoryStream stream, PixelImage result) => Convert(stream.GetBuffer(), result);
+    public void Convert(MemoryStream stream, PixelImage result) => Convert(GetContents(stream), result);
+
+    private static ReadOnlySpan<byte> GetContents(MemoryStream stream) =>
+        stream.TryGetBuffer(out var buffer) ? buffer : stream.ToArray();
 
     public PixelImage Convert(ReadOnlySpan<byte> screen)
     {
