@@ -52,13 +52,12 @@ public sealed class TapePlayer(ZXSpectrum spectrum)
 
     public void Start()
     {
-        if (IsPlaying)
+        if (IsPlaying || Tape == null)
         {
             return;
         }
 
-        // With no tape, playback still counts as started, and Update then reads Tape without a
-        // null check.
+        // Playback starts only with a tape present, so Update can read Tape without a null check.
         Tape?.Start();
         IsPlaying = true;
     }

@@ -229,6 +229,8 @@ public class ZXSpectrumTests
     {
         var code = Assembled.Regions.Single().ToArray();
         var spectrum = ZXSpectrum.Create48k();
+        // Started with no tape in, the player waits for one.
+        spectrum.TapePlayer.Start();
         spectrum.ExecuteFrames(100);
 
         // A second tape in the same machine loads as the first.
