@@ -358,6 +358,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
         Cpu.Restore(ref reader);
         Memory.Restore(ref reader);
         disableOutput = reader.ReadBool();
+        serializedSize = -1;
         if (!disableOutput)
         {
             Screen.Restore(ref reader);

@@ -6,6 +6,7 @@ using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Machines.ZXSpectrum;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Audio.Wav;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
+using TordeBex.OakEmu.Serialization;
 using TordeBex.OakIO.ZXSpectrum.Snapshot.Z80;
 using TordeBex.OakIO.ZXSpectrum.Tape;
 using TordeBex.OakIO.ZXSpectrum.Tape.Tap;
@@ -197,6 +198,11 @@ public class ZXSpectrumTests
         var spectrum = LoadProgram(ZXSpectrum.Create48k(emulator));
         spectrum.Run(12_345);
 
+        // A state saved with output on, restored after the size was taken with it off, is copied at its own size.
+        var saved = BinarySerializer.Serialize(spectrum);
+        spectrum.DisableOutput = true;
+        BinarySerializer.Serialize(spectrum);
+        BinarySerializer.Restore(spectrum, saved);
         var copy = spectrum.Copy();
         spectrum.ExecuteFrames(3);
         copy.ExecuteFrames(3);
