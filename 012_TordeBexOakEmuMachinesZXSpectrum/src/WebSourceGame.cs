@@ -56,10 +56,15 @@ public abstract class WebSourceGame<TAction>(ZXSpectrumOptions options) : Game<T
         try
         {
             await using var response = await httpClient.GetStreamAsync(uri, cancellationToken).ConfigureAwait(false);
-            // A failed copy can leave a partial file at the cache path, which a later run would
-            // find and use.
-            await using var file = File.Create(cachePath);
-            await response.CopyToAsync(file, cancellationToken).ConfigureAwait(false);
+            // The image is written beside the cache path and moved into place only once complete,
+            // so a failed copy leaves no partial file at the cache path.
+            var partialPath = cachePath + ".part";
+            await using (var file = File.Create(partialPath))
+            {
+                await response.CopyToAsync(file, cancellationToken).ConfigureAwait(false);
+            }
+
+            File.Move(partialPath, cachePath, true);
 
             return true;
         }
