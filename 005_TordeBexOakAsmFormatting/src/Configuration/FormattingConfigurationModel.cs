@@ -11,7 +11,7 @@ namespace TordeBex.OakAsm.Formatting.Configuration;
 /// and use it.
 /// </remarks>
 [YamlObject]
-internal sealed record FormattingConfigurationModel
+internal sealed partial record FormattingConfigurationModel
 {
     /// <summary>
     /// Gets a value indicating whether to include the <see cref="ProgramLocation"/> in the result when formatting.
