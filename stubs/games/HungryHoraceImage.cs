@@ -1,7 +1,7 @@
 // Stand-in for the Hungry Horace game image (cannot be had): I eats a small flower (1 point), P a big one (10),
 // Q the bell (100); Z walks into the guard, which is death (673Ah, a life is lost). Data at the addresses HungryHorace
 // reads: sound flag 7C69h (31 on, 7 off), score 7C73h and high score 7C75h (words), lives 7C78h.
-// The embedded resource 012_TordeBexOakEmuMachinesZXSpectrum/src/Resources/HungryHorace.z80 is this image:
+// The embedded resource TordeBexOakEmuMachinesZXSpectrumGames/src/Resources/HungryHorace.z80 is this image:
 // rebuild it with `dotnet run --project stubs/games -- DIR` and copy DIR/HungryHorace.z80 there.
 namespace TordeBex.Oak.Stubs.Games;
 
