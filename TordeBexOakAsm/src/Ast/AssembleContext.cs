@@ -37,8 +37,8 @@ internal sealed class AssembleContext
                     break;
                 case Label label:
                     // A label can open a new scope, so later references see the scope it returns.
-                    var (labelAddedLocally, newScope) = currentScope.TryAddLabel(label, out var error);
-                    if (labelAddedLocally)
+                    var (handled, newScope) = currentScope.TryAddLabel(label, out var error);
+                    if (handled)
                     {
                         label.AddError(error);
                     }
