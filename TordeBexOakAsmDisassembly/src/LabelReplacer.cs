@@ -43,13 +43,11 @@ internal sealed class LabelReplacer : Replacer<LabelReplacer.LabelReplacerContex
             return word;
         }
         
-        var wordReference = new WordReference(label.Name)
+        return new WordReference(label.Name)
         {
             SourcePosition = word.SourcePosition,
             Label = label
         };
-        
-        return wordReference;
     }
     
     /// <summary>
