@@ -40,13 +40,13 @@ public sealed class OpcodeInstructionLookup
     public OpcodeDefinition GetOpcodeDefinition<TSequence>(TSequence memorySequence, scoped Span<byte> bytesRead)
         where TSequence : IMemoryReader, allows ref struct
     {
-        if (TryGetOpcodeDefinition(memorySequence, bytesRead, out var numberOfInstructionsRead, out var definition))
+        if (TryGetOpcodeDefinition(memorySequence, bytesRead, out var numberOfBytesRead, out var definition))
         {
             return definition;
         }
 
-        var strings = new string[numberOfInstructionsRead];
-        for (var i = 0; i < numberOfInstructionsRead; i++)
+        var strings = new string[numberOfBytesRead];
+        for (var i = 0; i < numberOfBytesRead; i++)
         {
             strings[i] = $"0x{bytesRead[i]:X2}";
         }

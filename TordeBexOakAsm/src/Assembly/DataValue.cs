@@ -46,8 +46,8 @@ public readonly struct DataValue
     /// <summary>
     /// Converts a <c>ushort</c> to a <see cref="DataValue"/>.
     /// </summary>
-    /// <param name="byteValue">The <c>ushort</c> value.</param>
-    public static implicit operator DataValue(ushort byteValue) => new(byteValue);
+    /// <param name="wordValue">The <c>ushort</c> value.</param>
+    public static implicit operator DataValue(ushort wordValue) => new(wordValue);
 
     /// <summary>
     /// The check order is string, then word, then byte. A default instance falls through to the

@@ -14,7 +14,7 @@ namespace TordeBex.OakAsm.Formatting.Configuration;
 internal sealed partial record FormattingConfigurationModel
 {
     /// <summary>
-    /// Gets a value indicating whether to include the <see cref="ProgramLocation"/> in the result when formatting.
+    /// Gets a value indicating whether to include the <see cref="Location"/> in the result when formatting.
     /// </summary>
     public bool IncludeLocation { get; init; }
 

@@ -34,7 +34,7 @@ internal abstract class ArgumentListener<TArgument> : LayoutListener<TArgument>
     /// <summary>
     /// With both options on this gives "a , b"; with only AfterCommas it gives "a, b".
     /// </summary>
-    protected virtual void WriteArgumentSeparator(FormattingConfiguration configuration, TArgument numeric, StringBuilder assembly)
+    protected virtual void WriteArgumentSeparator(FormattingConfiguration configuration, TArgument argument, StringBuilder assembly)
     {
         if (configuration.Spacing.BeforeCommas)
         {

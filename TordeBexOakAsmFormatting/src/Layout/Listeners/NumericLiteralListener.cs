@@ -24,7 +24,7 @@ internal class NumericLiteralListener<T> : ArgumentListener<NumericLiteral<T>>
 
         // Uses the enclosing directive or opcode number format, falling back to the defaults when
         // that is null.
-        var format = GetNumberType(configuration, numeric) ?? configuration.Defaults.Numbers;
+        var format = GetNumberFormat(configuration, numeric) ?? configuration.Defaults.Numbers;
 
         WriteNumber(assembly, configuration, format, numeric);
 
@@ -39,7 +39,7 @@ internal class NumericLiteralListener<T> : ArgumentListener<NumericLiteral<T>>
         assembly.Append(numeric.Value, format);
     }
 
-    private static NumberFormat? GetNumberType(FormattingConfiguration configuration, OakAsmNode node) => GetMnemonicConfiguration(configuration, node).Numbers;
+    private static NumberFormat? GetNumberFormat(FormattingConfiguration configuration, OakAsmNode node) => GetMnemonicConfiguration(configuration, node).Numbers;
 
     /// <summary>
     /// A number sitting in an opcode's Port parameter is wrapped in brackets. This relies on

@@ -144,7 +144,7 @@ public sealed class OpcodeDefinition
     /// type; otherwise, false.</returns>
     public bool IsMatch(Opcode opcode) => 
         Parameters.Count == opcode.Children.Count &&
-        !Parameters.Where((t, f) => !t.IsMatch(opcode.Children[f])).Any();
+        !Parameters.Where((parameter, index) => !parameter.IsMatch(opcode.Children[index])).Any();
 
     /// <summary>
     /// Returns a string that represents the current object, including its name and parameters.
