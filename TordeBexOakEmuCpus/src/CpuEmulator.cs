@@ -18,7 +18,7 @@ namespace TordeBex.OakEmu.Cpus
     {
         private readonly InstructionFactory<TSelf> instructionFactory;
         private readonly TSelf emulator;
-        private ulong h;
+        private ulong tStates;
 
         protected CpuEmulator(IReadOnlyList<OpcodeDefinition> opcodeDefinitions, params Assembly[] instructionAssemblies)
         {
@@ -39,9 +39,9 @@ namespace TordeBex.OakEmu.Cpus
         public ulong TStates
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => this.h;
+            get => this.tStates;
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            set => h = value;
+            set => tStates = value;
         }
 
         /// <summary>
@@ -52,8 +52,7 @@ namespace TordeBex.OakEmu.Cpus
         {
             do
             {
-                var result = Step();
-                if (!result || (stopOnHalted && IsHalted))
+                if (!Step() || (stopOnHalted && IsHalted))
                 {
                     return;
                 }
