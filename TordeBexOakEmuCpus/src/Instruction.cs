@@ -5,7 +5,7 @@ namespace TordeBex.OakEmu.Cpus
     /// <summary>
     ///   Instructions should be immutable state like registers on the emulator. They are intended to be singletons, once
     ///   created by the <see cref="InstructionFactory{TEmulator}" />for the emulator, and are passed an instance of a
-    ///   <typeparamref name="TEmulator" /> when executed. <see cref="PortEmulator{TSelf}" /> for an example.
+    ///   <typeparamref name="TEmulator" /> when executed. <see cref="Z80.Z80Emulator" /> for an example.
     /// </summary>
     public abstract class Instruction<TEmulator> where TEmulator : CpuEmulator<TEmulator>
     {
