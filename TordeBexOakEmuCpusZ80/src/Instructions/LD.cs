@@ -18,15 +18,15 @@ public sealed class LD : Z80Instruction
 {
     // Store the Register index values so we don't have to look them up on every iteration. Just be careful we don't get it
     // wrong if these enums ever change!
-    private const int Register8BitA = 1;
-    private const int Register8BitI = 12;
-    private const int Register8BitR = 13;
+    private const int Register8BitA = Registers.Indices.A;
+    private const int Register8BitR = Registers.Indices.R;
+    private const int Register8BitI = Registers.Indices.I;
     /// <summary>
     /// BC and DE indices must stay at or below the DE value, because ExecuteLoad treats Index &lt;=
     /// 4 as meaning BC or DE.
     /// </summary>
-    private const int Register16BitBC = 2;
-    private const int Register16BitDE = 4;
+    private const int Register16BitBC = Registers.Indices.BC;
+    private const int Register16BitDE = Registers.Indices.DE;
 
     public LD()
         : base(true)
@@ -75,7 +75,7 @@ public sealed class LD : Z80Instruction
         {
             var value = registers.GetRegister(source);
             registers.SetRegister(destination, value);
-            static bool IsIOrR(int x) => unchecked((uint) (x - Register8BitI)) <= (Register8BitR - Register8BitI);
+            static bool IsIOrR(int x) => unchecked((uint) (x - Register8BitR)) <= (Register8BitI - Register8BitR);
 
             var sourceIndex = source.Index;
             if (IsIOrR(sourceIndex))
@@ -212,7 +212,7 @@ public sealed class LD : Z80Instruction
             if (address.Children.Count == 2)
             {
                 // The offset is read as signed, so 0xFE means minus two from the index register.
-                addressValue += (sbyte) address.Children.UnsafeGet(1).UnsafeAs<OffsetLiteral>().Value;
+                addressValue += address.Children.UnsafeGet(1).UnsafeAs<OffsetLiteral>().Value;
                 registers.WZ = (ushort) addressValue; // Not strictly true as there may be another instruction before the write if it is undocumented...
             }
         }
