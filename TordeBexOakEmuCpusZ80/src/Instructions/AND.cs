@@ -3,9 +3,9 @@ using System.Runtime.CompilerServices;
 namespace TordeBex.OakEmu.Cpus.Z80.Instructions;
 
 /// <summary>
-/// The constant given to Logical is not explained here; AND passes only the bitwise operation.
+/// Bitwise AND with A; Logical is given H, so H is set and C and N are cleared.
 /// </summary>
-public sealed class AND() : Logical(16)
+public sealed class AND() : Logical(Flags.Masks.H)
 {
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     protected override byte Perform(byte x, byte y) => (byte)(x & y);

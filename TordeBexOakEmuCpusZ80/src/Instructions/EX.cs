@@ -17,7 +17,7 @@ public sealed class EX() : Z80Instruction(shouldAdvance: true)
         {
             // Operand 1 with index -1 is taken as the shadow AF form; any other register takes the
             // DE/HL branch.
-            if (register.Index == -1)
+            if (register.Index == Registers.Indices.ShadowAF)
             {
                 ExchangeAFWithShadow(emulator);
             }

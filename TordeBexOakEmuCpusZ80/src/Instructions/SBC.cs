@@ -66,7 +66,7 @@ public sealed class SBC : Z80Instruction
         registers.WZ = (ushort)(left + 1);
 
         // N is set in the initial value, and every other bit of the old F is dropped.
-        var f = 0x02;
+        int f = Flags.Masks.N;
         f = Flags.Set.C(f, wide < 0);
         f = Flags.Set.H(f, result.DidSubtractionHalfBorrow(left, right));
         f = Flags.Set.PV(f, result.DidSubtractionOverflow(left, right));
