@@ -13,7 +13,7 @@ public sealed class BIT() : Z80Instruction(shouldAdvance: true)
         Registers registers = emulator.Registers;
         
         // Operand 0 is the bit number, expected to be 0 to 7.
-        var bit = (byte)((BitLiteral)opcode.Children.UnsafeFirst).Value;
+        var bit = ((BitLiteral)opcode.Children.UnsafeFirst).Value;
 
         bool isSet;
         int f = registers.F;
