@@ -14,7 +14,7 @@ internal sealed class NullInputDevice : InputDevice
         return 0xff;
     }
 
-    public override bool CanHandle(ushort value)
+    public override bool CanHandle(ushort port)
     {
         // InputOutput selects this device directly, so CanHandle on it is never called.
         throw new NotSupportedException(); // Used explicitly/internally in InputOutput never through CanHandle.

@@ -13,7 +13,7 @@ internal sealed class NullOutputDevice : OutputDevice
         // Do nothing.
     }
 
-    public override bool CanHandle(ushort value)
+    public override bool CanHandle(ushort port)
     {
         // InputOutput selects this device directly, so CanHandle on it is never called.
         throw new NotSupportedException(); // Used explicitly/internally in InputOutput never through CanHandle.
