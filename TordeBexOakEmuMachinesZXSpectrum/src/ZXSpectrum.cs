@@ -203,7 +203,7 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
         void WaitForNoKey()
         {
             Keyboard.Pressed = Keys.None;
-            RunUntilAddressReachedForTapeLoading(0x15E2, "waiting for key release");
+            RunUntilAddressReachedForTapeLoading(Rom.WAIT_KEY1_JR_At_End, "waiting for key release");
         }
 
         void PressKeyAndWaitForRelease(Keys key, ushort address, string operation)
@@ -216,13 +216,13 @@ public abstract class ZXSpectrum : IBinaryRestorable, IBinaryDeserializable<ZXSp
         // Starts from a fresh machine and types J, two quote marks and Enter, giving LOAD "" at
         // the ROM prompt; each step waits for the ROM address that shows the key was taken.
         Reset();
-        RunUntilAddressReachedForTapeLoading(0x12A9, "waiting for the main execution loop");
-        PressKeyAndWaitForRelease(Keys.Enter, 0x0F9F, "clearing the copyright message");
-        PressKeyAndWaitForRelease(Keys.J, 0x0F91, "entering LOAD");
-        PressKeyAndWaitForRelease(Keys.QuotationMark, 0x0F91, "entering the opening quote");
-        PressKeyAndWaitForRelease(Keys.QuotationMark, 0x0F91, "entering the closing quote");
+        RunUntilAddressReachedForTapeLoading(Rom.MAIN_1, "waiting for the main execution loop");
+        PressKeyAndWaitForRelease(Keys.Enter, Rom.ED_KEYS_Return, "clearing the copyright message");
+        PressKeyAndWaitForRelease(Keys.J, Rom.ADD_CH_1_Return, "entering LOAD");
+        PressKeyAndWaitForRelease(Keys.QuotationMark, Rom.ADD_CH_1_Return, "entering the opening quote");
+        PressKeyAndWaitForRelease(Keys.QuotationMark, Rom.ADD_CH_1_Return, "entering the closing quote");
         Keyboard.Pressed = Keys.Enter;
-        RunUntilAddressReachedForTapeLoading(0x0F9F, "executing LOAD \"\"");
+        RunUntilAddressReachedForTapeLoading(Rom.ED_KEYS_Return, "executing LOAD \"\"");
         // The key is released once LOAD has begun so it does not stay held while the tape loads.
         Keyboard.Pressed = Keys.None;
     }

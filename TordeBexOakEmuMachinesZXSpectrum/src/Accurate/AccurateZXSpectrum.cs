@@ -72,7 +72,7 @@ internal sealed class AccurateZXSpectrum : ZXSpectrum
     /// <summary>
     /// One frame is 69888 T-states: 312 lines of 224 T-states each.
     /// </summary>
-    public override ExecutionResult ExecuteFrame() => Run(69888);
+    public override ExecutionResult ExecuteFrame() => Run(TStatesPerFrame);
 
     /// <summary>
     /// Runs exactly minimumTStates ticks unless a breakpoint pauses first. Zero runs nothing and

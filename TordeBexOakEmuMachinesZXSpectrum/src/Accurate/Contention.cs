@@ -11,7 +11,7 @@ namespace TordeBex.OakEmu.Machines.ZXSpectrum.Accurate;
 /// </summary>
 internal sealed class Contention
 {
-    private const int TStatesPerFrame = 69888;
+    private const int TStatesPerFrame = UlaTiming.TStatesPerFrame;
     /// <summary>
     /// 4 bytes for the T-state count plus 1 byte for the IORQ flag.
     /// </summary>

@@ -43,14 +43,14 @@ internal sealed class BasicZXSpectrum : ZXSpectrum
         if (DisableOutput)
         {
             Cpu.Interrupts.Interrupt = true;
-            return RunWithoutOutput(69888);
+            return RunWithoutOutput(TStatesPerFrame);
         }
 
         // The screen frame starts before the interrupt is raised and execution begins.
         Screen.StartFrame(this);
 
         Cpu.Interrupts.Interrupt = true;
-        return RunWithOutput(69888);
+        return RunWithOutput(TStatesPerFrame);
     }
 
     public override ExecutionResult Run(ulong minimumTStates)

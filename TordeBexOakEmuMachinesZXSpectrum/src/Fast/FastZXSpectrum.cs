@@ -42,12 +42,12 @@ internal sealed class FastZXSpectrum : ZXSpectrum
             // The frame interrupt is raised at frame start and reaches the CPU on the first step.
             Cpu.Interrupts.Interrupt = true;
             // 69,888 T-states per 48k frame; the last instruction may run past this.
-            return RunWithoutOutput(69_888);
+            return RunWithoutOutput(TStatesPerFrame);
         }
 
         Screen.StartFrame(this);
         Cpu.Interrupts.Interrupt = true;
-        return RunWithOutput(69_888);
+        return RunWithOutput(TStatesPerFrame);
     }
 
     public override ExecutionResult Run(ulong minimumTStates) =>

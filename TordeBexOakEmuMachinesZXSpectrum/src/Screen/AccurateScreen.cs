@@ -7,7 +7,7 @@ namespace TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
 /// Renders the full frame with borders at two pixels per T-state, so a 448-pixel line lasts 224
 /// T-states; 352 pixels are visible and 96 fall in the retrace.
 /// </summary>
-public sealed class AccurateScreen() : ZXSpectrumScreen(ScreenType.Accurate, 352, 296, true, true)
+public sealed class AccurateScreen() : ZXSpectrumScreen(ScreenType.Accurate, ScreenWidth, ScreenHeight, true, true)
 {
     private const int Retrace = 96;
     private const int ScreenX = 48;

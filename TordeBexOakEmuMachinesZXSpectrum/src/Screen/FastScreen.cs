@@ -6,7 +6,7 @@ namespace TordeBex.OakEmu.Machines.ZXSpectrum.Screen;
 /// Shows only the 256 by 192 display with no border, redrawn whole from screen memory at each frame
 /// start, so changes made within a frame appear from the next one.
 /// </summary>
-public sealed class FastScreen() : ZXSpectrumScreen(ScreenType.Fast, 256, 192, false, false)
+public sealed class FastScreen() : ZXSpectrumScreen(ScreenType.Fast, DisplayWidth, DisplayHeight, false, false)
 {
     internal override void Initialize(ZXSpectrum spectrum)
     {

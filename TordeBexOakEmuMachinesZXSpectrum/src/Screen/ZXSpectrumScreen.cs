@@ -101,7 +101,7 @@ public abstract class ZXSpectrumScreen : IBinaryRestorable, IBinarySerializable
     /// </summary>
     public IDisposable Record(IScreenRecorder recorder)
     {
-        recorder.Start((ushort)Width, (ushort)Height, 50.08M);
+        recorder.Start((ushort)Width, (ushort)Height, ZXSpectrum.FrameRate);
 
         // The cast holds because ScreenUpdates broadcasts PixelImage buffers.
         var subscription = SubscribeToUpdates(image => recorder.WriteImage(new ReadOnlyPixelImageView((PixelImage)image)));

@@ -33,7 +33,7 @@ public sealed class TapePlayer(ZXSpectrum spectrum)
             tape = value;
             // The breakpoint on ROM address 0x556 starts playback; it is registered once and kept
             // across later tapes.
-            breakpoint ??= Spectrum.Cpu.Breakpoints.Register(0x556, Start);
+            breakpoint ??= Spectrum.Cpu.Breakpoints.Register(Rom.LD_BYTES, Start);
         }
     }
 

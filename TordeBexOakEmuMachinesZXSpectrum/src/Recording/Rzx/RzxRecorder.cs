@@ -15,7 +15,7 @@ public sealed class RzxRecorder : IDisposable
     /// One 48k frame of T-states; an instruction boundary is always reached long before this, so
     /// hitting the limit signals a stuck CPU.
     /// </summary>
-    private const ulong MaximumSnapshotAlignmentTStates = 69_888;
+    private const ulong MaximumSnapshotAlignmentTStates = ZXSpectrum.TStatesPerFrame;
 
     private readonly RzxRecordingController controller = new();
     private readonly List<RzxInputFrame> frames = [];
