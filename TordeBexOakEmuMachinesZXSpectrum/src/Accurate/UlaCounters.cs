@@ -12,7 +12,7 @@ internal sealed class UlaCounters
     public void Tick()
     {
         TStateInLine++;
-        if (TStateInLine != 224)
+        if (TStateInLine != UlaTiming.TStatesPerLine)
         {
             return;
         }
@@ -20,7 +20,7 @@ internal sealed class UlaCounters
         TStateInLine = 0;
         Line++;
 
-        if (Line != 312)
+        if (Line != UlaTiming.LinesPerFrame)
         {
             return;
         }
@@ -37,29 +37,29 @@ internal sealed class UlaCounters
     public void SetTo(int tStatesInCurrentFrame)
     {
         // For example 14336 gives line 64, T-state 0, the first display line.
-        Line = tStatesInCurrentFrame / 224;
-        TStateInLine = tStatesInCurrentFrame % 224;
+        Line = tStatesInCurrentFrame / UlaTiming.TStatesPerLine;
+        TStateInLine = tStatesInCurrentFrame % UlaTiming.TStatesPerLine;
     }
 
-    public int TStatesInCurrentFrame => Line * 224 + TStateInLine;
+    public int TStatesInCurrentFrame => Line * UlaTiming.TStatesPerLine + TStateInLine;
 
     public bool IsFrameStart => Line == 0 && TStateInLine == 0;
 
     public bool IsFinalTState => Line == 311 && TStateInLine == 223;
 
-    public bool IsVisibleRasterStart => Line == 16 && TStateInLine == 0;
+    public bool IsVisibleRasterStart => Line == UlaTiming.FirstVisibleLine && TStateInLine == 0;
 
-    public int VisibleY => Line - 16;
+    public int VisibleY => Line - UlaTiming.FirstVisibleLine;
 
     /// <summary>
     /// Display lines 64 to 255 give 192 pixel rows.
     /// </summary>
     public bool IsDisplayLine => Line is >= 64 and < 256;
 
-    public int DisplayY => Line - 64;
+    public int DisplayY => Line - UlaTiming.FirstDisplayLine;
 
     /// <summary>
     /// Two pixels per T-state.
     /// </summary>
-    public int VisibleX => TStateInLine * 2;
+    public int VisibleX => TStateInLine * UlaTiming.PixelsPerTState;
 }

@@ -15,7 +15,7 @@ internal static class UlaFetchSchedule
         // Counters up to one frame past the end are folded back, so 69890 is read as T-state 2 of
         // the frame; 224 T-states make one raster line.
         tStatesInCurrentFrame = NormalizeTStatesInCurrentFrame(tStatesInCurrentFrame);
-        return GetDisplayFetchAt(tStatesInCurrentFrame / 224, tStatesInCurrentFrame % 224);
+        return GetDisplayFetchAt(tStatesInCurrentFrame / UlaTiming.TStatesPerLine, tStatesInCurrentFrame % UlaTiming.TStatesPerLine);
     }
 
     /// <summary>
@@ -36,8 +36,8 @@ internal static class UlaFetchSchedule
 
         // Display fetches start two T-states into the line and span 128 T-states, which is 16
         // groups of 8.
-        var displayTState = tStateInLine - 2;
-        if (displayTState is < 0 or >= 128)
+        var displayTState = tStateInLine - UlaTiming.DisplayFetchTStateInLine;
+        if (displayTState is < 0 or >= UlaTiming.DisplayFetchTStatesPerLine)
         {
             return null;
         }
@@ -50,7 +50,7 @@ internal static class UlaFetchSchedule
             return null;
         }
 
-        var displayY = line - 64;
+        var displayY = line - UlaTiming.FirstDisplayLine;
         // Each group fetches two columns, so T-state 19 in the line gives group 2, step 1 and
         // column 4, an attribute.
         var displayByteX = (displayTState / 8) * 2 + (cpuAccessTState >> 1);
@@ -64,9 +64,9 @@ internal static class UlaFetchSchedule
     private static int NormalizeTStatesInCurrentFrame(int tStatesInCurrentFrame)
     {
         // Only a single frame of overrun is folded back; larger values are passed on as they are.
-        return tStatesInCurrentFrame < 69888
+        return tStatesInCurrentFrame < UlaTiming.TStatesPerFrame
             ? tStatesInCurrentFrame
-            : tStatesInCurrentFrame - 69888;
+            : tStatesInCurrentFrame - UlaTiming.TStatesPerFrame;
     }
 
     private static ushort PixelAddress(int line, int x)

@@ -250,7 +250,7 @@ internal sealed class UlaVideo
 
         // The row is first found with the non-top offset; if it falls in the top 48 border rows it
         // is worked out again using the top offset.
-        var y = visibleOffset / 224;
+        var y = visibleOffset / UlaTiming.TStatesPerLine;
         if (y < 48)
         {
             visibleOffset = GetVisibleOffset(tStatesInCurrentFrame, TopBorderChangeTStateOffset);
@@ -260,7 +260,7 @@ internal sealed class UlaVideo
                 return false;
             }
 
-            y = visibleOffset / 224;
+            y = visibleOffset / UlaTiming.TStatesPerLine;
         }
 
         if (y >= 296)
@@ -269,7 +269,7 @@ internal sealed class UlaVideo
             return false;
         }
 
-        var visibleX = visibleOffset - (y * 224);
+        var visibleX = visibleOffset - (y * UlaTiming.TStatesPerLine);
         // Writes made after the visible part of a line are placed on its last chunk, 44.
         var chunkInLine = Math.Min(visibleX / TStatesPerChunk, VisibleChunksPerLine);
         chunkIndex = (y * ChunksPerLine) + chunkInLine;
@@ -279,7 +279,7 @@ internal sealed class UlaVideo
     private static int GetVisibleOffset(int tStatesInCurrentFrame, int tStateOffset)
     {
         // 3584 T-states are 16 lines, so the visible picture starts 16 lines into the frame.
-        return tStatesInCurrentFrame + tStateOffset - 3584;
+        return tStatesInCurrentFrame + tStateOffset - UlaTiming.VisibleStartTState;
     }
 
     private void EnsureDisplayPair(int displayY, int displayByteX)
