@@ -142,7 +142,7 @@ public class Dump
                 .OfType<Opcode>()
                 .SkipWhile(o => (ushort)o.Location != pc)
                 .Take(7)
-                .Select((o, i) => (Address: i, Instruction: o))
+                .Select((o, i) => (Index: i, Instruction: o))
                 .ToList();
         // If fewer than seven opcodes follow PC, the remaining "{AddressN}" and "{OpcodeN}"
         // placeholders are cleared, leaving those rows empty.

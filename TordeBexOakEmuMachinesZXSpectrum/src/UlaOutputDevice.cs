@@ -29,8 +29,8 @@ public sealed class UlaOutputDevice : OutputDevice
         applyBorder(Unsafe.As<byte, Colour>(ref colour));
 
         // Bit 4 Write to tape and speaker.
-        var mic = (value & 0b_1_0000) != 0;
+        var ear = (value & 0b_1_0000) != 0;
         // Only bit 4 drives the beeper here; bit 3 is ignored.
-        spectrum.Beeper.NextState = mic;
+        spectrum.Beeper.NextState = ear;
     }
 }

@@ -49,14 +49,14 @@ internal sealed class Contention
         {
             // True only for the first IORQ cycle after a non-IORQ call. Later IORQ cycles in the
             // same run see false.
-            bool consecutiveIORQ = !previousIORQ;
+            bool firstIORQ = !previousIORQ;
             previousIORQ = true;
 
             // Even ports are delayed only on that first IORQ cycle. Odd ports are delayed whenever
             // the address lies in the contended range.
             if ((address & 1) == 0)
             {
-                return consecutiveIORQ ? contentionTable.GetContentionAt(TStatesInCurrentFrame) : 0;
+                return firstIORQ ? contentionTable.GetContentionAt(TStatesInCurrentFrame) : 0;
             }
 
             return IsContendedAddress(address) ? contentionTable.GetContentionAt(TStatesInCurrentFrame) : 0;

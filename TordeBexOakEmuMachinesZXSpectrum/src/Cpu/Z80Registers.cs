@@ -41,47 +41,47 @@ public abstract class Z80Registers
     /// A is the upper byte of AF and F is the lower byte. With AF = 0x12F0, A is 0x12 and F is
     /// 0xF0.
     /// </summary>
-    public byte A { get => GetLowByte(AF); set => AF = SetLowByte(AF, value); }
+    public byte A { get => GetHighByte(AF); set => AF = SetHighByte(AF, value); }
 
-    public byte F { get => GetHighByte(AF); set => AF = SetHighByte(AF, value); }
+    public byte F { get => GetLowByte(AF); set => AF = SetLowByte(AF, value); }
 
-    public byte B { get => GetLowByte(BC); set => BC = SetLowByte(BC, value); }
+    public byte B { get => GetHighByte(BC); set => BC = SetHighByte(BC, value); }
 
-    public byte C { get => GetHighByte(BC); set => BC = SetHighByte(BC, value); }
+    public byte C { get => GetLowByte(BC); set => BC = SetLowByte(BC, value); }
 
-    public byte D { get => GetLowByte(DE); set => DE = SetLowByte(DE, value); }
+    public byte D { get => GetHighByte(DE); set => DE = SetHighByte(DE, value); }
 
-    public byte E { get => GetHighByte(DE); set => DE = SetHighByte(DE, value); }
+    public byte E { get => GetLowByte(DE); set => DE = SetLowByte(DE, value); }
 
-    public byte H { get => GetLowByte(HL); set => HL = SetLowByte(HL, value); }
+    public byte H { get => GetHighByte(HL); set => HL = SetHighByte(HL, value); }
 
-    public byte L { get => GetHighByte(HL); set => HL = SetHighByte(HL, value); }
+    public byte L { get => GetLowByte(HL); set => HL = SetLowByte(HL, value); }
 
-    public byte IXH { get => GetLowByte(IX); set => IX = SetLowByte(IX, value); }
+    public byte IXH { get => GetHighByte(IX); set => IX = SetHighByte(IX, value); }
 
-    public byte IXL { get => GetHighByte(IX); set => IX = SetHighByte(IX, value); }
+    public byte IXL { get => GetLowByte(IX); set => IX = SetLowByte(IX, value); }
 
-    public byte IYH { get => GetLowByte(IY); set => IY = SetLowByte(IY, value); }
+    public byte IYH { get => GetHighByte(IY); set => IY = SetHighByte(IY, value); }
 
-    public byte IYL { get => GetHighByte(IY); set => IY = SetHighByte(IY, value); }
-
-    /// <summary>
-    /// Despite the name, this returns the upper byte: 0xABCD gives 0xAB.
-    /// </summary>
-    private static byte GetLowByte(ushort value) => (byte)(value >> 8);
+    public byte IYL { get => GetLowByte(IY); set => IY = SetLowByte(IY, value); }
 
     /// <summary>
-    /// Despite the name, this returns the lower byte: 0xABCD gives 0xCD.
+    /// Returns the upper byte: 0xABCD gives 0xAB.
     /// </summary>
-    private static byte GetHighByte(ushort value) => (byte)(value & 0xff);
+    private static byte GetHighByte(ushort value) => (byte)(value >> 8);
+
+    /// <summary>
+    /// Returns the lower byte: 0xABCD gives 0xCD.
+    /// </summary>
+    private static byte GetLowByte(ushort value) => (byte)(value & 0xff);
 
     /// <summary>
     /// Replaces the upper byte and keeps the lower one. Putting 0x99 into 0xABCD gives 0x99CD.
     /// </summary>
-    private static ushort SetLowByte(ushort value, byte lowByte) => (ushort)((value & 0x00ff) | (lowByte << 8));
+    private static ushort SetHighByte(ushort value, byte highByte) => (ushort)((value & 0x00ff) | (highByte << 8));
 
     /// <summary>
     /// Replaces the lower byte and keeps the upper one. Putting 0x99 into 0xABCD gives 0xAB99.
     /// </summary>
-    private static ushort SetHighByte(ushort value, byte highByte) => (ushort)((value & 0xff00) | highByte);
+    private static ushort SetLowByte(ushort value, byte lowByte) => (ushort)((value & 0xff00) | lowByte);
 }

@@ -47,13 +47,13 @@ public sealed class OerFormat : RecordingFormat<OerFile>
     {
         while (true)
         {
-            var endOfFile = stream.ReadByte();
-            if (endOfFile == -1)
+            var typeByte = stream.ReadByte();
+            if (typeByte == -1)
             {
                 yield break;
             }
 
-            var blockType = (OerBlockType)(byte)endOfFile;
+            var blockType = (OerBlockType)(byte)typeByte;
 
             OerBlock block = blockType switch
             {

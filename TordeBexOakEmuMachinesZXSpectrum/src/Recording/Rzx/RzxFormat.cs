@@ -33,13 +33,13 @@ public sealed class RzxFormat : RecordingFormat<RzxFile>
     {
         while (true)
         {
-            var endOfFile = stream.ReadByte();
-            if (endOfFile == -1)
+            var typeByte = stream.ReadByte();
+            if (typeByte == -1)
             {
                 yield break;
             }
 
-            var blockType = (RzxBlockType)(byte)endOfFile;
+            var blockType = (RzxBlockType)(byte)typeByte;
 
             var block = blockType switch
             {
