@@ -95,7 +95,7 @@ internal sealed class Ula
 
     internal void WritePort(ushort port, byte value)
     {
-        if (((IODevice)ulaOutputDevice).CanHandle(port))
+        if (ulaOutputDevice.CanHandle(port))
         {
             ulaOutputDevice.Write(port, value);
         }
@@ -103,7 +103,7 @@ internal sealed class Ula
 
     internal byte ReadPort(ushort port)
     {
-        if (((IODevice)ulaInputDevice).CanHandle(port))
+        if (ulaInputDevice.CanHandle(port))
         {
             return ulaInputDevice.Read(port);
         }
@@ -132,10 +132,9 @@ internal sealed class Ula
             return false;
         }
 
-        ContendedZ80StepEmulator z80StepEmulator = z80;
         // At the final T-state a pulse starts early only when the Z80 has no pending delay or
         // action.
-        return z80StepEmulator is not null && z80StepEmulator.PendingDelay == 0 && !z80StepEmulator.HasPendingAction;
+        return z80 is not null && z80.PendingDelay == 0 && !z80.HasPendingAction;
     }
 
     internal void Serialize<TWriter>(ref TWriter writer)
