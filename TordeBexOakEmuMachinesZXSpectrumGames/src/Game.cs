@@ -96,8 +96,7 @@ public abstract partial class Game : IHasSerializableState
 
     protected int GetNumberString(ushort address, ushort stringLength)
     {
-        var str = GetString(address, stringLength);
-        return int.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
+        return int.Parse(GetString(address, stringLength), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     protected void SetNumberString(ushort address, ushort stringLength, int value)

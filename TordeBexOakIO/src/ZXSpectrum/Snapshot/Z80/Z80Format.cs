@@ -24,8 +24,7 @@ public sealed class Z80Format : FileFormat<Z80File>
 
     public override Z80File Read(Stream stream)
     {
-        byte[] header = stream.ReadExactly(HeaderLength);
-        Z80V1Header z80Header = ReadHeader(header, out ushort pc, out bool compressed);
+        Z80V1Header z80Header = ReadHeader(stream.ReadExactly(HeaderLength), out ushort pc, out bool compressed);
 
         // A program counter of zero marks version 2 or 3, whose own program counter follows in
         // the additional header.
@@ -84,8 +83,7 @@ public sealed class Z80Format : FileFormat<Z80File>
     public override void Write(Z80File file, Stream stream)
     {
         bool v1 = file is Z80V1File;
-        byte[] header = WriteHeader(file.Header, v1 ? file.Registers.PC : (ushort)0, v1 && file.Compressed);
-        stream.Write(header);
+        stream.Write(WriteHeader(file.Header, v1 ? file.Registers.PC : (ushort)0, v1 && file.Compressed));
         if (v1)
         {
             if (file.Compressed)
