@@ -92,7 +92,7 @@ public abstract partial class Game : IHasSerializableState
         Spectrum.Memory[address] = (byte)value;
     }
 
-    protected void SetByte(ushort address, int value) => SetByte(address, value, 255);
+    protected void SetByte(ushort address, int value) => SetByte(address, value, byte.MaxValue);
 
     protected int GetNumberString(ushort address, ushort stringLength)
     {

@@ -61,7 +61,7 @@ public sealed class HungryHorace : EmbeddedResourceGame<HungryHoraceAction>
     /// <summary>
     /// Skips the top character row and spans 22 character rows: y from 8, height 8 + 176 = 184.
     /// </summary>
-    public override ScreenArea PlayArea => new(0, 8, 256, 8 + 22 * 8);
+    public override ScreenArea PlayArea => new(0, 8, ZXSpectrumScreen.DisplayWidth, 8 + 22 * 8);
 
     public override int Score
     {
