@@ -191,20 +191,20 @@ public sealed partial class Z80InstructionEmulator
 
         emulator.A = (byte)result;
         // Starts with 2 because the subtract flag (bit 1) is always set for this instruction.
-        var result5 = 2;
+        var flags = 2;
         // Sign and the two undocumented bits 5 and 3 are copied straight from the result byte.
-        result5 |= result & 0xA8;
-        result5 |= (result >> 8) & 0x01;
+        flags |= result & 0xA8;
+        flags |= (result >> 8) & 0x01;
         // Overflow is set when the operands had different signs and the result's sign differs from
         // A; shifting bit 7 right by 5 lands it on bit 2.
-        result5 |= (((a ^ n) & (result ^ a) & 128) >> 5);
+        flags |= (((a ^ n) & (result ^ a) & 128) >> 5);
         // Half-borrow from bit 4 falls out of XOR-ing both operands with the result.
-        result5 |= (a ^ n ^ result) & 0x10;
+        flags |= (a ^ n ^ result) & 0x10;
         // Zero flag is tested on the stored byte, not on the int, because the int result can be
         // negative or beyond 8 bits.
-        result5 |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
+        flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
-        emulator.F = (byte)result5;
+        emulator.F = (byte)flags;
 
         // The true argument marks that F changed, unlike the jumps, calls and stack moves, which
         // pass false.
@@ -278,16 +278,16 @@ public sealed partial class Z80InstructionEmulator
         var sp = (ushort)(emulator.SP + 1);
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
 
-        var jumpL = emulator.data;
+        var dataLow = emulator.data;
 
         emulator.address = sp;
         sp += 1;
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
 
-        var jumpH = emulator.data;
+        var dataHigh = emulator.data;
         emulator.SP = sp;
 
-        emulator.HL = (ushort)((jumpH << 8) | jumpL);
+        emulator.HL = (ushort)((dataHigh << 8) | dataLow);
 
         return emulator.CompleteInstruction(false, 6);
     }
@@ -956,19 +956,19 @@ public sealed partial class Z80InstructionEmulator
         // A is left unchanged; only the flags reflect A - n.
         var result = a - n;
         // Subtract flag always set, the same as SBC.
-        var result5 = 2;
+        var flags = 2;
         // Undocumented bits 5 and 3 come from the operand n, not from the result, which is how
         // compare differs from a plain subtract.
-        result5 |= n & 0x28;
-        result5 |= result & 0x80;
-        result5 |= (result >> 8) & 0x01;
-        result5 |= (((a ^ n) & (result ^ a) & 128) >> 5);
-        result5 |= (a ^ n ^ result) & 0x10;
+        flags |= n & 0x28;
+        flags |= result & 0x80;
+        flags |= (result >> 8) & 0x01;
+        flags |= (((a ^ n) & (result ^ a) & 128) >> 5);
+        flags |= (a ^ n ^ result) & 0x10;
         // Zero is tested on the full int; a result of -256 cannot happen here because A and n are
         // both bytes and no carry is subtracted.
-        result5 |= Unsafe.BitCast<bool, byte>(result == 0) << 6;
+        flags |= Unsafe.BitCast<bool, byte>(result == 0) << 6;
 
-        emulator.F = (byte)result5;
+        emulator.F = (byte)flags;
 
         return emulator.CompleteInstruction(true, 3);
     }

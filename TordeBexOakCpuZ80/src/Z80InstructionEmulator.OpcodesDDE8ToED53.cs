@@ -24,17 +24,17 @@ public sealed partial class Z80InstructionEmulator
         emulator.address = emulator.SP;
         var spPlus1 = unchecked((ushort)(emulator.SP + 1));
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
-        var pe = emulator.data;
+        var low = emulator.data;
         emulator.address = spPlus1;
         spPlus1++;
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
-        var dd = emulator.data;
-        emulator.PC = (ushort)((dd << 8) | pe);
+        var high = emulator.data;
+        emulator.PC = (ushort)((high << 8) | low);
         emulator.SP = spPlus1;
         // WZ is loaded with the target address as well as PC, because later flag results depend on
         // WZ.
-        emulator.W = dd;
-        emulator.Z = pe;
+        emulator.W = high;
+        emulator.Z = low;
         return emulator.CompleteInstruction(false, 7);
     }
 
@@ -184,15 +184,15 @@ public sealed partial class Z80InstructionEmulator
         emulator.address = emulator.SP;
         var spPlus1 = unchecked((ushort)(emulator.SP + 1));
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
-        var p = emulator.data;
+        var low = emulator.data;
         emulator.address = spPlus1;
         spPlus1++;
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
-        var d = emulator.data;
-        emulator.PC = (ushort)((d << 8) | p);
+        var high = emulator.data;
+        emulator.PC = (ushort)((high << 8) | low);
         emulator.SP = spPlus1;
-        emulator.W = d;
-        emulator.Z = p;
+        emulator.W = high;
+        emulator.Z = low;
         return emulator.CompleteInstruction(false, 7);
     }
 
@@ -342,15 +342,15 @@ public sealed partial class Z80InstructionEmulator
         emulator.address = emulator.SP;
         var spPlus1 = unchecked((ushort)(emulator.SP + 1));
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
-        var p = emulator.data;
+        var low = emulator.data;
         emulator.address = spPlus1;
         spPlus1++;
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
-        var d = emulator.data;
-        emulator.PC = (ushort)((d << 8) | p);
+        var high = emulator.data;
+        emulator.PC = (ushort)((high << 8) | low);
         emulator.SP = spPlus1;
-        emulator.W = d;
-        emulator.Z = p;
+        emulator.W = high;
+        emulator.Z = low;
         return emulator.CompleteInstruction(false, 7);
     }
 

@@ -473,9 +473,9 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.BC--;
         emulator.WZ++;
-        var z = emulator.A;
-        var tmp8 = z - emulator.data; // SZ.N.
-        var tmp8h = ((tmp8 ^ z ^ emulator.data) & 0x10) >> 4; // .....H
+        var a = emulator.A;
+        var tmp8 = a - emulator.data; // SZ.N.
+        var tmp8h = ((tmp8 ^ a ^ emulator.data) & 0x10) >> 4; // .....H
         var tmp8x = tmp8 - tmp8h; // Cheet for XY flags.
         var tmp32 = tmp8x & 0x08; // .....X
         var tmp32x = tmp8x & 0x02; // .....Y
@@ -569,9 +569,9 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.MemoryRead, emulator.address, emulator.data);
         emulator.BC--;
         emulator.WZ--;
-        var z = emulator.A;
-        var tmp8 = z - emulator.data; // SZ.N.
-        var tmp8h = ((tmp8 ^ z ^ emulator.data) & 0x10) >> 4; // .....H
+        var a = emulator.A;
+        var tmp8 = a - emulator.data; // SZ.N.
+        var tmp8h = ((tmp8 ^ a ^ emulator.data) & 0x10) >> 4; // .....H
         var tmp8x = tmp8 - tmp8h; // Cheet for XY flags.
         var tmp32 = tmp8x & 0x08; // .....X
         var tmp32x = tmp8x & 0x02; // .....Y
