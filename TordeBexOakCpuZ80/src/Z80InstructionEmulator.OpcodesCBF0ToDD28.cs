@@ -344,7 +344,7 @@ public sealed partial class Z80InstructionEmulator
     #line 10 "Z80/Instructions/Adds/INC_B.Doc.cs"
         emulator.B++;
 
-        var newF = (int)(emulator.B & 0x28);
+        var newF = emulator.B & 0x28;
         newF |= emulator.F & 0x01;
         // Overflow happens only when 0x7F becomes 0x80, so a result of 0x80 alone sets P/V.
         newF |= Unsafe.BitCast<bool, byte>(emulator.B == 0x80) << 2;
@@ -481,7 +481,7 @@ public sealed partial class Z80InstructionEmulator
         // Preserved - S, Z and P/V; reset - N; test - C, H, 5th bit, and 3rd bit
         int newF = emulator.F & 0xC4;
         // Shifting right by 8 lines up bits 13 and 11 of the result with flag bits 5 and 3.
-        newF |= ((int)(result32 >> 8)) & 0x28;
+        newF |= (result32 >> 8) & 0x28;
         // The sum of two ushort values is computed as an int, so bit 16 is the carry out of bit
         // 15. Example: 0xFFFF + 0x0001 = 0x10000 sets C.
         newF |= result32 >> 16 & 0x01;
@@ -535,7 +535,7 @@ public sealed partial class Z80InstructionEmulator
     #line 10 "Z80/Instructions/Adds/INC_C.Doc.cs"
         emulator.C++;
 
-        var newF = (int)(emulator.C & 0x28);
+        var newF = emulator.C & 0x28;
         newF |= emulator.F & 0x01;
         newF |= Unsafe.BitCast<bool, byte>(emulator.C == 0x80) << 2;
         newF |= Unsafe.BitCast<bool, byte>((emulator.C & 0x0F) == 0x00) << 4;
@@ -735,7 +735,7 @@ public sealed partial class Z80InstructionEmulator
     #line 10 "Z80/Instructions/Adds/INC_D.Doc.cs"
         emulator.D++;
 
-        var newF = (int)(emulator.D & 0x28);
+        var newF = emulator.D & 0x28;
         newF |= emulator.F & 0x01;
         newF |= Unsafe.BitCast<bool, byte>(emulator.D == 0x80) << 2;
         newF |= Unsafe.BitCast<bool, byte>((emulator.D & 0x0F) == 0x00) << 4;
@@ -862,7 +862,7 @@ public sealed partial class Z80InstructionEmulator
 
         // Preserved - S, Z and P/V; reset - N; test - C, H, 5th bit, and 3rd bit
         int newF = emulator.F & 0xC4;
-        newF |= ((int)(result32 >> 8)) & 0x28;
+        newF |= (result32 >> 8) & 0x28;
         newF |= result32 >> 16 & 0x01;
         // The carry into bit 12 is shifted to bit 4 (H), as in ADD_IX_BC.
         newF |= ((IX ^ result ^ DE) & 0x1000) >> 8;
@@ -910,7 +910,7 @@ public sealed partial class Z80InstructionEmulator
     #line 10 "Z80/Instructions/Adds/INC_E.Doc.cs"
         emulator.E++;
 
-        var newF = (int)(emulator.E & 0x28);
+        var newF = emulator.E & 0x28;
         newF |= emulator.F & 0x01;
         newF |= Unsafe.BitCast<bool, byte>(emulator.E == 0x80) << 2;
         newF |= Unsafe.BitCast<bool, byte>((emulator.E & 0x0F) == 0x00) << 4;
@@ -1121,7 +1121,7 @@ public sealed partial class Z80InstructionEmulator
     #line 10 "Z80/Instructions/Adds/INC_IXH.Doc.cs"
         emulator.IXH++;
 
-        var newF = (int)(emulator.IXH & 0x28);
+        var newF = emulator.IXH & 0x28;
         newF |= emulator.F & 0x01;
         newF |= Unsafe.BitCast<bool, byte>(emulator.IXH == 0x80) << 2;
         newF |= Unsafe.BitCast<bool, byte>((emulator.IXH & 0x0F) == 0x00) << 4;

@@ -115,8 +115,7 @@ public sealed partial class Z80InstructionEmulator
 
         // WZ takes the port address plus one, computed from A before the read overwrote it; 0xFFFF
         // wraps to 0x0000 through the ushort cast.
-        var w = (ushort)(((a << 8) | n) + 1);
-        emulator.WZ = w;
+        emulator.WZ = (ushort)(((a << 8) | n) + 1);
 
         return emulator.CompleteInstruction(false, 7);
     }
@@ -592,7 +591,7 @@ public sealed partial class Z80InstructionEmulator
 
         // XOR and OR clear half carry, subtract and carry, so only sign, bits 5 and 3, parity and
         // zero are built here.
-        var result = (int)(emulator.A & 0xA8);
+        var result = emulator.A & 0xA8;
         result |= ((~BitOperations.PopCount(emulator.A) & 1) << 2);
         result |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
@@ -790,7 +789,7 @@ public sealed partial class Z80InstructionEmulator
 
         emulator.A |= emulator.data;
 
-        var result = (int)(emulator.A & 0xA8);
+        var result = emulator.A & 0xA8;
         result |= ((~BitOperations.PopCount(emulator.A) & 1) << 2);
         result |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
@@ -1009,7 +1008,7 @@ public sealed partial class Z80InstructionEmulator
 
         // Half carry and subtract end up cleared because only sign, bits 5 and 3, carry, parity
         // and zero are set here.
-        var result = (int)(emulator.B & 0xA8);
+        var result = emulator.B & 0xA8;
         // Carry takes the old bit 7, which after the rotation also equals the new bit 0.
         result |= (previous >> 7) & 1;
         result |= ((~BitOperations.PopCount(emulator.B) & 1) << 2);
@@ -1029,7 +1028,7 @@ public sealed partial class Z80InstructionEmulator
 
         emulator.C = (byte)((emulator.C << 1) | (emulator.C >> 7));
 
-        var result = (int)(emulator.C & 0xA8);
+        var result = emulator.C & 0xA8;
         result |= (previous >> 7) & 1;
         result |= ((~BitOperations.PopCount(emulator.C) & 1) << 2);
         result |= Unsafe.BitCast<bool, byte>(emulator.C == 0) << 6;
@@ -1047,7 +1046,7 @@ public sealed partial class Z80InstructionEmulator
 
         emulator.D = (byte)((emulator.D << 1) | (emulator.D >> 7));
 
-        var result = (int)(emulator.D & 0xA8);
+        var result = emulator.D & 0xA8;
         result |= (previous >> 7) & 1;
         result |= ((~BitOperations.PopCount(emulator.D) & 1) << 2);
         result |= Unsafe.BitCast<bool, byte>(emulator.D == 0) << 6;
@@ -1065,7 +1064,7 @@ public sealed partial class Z80InstructionEmulator
 
         emulator.E = (byte)((emulator.E << 1) | (emulator.E >> 7));
 
-        var result = (int)(emulator.E & 0xA8);
+        var result = emulator.E & 0xA8;
         result |= (previous >> 7) & 1;
         result |= ((~BitOperations.PopCount(emulator.E) & 1) << 2);
         result |= Unsafe.BitCast<bool, byte>(emulator.E == 0) << 6;
@@ -1083,7 +1082,7 @@ public sealed partial class Z80InstructionEmulator
 
         emulator.H = (byte)((emulator.H << 1) | (emulator.H >> 7));
 
-        var result = (int)(emulator.H & 0xA8);
+        var result = emulator.H & 0xA8;
         result |= (previous >> 7) & 1;
         result |= ((~BitOperations.PopCount(emulator.H) & 1) << 2);
         result |= Unsafe.BitCast<bool, byte>(emulator.H == 0) << 6;
@@ -1101,7 +1100,7 @@ public sealed partial class Z80InstructionEmulator
 
         emulator.L = (byte)((emulator.L << 1) | (emulator.L >> 7));
 
-        var result = (int)(emulator.L & 0xA8);
+        var result = emulator.L & 0xA8;
         result |= (previous >> 7) & 1;
         result |= ((~BitOperations.PopCount(emulator.L) & 1) << 2);
         result |= Unsafe.BitCast<bool, byte>(emulator.L == 0) << 6;

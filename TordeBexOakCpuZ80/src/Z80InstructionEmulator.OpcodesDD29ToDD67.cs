@@ -550,9 +550,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.opcodeStepTable = OpcodeStepTableNoPrefix;
 
         // Undocumented behaviour; Y and X are copied from (F OR A), as for SCF.
-        var hc = (emulator.F | emulator.A) & 0b00101000;
-
-        var f = hc;
+        var f = (emulator.F | emulator.A) & 0b00101000;
         f |= emulator.F & 0b1100_0100;
         f |= Unsafe.BitCast<bool, byte>((emulator.F & 0b0000_0001) == 0); // C = NOT C
         f |= (emulator.F & 0b0000_0001) << 4;                             // H = previous C

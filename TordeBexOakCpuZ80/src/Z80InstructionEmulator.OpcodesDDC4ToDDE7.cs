@@ -609,8 +609,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.A = emulator.data;
         // This increments the whole 16-bit port address, so a low byte of 0xFF carries into the
         // high half. With A = 0x12 and n = 0xFF, WZ becomes 0x1300.
-        ushort memPtr = (ushort)(((portHigh << 8) | portLow) + 1);
-        emulator.WZ = memPtr;
+        emulator.WZ = (ushort)(((portHigh << 8) | portLow) + 1);
         return emulator.CompleteInstruction(false, 7);
     }
     

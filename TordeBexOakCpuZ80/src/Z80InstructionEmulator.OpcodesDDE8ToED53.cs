@@ -140,7 +140,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.A = unchecked((byte)(emulator.A ^ emulator.data));
         // 0xA8 copies the sign bit and undocumented bits 5 and 3 from the result. H, N and C come
         // out clear.
-        var f = (int)(emulator.A & 0xA8);
+        var f = emulator.A & 0xA8;
         // P/V is set for even parity. For example, A=0x03 has a PopCount of 2, so ~2&1 = 1, which
         // shifts into bit 2.
         f = unchecked(f | ((~BitOperations.PopCount(emulator.A) & 1) << 2));
@@ -306,7 +306,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.A = unchecked((byte)(emulator.A | emulator.data));
         // OR sets flags the same way as XOR: S, bit 5 and bit 3 come from the result, P/V holds
         // even parity, Z is set on zero, and H, N and C are clear.
-        var f = (int)(emulator.A & 0xA8);
+        var f = emulator.A & 0xA8;
         f = unchecked(f | ((~BitOperations.PopCount(emulator.A) & 1) << 2));
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6));
         emulator.F = unchecked((byte)f);
@@ -493,7 +493,7 @@ public sealed partial class Z80InstructionEmulator
         // WZ becomes BC+1, wrapping 0xFFFF to 0x0000.
         unchecked { emulator.WZ = (ushort)(emulator.BC + 1); }
         emulator.B = emulator.data;
-        var f = (int)(emulator.data & 0xA8);
+        var f = emulator.data & 0xA8;
         // The carry flag is kept from the old F. H and N are cleared, and S, Z, bits 5 and 3, and
         // parity come from the byte read in.
         f |= emulator.F & 0x01;
@@ -558,7 +558,7 @@ public sealed partial class Z80InstructionEmulator
         // The low byte C is stored at nn and the high byte B at nn+1. With nn=0xFFFF, the second
         // write wraps to 0x0000.
         emulator.address = (ushort)((nn1 << 8) | nn);
-        unchecked { emulator.data = (byte)emulator.C; }
+        unchecked { emulator.data = emulator.C; }
         var wz = unchecked((ushort)(((nn1 << 8) | nn) + 1));
         handler.OnActionRequired(ActionRequired.MemoryWrite, emulator.address, emulator.data);
         emulator.address = wz;
@@ -635,7 +635,7 @@ public sealed partial class Z80InstructionEmulator
         // IN C,(C) reads from the port that BC addressed before the read, and only afterwards
         // overwrites C.
         emulator.C = emulator.data;
-        var f = (int)(emulator.data & 0xA8);
+        var f = emulator.data & 0xA8;
         f |= emulator.F & 0x01;
         f = unchecked(f | ((~BitOperations.PopCount(emulator.data) & 1) << 2));
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6));
@@ -742,7 +742,7 @@ public sealed partial class Z80InstructionEmulator
         handler.OnActionRequired(ActionRequired.IORead, emulator.address, emulator.data);
         unchecked { emulator.WZ = (ushort)(emulator.BC + 1); }
         emulator.D = emulator.data;
-        var f = (int)(emulator.data & 0xA8);
+        var f = emulator.data & 0xA8;
         f |= emulator.F & 0x01;
         f = unchecked(f | ((~BitOperations.PopCount(emulator.data) & 1) << 2));
         f = unchecked(f | (Unsafe.BitCast<bool, byte>(emulator.data == 0) << 6));

@@ -459,7 +459,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.B++;
 
         // X, Y and S are copied from the result, while carry is kept from the old F.
-        var result = (int)(emulator.B & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S));
+        var result = emulator.B & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S);
         result |= emulator.F & Z80Flags.CPU_C;
         // Overflow is set only when 0x7F steps to 0x80.
         result |= Unsafe.BitCast<bool, byte>(emulator.B == 0x80u) << Z80FlagsOffsets.CPU_V;
@@ -514,7 +514,7 @@ public sealed partial class Z80InstructionEmulator
         // 0x03 with carry set.
         emulator.A = (byte)((emulator.A << 1) | (emulator.A >> 7));
 
-        var result = (int)(emulator.A & (Z80Flags.CPU_X | Z80Flags.CPU_Y));
+        var result = emulator.A & (Z80Flags.CPU_X | Z80Flags.CPU_Y);
         // S, Z and P are carried over from the old F. Only X and Y come from the new A, and H and
         // N end cleared.
         result |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
@@ -554,7 +554,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.WZ = (ushort)(HL + 1);
 
         // X and Y come from the high byte of the result.
-        var f = (int)(highResult & (Z80Flags.CPU_X | Z80Flags.CPU_Y));
+        var f = highResult & (Z80Flags.CPU_X | Z80Flags.CPU_Y);
         f |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
         f |= (result >> 16) & Z80Flags.CPU_C;
         // Half-carry is the carry into bit 12, moved down to bit 4. For example, 0x0FFF + 0x0001
@@ -593,7 +593,7 @@ public sealed partial class Z80InstructionEmulator
         
         emulator.C++;
 
-        var result = (int)(emulator.C & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S));
+        var result = emulator.C & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S);
         result |= emulator.F & Z80Flags.CPU_C;
         result |= Unsafe.BitCast<bool, byte>(emulator.C == 0x80u) << Z80FlagsOffsets.CPU_V;
         result |= Unsafe.BitCast<bool, byte>((emulator.C & 0xfu) == 0) << Z80FlagsOffsets.CPU_H;
@@ -734,7 +734,7 @@ public sealed partial class Z80InstructionEmulator
         
         emulator.D++;
 
-        var result = (int)(emulator.D & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S));
+        var result = emulator.D & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S);
         result |= emulator.F & Z80Flags.CPU_C;
         result |= Unsafe.BitCast<bool, byte>(emulator.D == 0x80u) << Z80FlagsOffsets.CPU_V;
         result |= Unsafe.BitCast<bool, byte>((emulator.D & 0xfu) == 0) << Z80FlagsOffsets.CPU_H;
@@ -783,7 +783,7 @@ public sealed partial class Z80InstructionEmulator
         // The old carry enters bit 0 and the old bit 7 becomes the new carry.
         emulator.A = (byte)((emulator.A << 1) | (emulator.F & Z80Flags.CPU_C));
 
-        var result = (int)(emulator.A & (Z80Flags.CPU_X | Z80Flags.CPU_Y));
+        var result = emulator.A & (Z80Flags.CPU_X | Z80Flags.CPU_Y);
         result |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
         result |= A >> 7 & Z80Flags.CPU_C;
 
@@ -823,7 +823,7 @@ public sealed partial class Z80InstructionEmulator
         emulator.HL = (ushort)result;
         emulator.WZ = (ushort)(HL + 1);
 
-        var f = (int)(highResult & (Z80Flags.CPU_X | Z80Flags.CPU_Y));
+        var f = highResult & (Z80Flags.CPU_X | Z80Flags.CPU_Y);
         f |= emulator.F & (Z80Flags.CPU_S | Z80Flags.CPU_Z | Z80Flags.CPU_P);
         f |= (result >> 16) & Z80Flags.CPU_C;
         f |= ((HL ^ result ^ DE) & 0x1000) >> 8;
@@ -859,7 +859,7 @@ public sealed partial class Z80InstructionEmulator
         
         emulator.E++;
 
-        var result = (int)(emulator.E & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S));
+        var result = emulator.E & (Z80Flags.CPU_X | Z80Flags.CPU_Y | Z80Flags.CPU_S);
         result |= emulator.F & Z80Flags.CPU_C;
         result |= Unsafe.BitCast<bool, byte>(emulator.E == 0x80u) << Z80FlagsOffsets.CPU_V;
         result |= Unsafe.BitCast<bool, byte>((emulator.E & 0xfu) == 0) << Z80FlagsOffsets.CPU_H;
