@@ -555,7 +555,7 @@ public sealed partial class Z80InstructionEmulator
         im = 0;
         interrupt = false;
         latch = 0;
-        nextSequenceStep = ushort.MaxValue;
+        nextSequenceStep = NoNextSequenceStep;
         AF = 0;
         BC = 0;
         DE = 0;

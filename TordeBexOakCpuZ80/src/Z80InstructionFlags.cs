@@ -16,21 +16,21 @@ public sealed class Z80InstructionFlags : Z80Flags
         this.emulator = emulator;
     }
 
-    public override bool C { get => Get(1); set => Set(1, value); }
+    public override bool C { get => Get(CPU_C); set => Set(CPU_C, value); }
 
-    public override bool N { get => Get(2); set => Set(2, value); }
+    public override bool N { get => Get(CPU_N); set => Set(CPU_N, value); }
 
-    public override bool PV { get => Get(4); set => Set(4, value); }
+    public override bool PV { get => Get(CPU_P); set => Set(CPU_P, value); }
 
-    public override bool X { get => Get(8); set => Set(8, value); }
+    public override bool X { get => Get(CPU_X); set => Set(CPU_X, value); }
 
-    public override bool H { get => Get(16); set => Set(16, value); }
+    public override bool H { get => Get(CPU_H); set => Set(CPU_H, value); }
 
-    public override bool Y { get => Get(32); set => Set(32, value); }
+    public override bool Y { get => Get(CPU_Y); set => Set(CPU_Y, value); }
 
-    public override bool Z { get => Get(64); set => Set(64, value); }
+    public override bool Z { get => Get(CPU_Z); set => Set(CPU_Z, value); }
 
-    public override bool S { get => Get(128); set => Set(128, value); }
+    public override bool S { get => Get(CPU_S); set => Set(CPU_S, value); }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private bool Get(int mask) => (emulator.F & mask) != 0;
