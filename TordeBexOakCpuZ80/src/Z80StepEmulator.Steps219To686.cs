@@ -14,19 +14,19 @@ public sealed partial class Z80StepEmulator
 
 private static void Step219(Z80StepEmulator emulator, ref ActionRequired actionRequired) {
 	// Add with carry, kept as an int so bit 8 survives as the carry out. With A 0x7F, data 0x00
-	// and carry set, dec is 0x80, which sets S, overflow and half carry but not carry. With A
-	// 0xFF, data 0x01 and carry clear, dec is 0x100, so A becomes 0 and Z, C and H are set.
+	// and carry set, sum is 0x80, which sets S, overflow and half carry but not carry. With A
+	// 0xFF, data 0x01 and carry clear, sum is 0x100, so A becomes 0 and Z, C and H are set.
 	var a = emulator.A;
 	var l = emulator.data;
-	var dec = a + l + (emulator.F & Z80FlagBit.C);
+	var sum = a + l + (emulator.F & Z80FlagBit.C);
 
-	emulator.A = (byte)dec;
-	var fValue = dec & 0xA8;                        // Sign, 5 and 3.
-	fValue |= dec >> 8 & Z80FlagBit.C;              // Carry.
+	emulator.A = (byte)sum;
+	var fValue = sum & 0xA8;                        // Sign, 5 and 3.
+	fValue |= sum >> 8 & Z80FlagBit.C;              // Carry.
 	// Overflow is set when both operands share a sign that the result lacks. The 0x80 result bit
 	// is shifted down 5 places to bit 2.
-	fValue |= ((dec ^ a) & (dec ^ l) & 0x80) >> 5;  // Overflow.
-	fValue |= (a ^ l ^ dec) & Z80FlagBit.H;         // Half carry.
+	fValue |= ((sum ^ a) & (sum ^ l) & 0x80) >> 5;  // Overflow.
+	fValue |= (a ^ l ^ sum) & Z80FlagBit.H;         // Half carry.
 	// Zero tests A after truncation to a byte, so a sum of 0x100 counts as zero.
 	fValue |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6; // Zero.
 
@@ -1211,13 +1211,13 @@ private static void Step632(Z80StepEmulator emulator, ref ActionRequired actionR
 	// and the instruction does not end.
 	var a = emulator.A;
 	var l = emulator.data;
-	var dec = a + l;
+	var sum = a + l;
 
-	emulator.A = (byte)dec;
-	var fValue = dec & 0xA8;                        // Sign, 5 and 3.
-	fValue |= dec >> 8 & Z80FlagBit.C;              // Carry.
-	fValue |= ((dec ^ a) & (dec ^ l) & 0x80) >> 5;  // Overflow.
-	fValue |= (a ^ l ^ dec) & Z80FlagBit.H;         // Half carry.
+	emulator.A = (byte)sum;
+	var fValue = sum & 0xA8;                        // Sign, 5 and 3.
+	fValue |= sum >> 8 & Z80FlagBit.C;              // Carry.
+	fValue |= ((sum ^ a) & (sum ^ l) & 0x80) >> 5;  // Overflow.
+	fValue |= (a ^ l ^ sum) & Z80FlagBit.H;         // Half carry.
 	fValue |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6; // Zero.
 
 	emulator.F = (byte)fValue;
