@@ -461,7 +461,7 @@ public sealed partial class Z80StepEmulator
         // P/V is set for even parity: the inverted low bit of the population count is 1 when an
         // even number of bits are set. Example: 0x03 has two bits set, so P/V = 1. 0x07 has three,
         // so P/V = 0.
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -474,7 +474,7 @@ public sealed partial class Z80StepEmulator
 
         int flags = 0x10;
         flags |= emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -487,7 +487,7 @@ public sealed partial class Z80StepEmulator
 
         int flags = 0x10;
         flags |= emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -500,7 +500,7 @@ public sealed partial class Z80StepEmulator
 
         int flags = 0x10;
         flags |= emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -513,7 +513,7 @@ public sealed partial class Z80StepEmulator
 
         int flags = 0x10;
         flags |= emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -526,7 +526,7 @@ public sealed partial class Z80StepEmulator
 
         int flags = 0x10;
         flags |= emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -538,7 +538,7 @@ public sealed partial class Z80StepEmulator
         // AND of A with itself leaves A unchanged, so only the flags are recomputed from A.
         int flags = 0x10;
         flags |= emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -551,7 +551,7 @@ public sealed partial class Z80StepEmulator
 
         // XOR and OR start from zero, so H, N and C always come out cleared.
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -563,7 +563,7 @@ public sealed partial class Z80StepEmulator
         emulator.A ^= emulator.C;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -575,7 +575,7 @@ public sealed partial class Z80StepEmulator
         emulator.A ^= emulator.D;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -587,7 +587,7 @@ public sealed partial class Z80StepEmulator
         emulator.A ^= emulator.E;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -599,7 +599,7 @@ public sealed partial class Z80StepEmulator
         emulator.A ^= emulator.H;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -611,7 +611,7 @@ public sealed partial class Z80StepEmulator
         emulator.A ^= emulator.L;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -625,7 +625,7 @@ public sealed partial class Z80StepEmulator
         emulator.A = 0;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -637,7 +637,7 @@ public sealed partial class Z80StepEmulator
         emulator.A |= emulator.B;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -649,7 +649,7 @@ public sealed partial class Z80StepEmulator
         emulator.A |= emulator.C;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -661,7 +661,7 @@ public sealed partial class Z80StepEmulator
         emulator.A |= emulator.D;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -673,7 +673,7 @@ public sealed partial class Z80StepEmulator
         emulator.A |= emulator.E;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -685,7 +685,7 @@ public sealed partial class Z80StepEmulator
         emulator.A |= emulator.H;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -697,7 +697,7 @@ public sealed partial class Z80StepEmulator
         emulator.A |= emulator.L;
 
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -708,7 +708,7 @@ public sealed partial class Z80StepEmulator
     {
         // OR of A with itself leaves A unchanged, so only the flags are recomputed from A.
         int flags = emulator.A & 0xa8;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.A) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.A == 0) << 6;
 
         emulator.F = (byte)flags;
@@ -903,7 +903,7 @@ public sealed partial class Z80StepEmulator
         // C receives the bit rotated out of bit 7, which is also the new bit 0. H and N end up
         // cleared. Example: 0x81 becomes 0x03 with F = 0x05 (P/V, C).
         flags |= (t >> 7) & 0x01;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.B) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.B) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.B == 0) << 6;
         emulator.F = (byte)flags;
         emulator.Q = emulator.F;
@@ -916,7 +916,7 @@ public sealed partial class Z80StepEmulator
         emulator.C = (byte)(emulator.C << 1 | emulator.C >> 7);
         int flags = emulator.C & 0xa8;
         flags |= (t >> 7) & 0x01;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.C) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.C) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.C == 0) << 6;
         emulator.F = (byte)flags;
         emulator.Q = emulator.F;
@@ -929,7 +929,7 @@ public sealed partial class Z80StepEmulator
         emulator.D = (byte)(emulator.D << 1 | emulator.D >> 7);
         int flags = emulator.D & 0xa8;
         flags |= (t >> 7) & 0x01;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.D) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.D) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.D == 0) << 6;
         emulator.F = (byte)flags;
         emulator.Q = emulator.F;
@@ -942,7 +942,7 @@ public sealed partial class Z80StepEmulator
         emulator.E = (byte)(emulator.E << 1 | emulator.E >> 7);
         int flags = emulator.E & 0xa8;
         flags |= (t >> 7) & 0x01;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.E) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.E) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.E == 0) << 6;
         emulator.F = (byte)flags;
         emulator.Q = emulator.F;
@@ -955,7 +955,7 @@ public sealed partial class Z80StepEmulator
         emulator.H = (byte)(emulator.H << 1 | emulator.H >> 7);
         int flags = emulator.H & 0xa8;
         flags |= (t >> 7) & 0x01;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.H) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.H) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.H == 0) << 6;
         emulator.F = (byte)flags;
         emulator.Q = emulator.F;
@@ -968,7 +968,7 @@ public sealed partial class Z80StepEmulator
         emulator.L = (byte)(emulator.L << 1 | emulator.L >> 7);
         int flags = emulator.L & 0xa8;
         flags |= (t >> 7) & 0x01;
-        flags |= (~(int)BitOperations.PopCount((uint)emulator.L) & 0x01) << 2;
+        flags |= (~BitOperations.PopCount((uint)emulator.L) & 0x01) << 2;
         flags |= Unsafe.BitCast<bool, byte>(emulator.L == 0) << 6;
         emulator.F = (byte)flags;
         emulator.Q = emulator.F;

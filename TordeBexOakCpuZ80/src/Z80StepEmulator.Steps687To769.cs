@@ -828,7 +828,7 @@ public sealed partial class Z80StepEmulator
         // carry and half-carry. Example: data 0xF0 and C 0x1F give 0xF0 + 0x20 = 0x110, so both
         // are set.
         var n = emulator.C + 1;
-        var n1 = emulator.data + (n & (int)byte.MaxValue);
+        var n1 = emulator.data + (n & byte.MaxValue);
         // Parity is taken over the low three bits of that sum XORed with B. The byte cast keeps
         // the count to eight bits.
         var n2 = (n1 & 7) ^ emulator.B;
@@ -858,7 +858,7 @@ public sealed partial class Z80StepEmulator
     private static void Step762(Z80StepEmulator emulator, ref ActionRequired actionRequired)
     {
         // Same flag rule as the input steps, but the addend is L instead of the adjusted C.
-        var n1 = emulator.data + ((int)emulator.L & (int)byte.MaxValue);
+        var n1 = emulator.data + (emulator.L & byte.MaxValue);
         var n2 = (n1 & 7) ^ emulator.B;
         var n3 = emulator.B & 40;
         n3 |= Unsafe.BitCast<bool, byte>(n1 > byte.MaxValue);
@@ -933,7 +933,7 @@ public sealed partial class Z80StepEmulator
         var n = emulator.C - 1;
         // This form uses C - 1 where the incrementing form uses C + 1. The mask turns C = 0 into
         // 0xFF rather than -1.
-        var n1 = emulator.data + (n & (int)byte.MaxValue);
+        var n1 = emulator.data + (n & byte.MaxValue);
         var n2 = (n1 & 7) ^ emulator.B;
         var n3 = emulator.B & 40;
         n3 |= Unsafe.BitCast<bool, byte>(n1 > byte.MaxValue);

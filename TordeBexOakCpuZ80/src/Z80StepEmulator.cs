@@ -433,12 +433,12 @@ public sealed partial class Z80StepEmulator
     {
         emulator.B++;
 
-        var f = (int)emulator.B & 0x28;
+        var f = emulator.B & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.B == 0x80) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.B & 0x0F) is 0x00) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.B is 0x00) << 6;
-        f |= (int)emulator.B & 0x80;
+        f |= emulator.B & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -453,12 +453,12 @@ public sealed partial class Z80StepEmulator
         emulator.B--;
 
         var f = 0x02;
-        f |= (int)emulator.B & 0x28;
+        f |= emulator.B & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.B is 0x7F) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.B & 0x0F) is 0x0F) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.B is 0x00) << 6; 
-        f |= (int)emulator.B & 0x80;
+        f |= emulator.B & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -472,7 +472,7 @@ public sealed partial class Z80StepEmulator
     {
         var oldA = emulator.A;
         emulator.A = (byte)((emulator.A << 1) | (emulator.A >> 7));
-        var f = (int)emulator.A & 0x28;
+        var f = emulator.A & 0x28;
         f |= emulator.F & 0xC4;
         f |= (oldA >> 7) & 0x01;
         emulator.F = (byte)f;
@@ -499,12 +499,12 @@ public sealed partial class Z80StepEmulator
     {
         emulator.C++;
 
-        var f = (int)emulator.C & 0x28;
+        var f = emulator.C & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.C is 0x80) << 2; 
         f |= Unsafe.BitCast<bool, byte>((emulator.C & 0x0F) == 0x00) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.C is 0x00) << 6;
-        f |= (int)emulator.C & 0x80;
+        f |= emulator.C & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -515,12 +515,12 @@ public sealed partial class Z80StepEmulator
         emulator.C--;
 
         var f = 0x02;
-        f |= (int)emulator.C & 0x28;
+        f |= emulator.C & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.C is 0x7F) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.C & 0x0F) is 0x0F) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.C is 0x00) << 6;
-        f |= (int)emulator.C & 0x80;
+        f |= emulator.C & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -535,7 +535,7 @@ public sealed partial class Z80StepEmulator
         var oldA = emulator.A;
         emulator.A = (byte)((emulator.A >> 1) | ((emulator.A) << 7));
         var f = oldA & 0x01;
-        f |= (int)emulator.A & 0x28;
+        f |= emulator.A & 0x28;
         f |= emulator.F & 0xC4;
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -545,12 +545,12 @@ public sealed partial class Z80StepEmulator
     {
         emulator.D++;
 
-        var f = (int)emulator.D & 0x28;
+        var f = emulator.D & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.D is 0x80) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.D & 0x0F) is 0x00) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.D is 0x00) << 6;
-        f |= (int)emulator.D & 0x80;
+        f |= emulator.D & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -561,12 +561,12 @@ public sealed partial class Z80StepEmulator
         emulator.D--;
 
         var f = 0x02;
-        f |= (int)emulator.D & 0x28;
+        f |= emulator.D & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.D is 0x7F) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.D & 0x0F) is 0x0F) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.D is 0x00) << 6;
-        f |= (int)emulator.D & 0x80;
+        f |= emulator.D & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -582,7 +582,7 @@ public sealed partial class Z80StepEmulator
         var oldA = emulator.A;
         emulator.A = (byte)((emulator.A << 1) | (emulator.F & 0x01));
         
-        var f = (int)emulator.A & 0x28;
+        var f = emulator.A & 0x28;
         f |= emulator.F & 0xC4;
         f |= oldA >> 7;
         
@@ -594,12 +594,12 @@ public sealed partial class Z80StepEmulator
     {
         emulator.E++;
 
-        var f = (int)emulator.E & 0x28;
+        var f = emulator.E & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.E is 0x80) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.E & 0x0F) is 0x00) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.E is 0x00) << 6;
-        f |= (int)emulator.E & 0x80;
+        f |= emulator.E & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -610,12 +610,12 @@ public sealed partial class Z80StepEmulator
         emulator.E--;
 
         var f = 0x02;
-        f |= (int)emulator.E & 0x28;
+        f |= emulator.E & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.E is 0x7F) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.E & 0x0F) is 0x0F) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.E is 0x00) << 6;
-        f |= (int)emulator.E & 0x80;
+        f |= emulator.E & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -628,7 +628,7 @@ public sealed partial class Z80StepEmulator
     {
         var oldA = emulator.A;
         emulator.A = (byte)((emulator.A >> 1) | ((emulator.F & 0x01) << 7));
-        var f = (int)emulator.A & 0x28;
+        var f = emulator.A & 0x28;
         f |= emulator.F & 0xC4;
         f |= oldA & 0x01;
         emulator.F = (byte)f;
@@ -639,12 +639,12 @@ public sealed partial class Z80StepEmulator
     {
         emulator.H++;
 
-        var f = (int)emulator.H & 0x28;
+        var f = emulator.H & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.H is 0x80) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.H & 0x0F) is 0x00) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.H is 0x00) << 6;
-        f |= (int)emulator.H & 0x80;
+        f |= emulator.H & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -655,12 +655,12 @@ public sealed partial class Z80StepEmulator
         emulator.H--;
 
         var f = 0x02;
-        f |= (int)emulator.H & 0x28;
+        f |= emulator.H & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.H is 0x7F) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.H & 0x0F) is 0x0F) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.H is 0x00) << 6;
-        f |= (int)emulator.H & 0x80;
+        f |= emulator.H & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -674,7 +674,7 @@ public sealed partial class Z80StepEmulator
     /// </summary>
     private static void Overlap16(Z80StepEmulator emulator)
     {
-        var lowNibble = (int)emulator.A & 0x0F;
+        var lowNibble = emulator.A & 0x0F;
         var offset = 0;
         if ((emulator.F & 0x10) is 0x10 || lowNibble > 9)
         {
@@ -726,12 +726,12 @@ public sealed partial class Z80StepEmulator
     {
         emulator.L++;
 
-        var f = (int)emulator.L & 0x28;
+        var f = emulator.L & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.L is 0x80) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.L & 0x0F) is 0x00) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.L is 0x00) << 6;
-        f |= (int)emulator.L & 0x80;
+        f |= emulator.L & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -742,12 +742,12 @@ public sealed partial class Z80StepEmulator
         emulator.L--;
 
         var f = 0x02;
-        f |= (int)emulator.L & 0x28;
+        f |= emulator.L & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.L is 0x7F) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.L & 0x0F) is 0x0F) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.L is 0x00) << 6;
-        f |= (int)emulator.L & 0x80;
+        f |= emulator.L & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -783,12 +783,12 @@ public sealed partial class Z80StepEmulator
     {
         emulator.A++;
 
-        var f = (int)emulator.A & 0x28;
+        var f = emulator.A & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.A is 0x80) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.A & 0x0F) is 0x00) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.A is 0x00) << 6;
-        f |= (int)emulator.A & 0x80;
+        f |= emulator.A & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
@@ -799,12 +799,12 @@ public sealed partial class Z80StepEmulator
         emulator.A--;
 
         var f = 0x02;
-        f |= (int)emulator.A & 0x28;
+        f |= emulator.A & 0x28;
         f |= emulator.F & 0x01;
         f |= Unsafe.BitCast<bool, byte>(emulator.A is 0x7F) << 2;
         f |= Unsafe.BitCast<bool, byte>((emulator.A & 0x0F) is 0x0F) << 4;
         f |= Unsafe.BitCast<bool, byte>(emulator.A is 0x00) << 6; 
-        f |= (int)emulator.A & 0x80;
+        f |= emulator.A & 0x80;
 
         emulator.F = (byte)f;
         emulator.Q = emulator.F;
