@@ -58,7 +58,7 @@ public sealed class TapePlayer(ZXSpectrum spectrum)
         }
 
         // Playback starts only with a tape present, so Update can read Tape without a null check.
-        Tape?.Start();
+        Tape.Start();
         IsPlaying = true;
     }
 
