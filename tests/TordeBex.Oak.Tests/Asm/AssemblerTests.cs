@@ -62,6 +62,17 @@ public class AssemblerTests
         Assert.Empty(output.Regions);
     }
 
+    [Fact]
+    public void LocalLabelsAreMatchedByExactName()
+    {
+        var output = Assemble(ORG(0x8000), Label("main"), Label(".a"), DEFB(0), Label(".A"), JR(".a"), JR(".A"));
+        var wrongCase = Assemble(ORG(0x8000), Label("main"), Label(".loop"), JR(".LOOP"));
+
+        Assert.Empty(output.Errors);
+        Assert.Equal([(0x8000, [0, 0x18, 0xFD, 0x18, 0xFC])], Bytes(output));
+        Assert.Equal("Could not find a label named \".LOOP\" in the current scope.", Assert.Single(wrongCase.Errors).Error.Text);
+    }
+
     [Theory]
     [InlineData(-128, 0x80)]
     [InlineData(128, null)]

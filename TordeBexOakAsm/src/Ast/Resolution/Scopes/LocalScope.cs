@@ -6,10 +6,9 @@ namespace TordeBex.OakAsm.Ast.Resolution.Scopes;
 internal sealed class LocalScope(GlobalScope globalScope, Label label) : Scope
 {
     /// <summary>
-    /// Local label names are compared without regard to case, so a second name differing only in
-    /// case counts as a duplicate.
+    /// Local label names are compared exactly, as global label names are.
     /// </summary>
-    private readonly Dictionary<string, Label> localLabels = new(StringComparer.InvariantCultureIgnoreCase);
+    private readonly Dictionary<string, Label> localLabels = [];
 
     public Label Label { get; } = label;
 
