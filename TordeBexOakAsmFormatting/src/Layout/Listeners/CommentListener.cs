@@ -6,9 +6,8 @@ internal sealed class CommentListener : LayoutListener<Comment>
 {
     protected override void ListenToNode(Context context, Comment comment)
     {
-        // A comment straight after an assembly line becomes its trailing comment, replacing any
-        // set earlier.
-        if (context.PreviousLine is AssemblyLine assemblyLine)
+        // A comment straight after an assembly line with no comment yet becomes its trailing comment.
+        if (context.PreviousLine is AssemblyLine { Comment: null } assemblyLine)
         {
             assemblyLine.Comment = comment.Text;
             return;
