@@ -3,6 +3,7 @@ using TordeBex.OakAsm.Ast.Literals;
 using TordeBex.OakAsm.Formatting;
 using TordeBex.OakAsm.Formatting.Configuration;
 using Xunit;
+using static TordeBex.OakAsm.Z80.Z80Assembly;
 
 namespace TordeBex.Oak.Tests.Formatting;
 
@@ -31,5 +32,23 @@ public class AssemblyFormatterTests
         var opcode = new Opcode("LD", new ValueAt(new Register("IX"), new OffsetLiteral(0)), new Register("A"));
 
         Assert.Equal(expected, new AssemblyFormatter(configuration).Write(opcode));
+    }
+
+    [Fact]
+    public void ASecondCommentAfterALineKeepsTheFirst()
+    {
+        var text = AssemblyFormatter.Default.Write([new Opcode("LD", new Register("A"), new Register("B")), new Comment("load A"), new Comment("from B")]);
+
+        Assert.Equal("    LD A, B    ; load A\n\n;from B\n", text);
+    }
+
+    [Theory]
+    [InlineData("defaults: { case: lower }")]
+    [InlineData("directives: { case: lower }")]
+    public void EquTakesTheDirectivesCase(string yaml)
+    {
+        var text = new AssemblyFormatter(FormattingConfiguration.Read(yaml)).Write([ORG(0x8000), Label("ERRNR"), EQU((ushort)0x5C3A)]);
+
+        Assert.Equal("    org $8000\n\nERRNR: equ $5C3A\n", text);
     }
 }
