@@ -298,8 +298,11 @@ public sealed partial class Z80StepEmulator
                 
                 case OpcodeReadStep0 + 2:
                 case HaltedStep0 + 2:
-                    // The first step counts as done only at step 2 of a fetch. From here on,
-                    // reaching a boundary ends the instruction.
+                case IM0Step0 + 1:
+                case IM1Step0 + 1:
+                case IM2Step0 + 1:
+                    // The first step counts as done only at step 2 of a fetch, or once an interrupt
+                    // entry has begun. From here on, reaching a boundary ends the instruction.
                     isFirstStep = false;
                     break;
             }

@@ -230,4 +230,33 @@ public class StepEmulatorTests
 
         Assert.Equal((tStates, pc), (machine.RunToHalt(), (int)machine.Cpu.Registers.PC));
     }
+
+    /// <summary>
+    /// An accepted interrupt is an instruction of its own: the call that takes it ends at the routine.
+    /// </summary>
+    [Theory]
+    [InlineData(0x56, 13)] // IM 1
+    [InlineData(0x5E, 19)] // IM 2, through the vector at 0x80FF
+    public void ExecuteInstructionEndsAnInterruptAtItsRoutine(byte interruptMode, int acknowledgeTStates)
+    {
+        var machine = new StepMachine(
+            0x31, 0x00, 0xF0,    // LD SP,F000h
+            0xED, interruptMode, // IM 1 / IM 2
+            0xFB,                // EI
+            0x76);               // HALT
+        machine.Cpu.Registers.I = 0x80;
+        machine.Memory[0x80FF] = 0x38;
+        (machine.Memory[0x0038], machine.Memory[0x0039], machine.Memory[0x003A]) = (0x04, 0x0E, 0x07); // INC B; LD C,7
+        machine.Cpu.Interrupts.Interrupt = true;
+
+        var calls = new List<(int, int)>();
+        while (machine.Cpu.Registers.PC is not (0x0039 or 0x003B))
+        {
+            var tStates = 0;
+            machine.Cpu.ExecuteInstruction(machine.Answer, () => tStates++);
+            calls.Add((tStates, machine.Cpu.Registers.PC));
+        }
+
+        Assert.Equal([(acknowledgeTStates, 0x0038), (4, 0x0039)], calls[^2..]);
+    }
 }
