@@ -171,8 +171,7 @@ namespace TordeBex.OakEmu.Cpus
             // Counts the eight characters of the "0xNNNN: " prefix so overrides can pad further
             // output to a column.
             written += 8;
-            var source = new Source(opcode);
-            var text = AssemblyFormatter.Default.Write(source);
+            var text = AssemblyFormatter.Default.Write(opcode);
             debug.Write(text);
             written += text.Length;
         }
