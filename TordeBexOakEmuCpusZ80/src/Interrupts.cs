@@ -77,6 +77,8 @@ public sealed class Interrupts : IBinaryRestorable, IBinarySerializable, IBinary
         // The PC is pushed before it is overwritten, so the handler's return resumes at the
         // interrupted instruction.
         cpu.Push(cpu.Registers.PC); // Save the current PC to the stack.
+        // The acknowledge is an M1 cycle, so it refreshes R.
+        cpu.Registers.ApplyM1CyclesToR(1);
 
         if (IM == InterruptMode.IM2)
         {

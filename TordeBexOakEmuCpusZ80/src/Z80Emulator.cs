@@ -80,7 +80,7 @@ public sealed class Z80Emulator : CpuEmulator<Z80Emulator>, IBinaryRestorable, I
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     protected override bool BeforeExecute(OpcodeDefinition definition)
     {
-        // A serviced interrupt skips the refresh update and the halt handling for this step.
+        // A serviced interrupt makes its own refresh update and skips the halt handling for this step.
         if (Interrupts.PerformInterruptIfRequired(this, definition))
         {
             return false; // Return false as instruction in progress has not been performed yet.
