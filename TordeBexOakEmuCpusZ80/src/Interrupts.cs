@@ -60,8 +60,8 @@ public sealed class Interrupts : IBinaryRestorable, IBinarySerializable, IBinary
         }
 
         // The check is by opcode name, so an interrupt queued during EI is taken only after the
-        // next instruction.
-        if (currentInstruction.Name == "EI")
+        // next instruction. A halted CPU has run no EI: the instruction passed in is the one after HALT.
+        if (currentInstruction.Name == "EI" && !cpu.IsHalted)
         {
             return false; // After an EI instruction interrupts are disabled for one more instruction.
         }

@@ -168,4 +168,37 @@ public class Z80EmulatorTests
         Assert.Equal(original.Memory.AsSpan().ToArray(), restored.Memory.AsSpan().ToArray());
         Assert.Equal(original.Memory.RomArea, restored.Memory.RomArea);
     }
+
+    [Fact]
+    public void TraceWritesOneLinePerInstructionWithTheRegistersFromColumn25()
+    {
+        var emulator = Load(out _, out _);
+        var trace = new StringWriter();
+        emulator.DebugOutput = trace;
+
+        emulator.Step();
+        emulator.Step();
+
+        var lines = trace.ToString().Split(Environment.NewLine);
+        Assert.Equal(3, lines.Length);
+        Assert.Equal(("0x8000: LD SP, $9000     PC 8000", "0x8003: IM 1             PC 8003"), (lines[0][..32], lines[1][..32]));
+    }
+
+    /// <summary>
+    /// The acknowledge is an M1 cycle and advances R; an EI after the HALT does not hold off the interrupt.
+    /// </summary>
+    [Theory]
+    [InlineData("ld a,r\nhalt", "", 0x08, 0x00, 0x003B)]
+    [InlineData("inc c\nei\nret", "ei\ninc b\nhalt", 0x00, 0x01, 0x800A)]
+    public void AnInterruptAtAHaltRunsTheRoutine(string routine, string afterHalt, int a, int c, int pc)
+    {
+        var assembled = StandInImage.Assemble($"org 38h\n{routine}\norg 8000h\nld sp,0F000h\nim 1\nei\nhalt\n{afterHalt}");
+        var emulator = new Z80Emulator();
+        emulator.Memory.Load(assembled);
+        emulator.Registers.PC = 0x8000;
+
+        RunWithInterrupt(emulator);
+
+        Assert.Equal((a, c, pc), (emulator.Registers.A, emulator.Registers.C, (int)emulator.Registers.PC));
+    }
 }
