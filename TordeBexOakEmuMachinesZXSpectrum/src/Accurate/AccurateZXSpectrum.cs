@@ -82,16 +82,17 @@ internal sealed class AccurateZXSpectrum : ZXSpectrum
     {
         for (ulong tState = 0; tState < minimumTStates; tState++)
         {
-            PerformActionRequired(Ula.Step());
-            Cpu.TStates++;
-            TapePlayer.Update(1);
-            Beeper.Update(1);
-            // Checked after every tick. If a breakpoint pauses, the rest of the requested T-states
+            // Checked before every tick. If a breakpoint pauses, the rest of the requested T-states
             // are not run.
             if (HandleBreakpoints())
             {
                 return ExecutionResult.BreakpointStop;
             }
+
+            PerformActionRequired(Ula.Step());
+            Cpu.TStates++;
+            TapePlayer.Update(1);
+            Beeper.Update(1);
         }
 
         return ExecutionResult.Completed;

@@ -1,3 +1,4 @@
+using TordeBex.OakEmu.Cpus;
 using TordeBex.OakEmu.Machines.ZXSpectrum;
 using TordeBex.OakEmu.Machines.ZXSpectrum.Accurate;
 using Xunit;
@@ -143,6 +144,17 @@ public class AccurateZXSpectrumTests
         RunUntilInstructionAt(spectrum, ProgramStart + program.Length);
 
         Assert.Equal(expected, spectrum.Z80.Registers.A);
+    }
+
+    [Fact]
+    public void Breakpoint_at_the_starting_PC_stops_before_it_runs_and_the_next_run_resumes()
+    {
+        var spectrum = Machine(0x3E, 0x01);
+        using var _ = spectrum.Cpu.Breakpoints.Register(ProgramStart, () => AfterBreakpoint.Stop);
+
+        Assert.Equal(ExecutionResult.BreakpointStop, spectrum.ExecuteFrame());
+        Assert.Equal((0UL, ProgramStart), (spectrum.Cpu.TStates, spectrum.Cpu.Registers.PC));
+        Assert.Equal(ExecutionResult.Completed, spectrum.ExecuteFrame());
     }
 
     [Fact]
