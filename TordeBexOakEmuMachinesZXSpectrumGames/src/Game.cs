@@ -67,12 +67,12 @@ public abstract partial class Game : IHasSerializableState
     public GameDump Dump(Exception? exception = null) => new(Copy(), exception);
 
     /// <summary>
-    /// Needs a public parameterless constructor on the subclass. Only emulator state is copied, so
+    /// Needs a public ScreenType constructor on the subclass. Only emulator state is copied, so
     /// FramesPerStep and active breakpoints revert to defaults in the copy.
     /// </summary>
     public Game Copy()
     {
-        var copy = (Game)Activator.CreateInstance(GetType())!;
+        var copy = (Game)Activator.CreateInstance(GetType(), Spectrum.Options.Screen)!;
         BinarySerializer.Copy(Spectrum, copy.Spectrum);
 
         return copy;

@@ -122,6 +122,16 @@ public class GameTests
     }
 
     [Fact]
+    public void CopyKeepsTheGamesScreenType()
+    {
+        foreach (var game in new Game[] { new ManicMiner(ScreenType.Accurate), new Deathchase(ScreenType.Fast) })
+        {
+            game.ExecuteFrame();
+            Assert.Equal(game.Spectrum.Screen.Image.RawData.ToArray(), game.Copy().Spectrum.Screen.Image.RawData.ToArray());
+        }
+    }
+
+    [Fact]
     public async Task DumpListsTheIncludeInDumpValues()
     {
         var game = await Start<ManicMiner>();
