@@ -168,8 +168,8 @@ public class Dump
             return;
         }
 
-        // The exception text is inserted unescaped into the HTML.
-        var section = $"<section>\n <h2>Exception</h2>\n <code>\n     {Exception}\n </code>\n</section>";
+        // The exception text is HTML-encoded so it shows as it is.
+        var section = $"<section>\n <h2>Exception</h2>\n <code>\n     {System.Net.WebUtility.HtmlEncode(Exception.ToString())}\n </code>\n</section>";
         html.Replace("{Exception}", section);
     }
 

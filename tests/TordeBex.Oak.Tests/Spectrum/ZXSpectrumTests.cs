@@ -271,6 +271,7 @@ public class ZXSpectrumTests
         Assert.Contains("<td>0x8016</td><td>LD A, $12</td>", html);
         Assert.Contains("data:image/bmp;base64,Qk", html);
         Assert.DoesNotMatch(@"\{[A-Za-z0-9']+\}", html);
+        Assert.Contains("at Program.&lt;Main&gt;$(String[] args)", spectrum.Dump(new Exception("at Program.<Main>$(String[] args)")).ToHtml());
 
         // Four opcodes from OUT (FEh),A to the JR: the other rows are empty.
         spectrum.RunUntilAddressReached(0x8020);
