@@ -72,9 +72,7 @@ public sealed class RzxReplayRunner
                     for (var i = 0; i < extraEndFrames; i++)
                     {
                         cancellationToken.ThrowIfCancellationRequested();
-                        // Trailing frames only restart the screen, holding the last picture in the
-                        // video.
-                        spectrum.Screen.StartFrame(spectrum);
+                        spectrum.ExecuteFrame();
                     }
                 }
             }

@@ -11,6 +11,7 @@ public class RzxTests
     private sealed class FrameRecorder : IVideoWithSoundRecorder
     {
         public readonly List<byte[]> Images = [];
+        public int Samples;
 
         public void Start(ushort width, ushort height, decimal frameRate, int sampleRate)
         {
@@ -18,9 +19,7 @@ public class RzxTests
 
         public void WriteImage(scoped ReadOnlyPixelImageView image) => Images.Add(image.ToPixelColourBytes());
 
-        public void WriteSample(double sample)
-        {
-        }
+        public void WriteSample(double sample) => Samples++;
 
         public void Stop()
         {
@@ -28,15 +27,15 @@ public class RzxTests
     }
 
     /// <summary>
-    /// 24 frames recorded at the ROM's prompt while P, then R, then nothing is held, the file read
-    /// back from its bytes, and the screens of the recording; recorded once for both tests.
+    /// 24 frames recorded with sound at the ROM's prompt while P, then R, then nothing is held, the
+    /// file read back from its bytes, and the screens of the recording; recorded once for the tests.
     /// </summary>
     private static readonly Lazy<(RzxFile File, FrameRecorder Screen)> Session = new(RecordSession);
 
     private static (RzxFile, FrameRecorder) RecordSession()
     {
         var screen = new FrameRecorder();
-        var spectrum = ZXSpectrum.Create48k(EmulatorType.Accurate);
+        var spectrum = ZXSpectrum.Create48k(EmulatorType.Accurate, enableSound: true);
         spectrum.ExecuteFrames(120);
 
         using var rzxRecorder = new RzxRecorder(spectrum);
@@ -66,6 +65,16 @@ public class RzxTests
 
         Assert.NotEqual(recorded.Images[0], recorded.Images[^1]);
         Assert.Equal(recorded.Images, replayed.Images);
+    }
+
+    [Fact]
+    public void Trailing_frames_run_on_with_sound()
+    {
+        var replayed = new FrameRecorder();
+        new RzxReplayRunner(Session.Value.File).ReplayToVideo(replayed, extraEndFrames: 50);
+
+        Assert.Equal(74, replayed.Images.Count);
+        Assert.InRange(replayed.Samples, 74 * 875, 74 * 885);
     }
 
     [Fact]
