@@ -59,9 +59,9 @@ public sealed class HungryHorace : EmbeddedResourceGame<HungryHoraceAction>
     public override string Name => "Hungry Horace";
 
     /// <summary>
-    /// Skips the top character row and spans 22 character rows: y from 8, height 8 + 176 = 184.
+    /// Skips the top character row and spans 22 character rows: y from 8, height 176.
     /// </summary>
-    public override ScreenArea PlayArea => new(0, 8, ZXSpectrumScreen.DisplayWidth, 8 + 22 * 8);
+    public override ScreenArea PlayArea => new(0, 8, ZXSpectrumScreen.DisplayWidth, 22 * 8);
 
     public override int Score
     {

@@ -60,6 +60,13 @@ public class GameTests
     }
 
     [Fact]
+    public void HungryHoracesPlayAreaIsCharacterRows1To22()
+    {
+        var playArea = new HungryHorace().GetPlayAreaScreenshot();
+        Assert.Equal((256, 176), (playArea.Width, playArea.Height));
+    }
+
+    [Fact]
     public async Task DeathchaseScoresHitsAndSpeedAndLosesAtTheTrees()
     {
         var game = await Start<Deathchase>();
